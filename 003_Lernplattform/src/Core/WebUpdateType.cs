@@ -1,0 +1,11 @@
+namespace Lernplattform.Core;
+
+public enum WebUpdateType
+{
+    /// <summary>
+    /// Kind of change a content update applies to an item.
+    /// </summary>
+    New,
+    Edit,
+    Delete
+}
