@@ -49,6 +49,11 @@ public class Helper<TData> : Helper, IHelper where TData : HelperData
 {
     protected TData Data { get; set; }
 
+    public Helper(TData data)
+    {
+        Data = data;
+    }
+
     public void SetApplicationInfo<TValue>(Expression<Func<ApplicationInfo, TValue>> propertyExpression, TValue value, GruppenKenzeichen? gruppenKenzeichen = null)
     {
         // A property of a value type is wrapped in a Convert node when boxed, so the member is

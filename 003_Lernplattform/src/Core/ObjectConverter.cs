@@ -24,7 +24,7 @@ namespace Lernplattform.Core
             // Convert.FromBase64String throws FormatException for a string whose length is not a
             // multiple of four after whitespace is ignored, or that holds characters outside the
             // Base64 alphabet. An empty string decodes to zero bytes and gives an empty result.
-            byte[] decodedBytes = Convert.FromBase64String(encoded);
+            byte[] decodedBytes = System.Convert.FromBase64String(encoded);
 
             // Bytes that are invalid in the given encoding do not throw here. The default UTF8
             // instance replaces them with U+FFFD, so corrupted text arrives silently instead of
@@ -46,7 +46,7 @@ namespace Lernplattform.Core
 
             // Every 3 input bytes become 4 output characters, with '=' padding on the last group.
             // "abc" gives "YWJj" and "ab" gives "YWI=".
-            return Convert.ToBase64String(toEncodeAsBytes, 0, toEncodeAsBytes.Length);
+            return System.Convert.ToBase64String(toEncodeAsBytes, 0, toEncodeAsBytes.Length);
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace Lernplattform.Core
                                 Antwort_id = splittedResult[3],
                                 ContentType = splittedResult[5],
                                 Filename = splittedResult[6],
-                                Daten = Convert.FromBase64String(splittedResult[9]),
+                                Daten = System.Convert.FromBase64String(splittedResult[9]),
                                 Theorie_id = splittedResult.Length > 10 ? splittedResult[10] : ""
                             }
                         };
@@ -317,7 +317,7 @@ namespace Lernplattform.Core
                                 Antwort_id = splittedResult[3],
                                 ContentType = splittedResult[5],
                                 Filename = splittedResult[6],
-                                Daten = Convert.FromBase64String(splittedResult[7]),
+                                Daten = System.Convert.FromBase64String(splittedResult[7]),
                                 Theorie_id = splittedResult[8]
                             }
                         };
@@ -347,7 +347,7 @@ namespace Lernplattform.Core
                                 obj_id = splittedResult[4],
                                 ContentType = splittedResult[6],
                                 Filename = splittedResult[7],
-                                Daten = Convert.FromBase64String(splittedResult[10])
+                                Daten = System.Convert.FromBase64String(splittedResult[10])
                             }
                         }.AddIf(splittedResult.Length > 12,
                         () => new Bild()
@@ -356,7 +356,7 @@ namespace Lernplattform.Core
                             Video_id = splittedResult[1],
                             ContentType = splittedResult[13],
                             Filename = splittedResult[14],
-                            Daten = Convert.FromBase64String(splittedResult[17])
+                            Daten = System.Convert.FromBase64String(splittedResult[17])
                         });
                     // Aenderungsdatum becomes Unix seconds. A missing or unmatched date gives
                     // MinValue and so a large negative number. The literal text "Legal" is
@@ -383,7 +383,7 @@ namespace Lernplattform.Core
                                 Thema_id = splittedResult[2],
                                 ContentType = splittedResult[5],
                                 Filename = splittedResult[6],
-                                Daten = Convert.FromBase64String(splittedResult[9]),
+                                Daten = System.Convert.FromBase64String(splittedResult[9]),
                                 Type = nameof(GetTypeResult.AppIcon)
                             }
                         };
@@ -396,7 +396,7 @@ namespace Lernplattform.Core
                                 Thema_id = splittedResult[2],
                                 ContentType = splittedResult[5],
                                 Filename = splittedResult[6],
-                                Daten = Convert.FromBase64String(splittedResult[9]),
+                                Daten = System.Convert.FromBase64String(splittedResult[9]),
                                 Type = nameof(GetTypeResult.AppBanner1)
                             }
                         };
@@ -409,7 +409,7 @@ namespace Lernplattform.Core
                                 Thema_id = splittedResult[2],
                                 ContentType = splittedResult[5],
                                 Filename = splittedResult[6],
-                                Daten = Convert.FromBase64String(splittedResult[9]),
+                                Daten = System.Convert.FromBase64String(splittedResult[9]),
                                 Type = nameof(GetTypeResult.AppBanner2)
                             }
                         };
@@ -511,7 +511,7 @@ namespace Lernplattform.Core
                                 Text = Decode(splittedResult[3], Encoding.UTF8),
                                 Link = Decode(splittedResult[4], Encoding.UTF8),
                                 Titeltext = Decode(splittedResult[5], Encoding.UTF8),
-                                Image = Convert.FromBase64String(splittedResult[6]),
+                                Image = System.Convert.FromBase64String(splittedResult[6]),
                                 ShowFrom = ToDateWebServiceFormat(splittedResult[9]),
                                 ShowTill = ToDateWebServiceFormat(splittedResult[10]),
                                 ThemaId =   splittedResult[11],

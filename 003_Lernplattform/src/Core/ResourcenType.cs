@@ -17,6 +17,25 @@ namespace Lernplattform.Core
         /// <summary>
         /// Internationalization (i18n) resources for all supported languages.
         /// </summary>
-        I18n
+        I18n,
+        /// <summary>
+        /// Kinds of resource a registered resource can hold.
+        /// </summary>
+        Text,
+        XAML,
+        Font,
+        Image,
+        HtmlResource,
+        Language = Text,
+        Vocabulary = Text,
+        Txt = Text,
+        Style = XAML,
+        XamlStyle = XAML,
+        Bild = Image,
+        Images = Image,
+        getImg = Image,
+        ImageSource = Image,
+        CSSFragelernenStyle = HtmlResource,
+        TTFFragelernenRes = Font
     }
 }

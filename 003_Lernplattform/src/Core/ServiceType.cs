@@ -7,5 +7,6 @@ public enum ServiceType
     /// </summary>
     PreloadSingelton,
     OnDemandSingeltion,
-    Transient
+    Transient,
+    Singleton = PreloadSingelton
 }

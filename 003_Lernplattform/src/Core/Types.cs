@@ -17,6 +17,15 @@ namespace Lernplattform.Core
         Aufrufkontingent = 1,
         NoFragenupdate = 2,
         NeedVollversion = 3,
+        ThemaNotAccessible = 4,
+        ItemNotFound = 5,
+        NOT_VALID = 6,
+        NetworkError = 7,
+        SSLError = 8,
+        NoRights = 9,
+        NotRegistered = 10,
+        OutOfSyncReseted = 11,
+        OutOfSyncSequentiell = 12,
     }
 
     /// <summary>
@@ -68,6 +77,7 @@ namespace Lernplattform.Core
         /// Type is not yet set or invalid.
         /// </summary>
         Undefined = 0,
+        Unknown = Undefined,
         /// <summary>
         /// Standard multiple-choice, where user selects the correct answer(s) from defined choices.
         /// </summary>
@@ -350,7 +360,12 @@ namespace Lernplattform.Core
         /// <summary>
         /// Boating license for marine waters (SBF See).
         /// </summary>
-        SBFSEE
+        SBFSEE,
+
+        Default = ALL,
+        Alle = ALL,
+        Unknown = NO,
+        None = NO
     }
 
     /// <summary>
@@ -614,6 +629,14 @@ namespace Lernplattform.Core
         /// Internet connectivity is available via Wi-Fi.
         /// </summary>
         WiFi = 2,
+
+        nein = None,
+        Keine = None,
+        NotAvailable = None,
+        NoInternet = None,
+        HotSpot = Cellular,
+        WiFiAvailable = WiFi,
+        Wifi = WiFi,
     }
 
     /// <summary>
@@ -697,6 +720,30 @@ namespace Lernplattform.Core
         /// <summary>
         /// Exam completed state after all exam questions finish and results are evaluated.
         /// </summary>
-        Pruefung_Completed = 5
+        Pruefung_Completed = 5,
+
+        /// <summary>
+        /// Names used elsewhere for the modes above; they carry the stored values.
+        /// </summary>
+        Talvora = TalvoraAlgorithmus,
+        Talvoraalgorithmus = TalvoraAlgorithmus,
+        Intensiv = TalvoraAlgorithmus,
+        SM2Algorythmus = TalvoraAlgorithmus,
+        Schnell = SchnellesLernen,
+        Reihenfolge = ReihenfolgeLernen,
+        Schulmodus = ReihenfolgeLernen,
+        Pruefung = Pruefung_Running,
+        Pruefungsmodus = Pruefung_Running,
+        TypewithoutPicNotWrongAndMarked = Pruefung_Running,
+        PruefungFinish = Pruefung_Completed,
+
+        PruefungsmodusOhneWiederholungen = 6,
+        Marks = 7,
+        SelbsttestPruefung = 8,
+        SelbsttestKarteikarten = 9,
+        LernenDurchKarteikarten = 10,
+        LernenDurchMultipleChoice = 11,
+        Zufall_Alle_Absolvierung = 12,
+        Zufall_ThemenListe_Absolvierung = 13
     }
 }

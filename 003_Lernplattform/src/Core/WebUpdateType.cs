@@ -7,5 +7,7 @@ public enum WebUpdateType
     /// </summary>
     New,
     Edit,
-    Delete
+    Delete,
+    Deleted = Delete,
+    Updated = Edit
 }

@@ -5,7 +5,7 @@ namespace Lernplattform.Database
     /// <summary>
     /// only to upgrade from Xamarin to Maui
     /// </summary>
-    [Obsolete($"{nameof(DbSetting)} is only to upgrade from Xamarin to Maui. For Maui settings use the {nameof(ISettingAccess)} Service")]
+    [Obsolete($"{nameof(DbSetting)} is only to upgrade from Xamarin to Maui. For Maui settings use the ISettingAccess Service")]
 
     public class DbSetting
     {

@@ -1,0 +1,34 @@
+using Lernplattform.Core;
+using Lernplattform.Database;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Lernplattform.Tests;
+
+/// <summary>
+/// The registry (Helper) and the database connection are process-wide and set once, so all tests
+/// share one app built here, with its database in a temp folder.
+/// </summary>
+public static class TestApp
+{
+    private static readonly Lazy<string> folder = new(() =>
+    {
+        var path = Path.Combine(Path.GetTempPath(), "lernplattform-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(path);
+        var builder = new HelperBuilder<HelperData>();
+        new CoreBuilder(builder).AddServices();
+        new DatabaseBuilder(builder).AddServices();
+        builder.SetApplicationInfo(x => x.DatabasePath, Path.Combine(path, "main.db"));
+        builder.SetApplicationInfo(x => x.CashePath, path);
+        builder.Build();
+        return path;
+    });
+
+    public static string Folder => folder.Value;
+
+    public static T Service<T>()
+    {
+        _ = Folder;
+        return Helper.Context.GetService<T>();
+    }
+}
