@@ -1,5 +1,5 @@
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Database;
 
 namespace Lernplattform.API;
@@ -221,7 +221,7 @@ public class ApiAccess : IApiAccess
     /// <summary>
     /// Liest die zuletzt aktualisierten bzw. gemerkten Fragen ab
     /// </summary>
-    public async Task<ApiResponse<(DateTime LastReset, List<GemerkteFrage> GemerkteFragenUpdates)>> SyncGemerkteFragen(string themaId, IEnumerable<GemerkteFrage> gemerkteFragen, DateTime lastResetDate)
+    public async Task<ApiResponse<(DateTime LastResetDate, List<GemerkteFrage> Marks)>> SyncGemerkteFragen(string themaId, IEnumerable<GemerkteFrage> gemerkteFragen, DateTime lastResetDate)
     {
         //Format: FrageId|Gemerkt (1 oder 0)|TimeUTC
         var sGemerktArr = gemerkteFragen.Aggregate(string.Empty, (current, gemerkteFrage) => current + $"{gemerkteFrage.frage_id}|{gemerkteFrage.IsGemerkt}|{gemerkteFrage.SaveTime}\n");
@@ -253,7 +253,7 @@ public class ApiAccess : IApiAccess
             throw new ObjectParserException(response?.ToArray() ?? Array.Empty<string>(), "UT_SyncGemerkteFragen - No reset date found");
         }
 
-        var result = new ApiResponse<(DateTime LastReset, List<GemerkteFrage> GemerkteFragenUpdates)>
+        var result = new ApiResponse<(DateTime LastResetDate, List<GemerkteFrage> Marks)>
         {
             Type = WebServiceSyncResultType.Success,
             Data = (dtNewResetDate, [])
@@ -266,7 +266,7 @@ public class ApiAccess : IApiAccess
                 // The server sends bookmark rows without a type name, so "GemerkteFrage|" is
                 // prepended to let the converter choose the type from the first field.
                 var gemerktFragen = await converter.ConvertToObject(themaId, ("GemerkteFrage|" + response[i]).Split('|'));
-                result.Data.GemerkteFragenUpdates.AddRange(gemerktFragen.Cast<GemerkteFrage>());
+                result.Data.Marks.AddRange(gemerktFragen.Cast<GemerkteFrage>());
             }
 
         return result;

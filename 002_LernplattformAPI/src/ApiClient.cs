@@ -3,7 +3,7 @@ using System.Security;
 using System.Text;
 using System.Xml.Linq;
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Polly;
 // ReSharper disable UnusedMember.Global
 
@@ -23,9 +23,9 @@ public class ApiClient : IApiClient
 
     public ApiClient()
     {
-        var hRetryDelay = Context.GetApplicationInfo(x => x.SecondsBetweenHttpRequestRetry);
-        var hRetryCount = Context.GetApplicationInfo(x => x.HttpRetryAttempts);
-        var hTimout = Context.GetApplicationInfo(x => x.HttpClientTimeout);
+        var hRetryDelay = Helper.Context.GetApplicationInfo(x => x.SecondsBetweenHttpRequestRetry);
+        var hRetryCount = Helper.Context.GetApplicationInfo(x => x.HttpRetryAttempts);
+        var hTimout = Helper.Context.GetApplicationInfo(x => x.HttpClientTimeout);
         // Any status of 400 or above, as well as a thrown HttpRequestException, is retried
         // hRetryCount times with a fixed delay; after that the last response is returned and its
         // body is parsed anyway.
@@ -152,13 +152,13 @@ public class ApiClient : IApiClient
 
     protected virtual async Task<HttpRequestMessage> RequestBuilder(string wsMethod, List<KeyValuePair<string, string>> parameter, HttpMethod? httpMethod = null)
     {
-        var webApiUrl = Context.GetApplicationInfo(x => x.WebApiUrl);
+        var webApiUrl = Helper.Context.GetApplicationInfo(x => x.WebApiUrl);
         if (string.IsNullOrWhiteSpace(webApiUrl))
             throw new Exception("No or wrong WebApiUrl is set in ApplicationInfo");
-        var version = Context.GetApplicationInfo(x => x.Version);
+        var version = Helper.Context.GetApplicationInfo(x => x.Version);
         if (string.IsNullOrWhiteSpace(version))
             throw new Exception("No Version is set in ApplicationInfo");
-        var userToken = await Context.GetService<ISettingsFunc>().GetSetting<string>(x => x.UserToken);
+        var userToken = await Helper.Context.GetService<ISettingsFunc>().GetSetting<string>(x => x.UserToken);
         // The token is appended to the caller's list, so the list grows on each call and on each
         // retry, sending repeated sUT elements.
         if (!string.IsNullOrWhiteSpace(userToken))

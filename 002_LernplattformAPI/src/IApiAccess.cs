@@ -1,5 +1,5 @@
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Database;
 // ReSharper disable UnusedMember.Global
 
@@ -30,7 +30,7 @@ public interface IApiAccess
     /// Sends the local bookmarked questions and the last reset date, and gets back the merged list
     /// and date.
     /// </summary>
-    Task<ApiResponse<(DateTime lastResetDate, List<GemerkteFrage> gemerkteFragen)>> SyncGemerkteFragen(string themaId, IEnumerable<GemerkteFrage> gemerkteFragen, DateTime lastResetDate);
+    Task<ApiResponse<(DateTime LastResetDate, List<GemerkteFrage> Marks)>> SyncGemerkteFragen(string themaId, IEnumerable<GemerkteFrage> gemerkteFragen, DateTime lastResetDate);
     Task<ApiResponse<List<Score>>> SyncScoresAsync(string themaId, IEnumerable<Score> scores, DateTime lastUpdateTime);
     Task<ApiResponse<bool>> ProtokollEmailAsync(string sTitle, string sBody);
     Task<ApiResponse<List<object>>> GetGebiete();
@@ -38,7 +38,7 @@ public interface IApiAccess
     /// <summary>
     /// sFull selects the full database file instead of an update.
     /// </summary>
-    Task<ApiResponse<(string themaId, long fileSize, DateTime dateTime)>> GetDatabaseFileInfo(string themaId, bool sFull);
+    Task<ApiResponse<(string Path, long ByteLength, DateTime LastModified)>> GetDatabaseFileInfo(string themaId, bool sFull);
     Task<ApiResponse<List<Legal>>> GetLegals(string sMandantID);
     Task<ApiResponse<List<string>>> GetContainerThemenFromUsr(string sContainerId);
     Task<ApiResponse<List<Thema>>> GetThemen(string sContainerId, string sGebietId = "");
