@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.API;
 using Lernplattform.Database;
 using System.Linq.Expressions;
@@ -268,10 +268,10 @@ namespace Lernplattform.Logic
         public virtual async Task UnlockStorePurches(bool setSyncFlag = false)
         {
             IGeneralAccess generalAccess = Service<IGeneralAccess>();
-            List<string> storeKeys = await Service<IStoreFunc>().GetPurchasedInAppItems();
+            IEnumerable<string> storeKeys = await Service<IStoreFunc>().GetPurchasedInAppItems();
 
             foreach (string storeKey in storeKeys)
-                await generalAccess.Insert(new Produkte() { StoreKey = storeKey, Gekauft = true, IsSynced = !setSyncFlag });
+                await generalAccess.Insert<Produkte>(new Produkte() { StoreKey = storeKey, Gekauft = true, IsSynced = !setSyncFlag });
         }
 
         public GruppenKenzeichen GetGruppenKenzeichen(Thema thema)

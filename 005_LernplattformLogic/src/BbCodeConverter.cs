@@ -1,5 +1,5 @@
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Database;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -62,7 +62,7 @@ public partial class BbCodeConverter : BasisFunc, IBbCodeConverter
         }
         catch (Exception ex)
         {
-            await Context.ReportException(new BBCodeConverterException(inputText, ex: ex));
+            await Context.ReportException(new BBCodeConverterException(inputText, innerException: ex));
             return inputText;
         }
     }
@@ -281,7 +281,7 @@ public partial class BbCodeConverter : BasisFunc, IBbCodeConverter
         }
         catch (Exception ex)
         {
-            await Context.ReportException(new BBCodeConverterException(match, ex: ex));
+            await Context.ReportException(new BBCodeConverterException(match, innerException: ex));
             return match?.Groups["start"]?.Value + match?.Groups["value"]?.Value;
         }
     }
@@ -409,7 +409,7 @@ public partial class BbCodeConverter : BasisFunc, IBbCodeConverter
         }
         catch (Exception ex)
         {
-            await Context.ReportException(new BBCodeConverterException(inputText, ex: ex));
+            await Context.ReportException(new BBCodeConverterException(inputText, innerException: ex));
             return inputText;
         }
     }
@@ -470,7 +470,7 @@ public partial class BbCodeConverter : BasisFunc, IBbCodeConverter
         }
         catch (Exception ex)
         {
-            await Context.ReportException(new BBCodeConverterException(match, ex: ex));
+            await Context.ReportException(new BBCodeConverterException(match, innerException: ex));
             return match?.Groups["start"]?.Value + match?.Groups["value"]?.Value;
         }
     }

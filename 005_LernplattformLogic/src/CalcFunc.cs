@@ -1,6 +1,4 @@
 using Lernplattform.Core;
-using Lernplattform.Core.Kategorien;
-using Lernplattform.Logic.Accounts;
 using System;
 using System.Collections.Generic;
 using System.Linq;

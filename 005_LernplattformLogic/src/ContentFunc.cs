@@ -55,7 +55,7 @@ namespace Lernplattform.Logic
                 {
                     if (File.Exists(infoFilePath))
                     {
-                        FileDownloadInfo? oldFileInfo = JsonSerializer.Deserialize<FileDownloadInfo>(await File.ReadAllTextAsync(infoFilePath, cancellationToken));
+                        FileDownloadInfo oldFileInfo = JsonSerializer.Deserialize<FileDownloadInfo>(await File.ReadAllTextAsync(infoFilePath, cancellationToken));
                         // A partial download is resumed only when the saved file still exists and
                         // the server reports the same path, size and creation date as before; any
                         // difference restarts the download from zero.
@@ -228,7 +228,7 @@ namespace Lernplattform.Logic
                         await Helper.Context.ReportException(e);
                     }
 
-                    return result.OrderBy(x => x.Key.Bezeichnung).ToDictionary(x => x.Key);
+                    return result.OrderBy(x => x.Key.Bezeichnung).ToDictionary(x => x.Key, x => x.Value);
                 }
             }
 
@@ -242,7 +242,7 @@ namespace Lernplattform.Logic
                     result.Add(gebiete[i], bilder.FirstOrDefault(x => x.obj_id == gebiete[i].Icon_id));
                 }
 
-                return result.OrderBy(x => x.Key.Bezeichnung).ToDictionary(x => x.Key);
+                return result.OrderBy(x => x.Key.Bezeichnung).ToDictionary(x => x.Key, x => x.Value);
             }
 
             throw new NoInternetException();

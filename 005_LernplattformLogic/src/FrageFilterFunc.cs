@@ -16,7 +16,7 @@ namespace Lernplattform.Logic
             if(frageList == null)
                 frageList = await Service<IFrageAccess>().GetFragen(thema);
             if(isPruefung)
-                frageList = frageList.Shuffle();
+                frageList = ListExtension.Shuffle(frageList);
 
             IEnumerable<Kapitel> kapitelResult = await Service<IKapitelFilterFunc>().FilterKapitelList(thema, kapitelList, isPruefung);
             Stack<Kapitel> kapitels = new Stack<Kapitel>(kapitelResult);

@@ -37,7 +37,7 @@ namespace Lernplattform.Logic
         /// </summary>
         long CalculateNextLearnDate(FrageScore frageScore, IEnumerable<Score> lastScores, IEnumerable<Score> newScoreList);
         double CalculateScoreValue(IEnumerable<Score> lastScores, IEnumerable<Score> newScoreList);
-        List<(Frage, FrageScore)> GetFragenListe();
+        List<(Frage Frage, FrageScore Score)> GetFragenListe();
         List<FrageState> GetFrageHistory();
         int GetAnzahlNeueFragen();
         int GetAnzahlZuWiederholendenFragen();

@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using Lernplattform.Core;
 using System.Collections.Generic;
-using Lernplattform.Api.Client;
-using Lernplattform.Api.Dto;
 using Lernplattform.Database;
 using Lernplattform.Logic.Dtos;
 

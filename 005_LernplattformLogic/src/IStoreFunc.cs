@@ -6,7 +6,7 @@ public interface IStoreFunc
     /// <summary>
     /// Returns store product info keyed by topic for the topics passed in.
     /// </summary>
-    Task<Dictionary<Thema, Models.BuyProductInfo>> GetInAppPurchesInfo(IEnumerable<Thema> themen);
+    Task<Dictionary<Thema, BuyProductInfo>> GetInAppPurchesInfo(IEnumerable<Thema> themen);
     Task<bool> PurchaseInAppItem(Thema thema);
     /// <summary>
     /// Returns the identifiers of items already bought.

@@ -1,5 +1,4 @@
 using Lernplattform.API;
-using Lernplattform.API.Models;
 using Lernplattform.Core;
 using Lernplattform.Database;
 

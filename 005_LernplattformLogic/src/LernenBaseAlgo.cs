@@ -1,5 +1,5 @@
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Database;
 
 namespace Lernplattform.Logic;
@@ -161,7 +161,7 @@ public abstract class LernenBaseAlgo : BasisFunc, ILernenAlgo
 		// Answer order is shuffled unless the topic's setting says to keep it.
 		if (!await Service<ISettingsFunc>().GetSetting<bool>(x => x.AntwortReihenfolgeBeibehalten, thema))
 		{
-			currentFrageState.Antworten = currentFrageState.Antworten.Shuffle();
+			currentFrageState.Antworten = ListExtension.Shuffle(currentFrageState.Antworten);
 		}
 
 		return currentFrageState;
@@ -178,7 +178,7 @@ public abstract class LernenBaseAlgo : BasisFunc, ILernenAlgo
 		return frageScore;
 	}
 
-	public virtual List<(Frage Frage, FrageScore FrageScore)> GetFragenListe()
+	public virtual List<(Frage Frage, FrageScore Score)> GetFragenListe()
 	{
 		return FragenListe;
 	}

@@ -38,11 +38,11 @@ namespace Lernplattform.Logic
 
             // The learning algorithms are transient, so each resolve gets a new instance; the Func
             // services above use the default lifetime.
-            Construct.AddService<LernenTalvoraAlgo>(Lifetime: ServiceType.Transient);
-            Construct.AddService<LernenPruefungAlgo>(Lifetime: ServiceType.Transient);
-            Construct.AddService<LernenPruefungFinishAlgo>(Lifetime: ServiceType.Transient);
-            Construct.AddService<LernenReihenfolgeAlgo>(Lifetime: ServiceType.Transient);
-            Construct.AddService<LernenSchnellAlgo>(Lifetime: ServiceType.Transient);
+            Construct.AddService<LernenTalvoraAlgo>(serviceType: ServiceType.Transient);
+            Construct.AddService<LernenPruefungAlgo>(serviceType: ServiceType.Transient);
+            Construct.AddService<LernenPruefungFinishAlgo>(serviceType: ServiceType.Transient);
+            Construct.AddService<LernenReihenfolgeAlgo>(serviceType: ServiceType.Transient);
+            Construct.AddService<LernenSchnellAlgo>(serviceType: ServiceType.Transient);
 
             return this;
         }

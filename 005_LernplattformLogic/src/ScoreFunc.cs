@@ -32,7 +32,7 @@ namespace Lernplattform.Logic
         /// Returns one pair per question in the topic. Questions without a stored score still
         /// appear, paired with a zero score from JoinFrageAndFrageScore.
         /// </summary>
-        public virtual async Task<IEnumerable<(Frage frage, FrageScore fscore)>> GetFrageAndFrageScore(Thema currentThema, Lernalgorithmus? lernalgorithmus = null)
+        public virtual async Task<IEnumerable<(Frage Frage, FrageScore FrageScore)>> GetFrageAndFrageScore(Thema currentThema, Lernalgorithmus? lernalgorithmus = null)
         {
             lernalgorithmus ??= await Service<ISettingsFunc>().GetSetting(x => x.Lernalgorithmus, currentThema);
 
@@ -45,7 +45,7 @@ namespace Lernplattform.Logic
             return resultListe;
         }
 
-        public virtual async Task<IEnumerable<(Frage frage, FrageScore fscore)>> GetFrageAndFrageScore(Kapitel kapitel, Thema? currentThema = null, Lernalgorithmus? lernalgorithmus = null)
+        public virtual async Task<IEnumerable<(Frage Frage, FrageScore FrageScore)>> GetFrageAndFrageScore(Kapitel kapitel, Thema? currentThema = null, Lernalgorithmus? lernalgorithmus = null)
         {
             // Falls back to the account's current topic. If neither is given nor set, it throws
             // before any data is read.
@@ -64,7 +64,7 @@ namespace Lernplattform.Logic
             return resultListe;
         }
 
-        public virtual async Task<IEnumerable<(Frage frage, FrageScore fscore)>> GetFrageAndFrageScore(Unterkapitel unterkapitel, Thema? currentThema = null, Lernalgorithmus? lernalgorithmus = null)
+        public virtual async Task<IEnumerable<(Frage Frage, FrageScore FrageScore)>> GetFrageAndFrageScore(Unterkapitel unterkapitel, Thema? currentThema = null, Lernalgorithmus? lernalgorithmus = null)
         {
             currentThema ??= await Service<IAccountFunc>().GetCurrentThema() ?? throw new ArgumentException("No current thema set");
 
@@ -172,7 +172,7 @@ namespace Lernplattform.Logic
 
                     // The value is recomputed from the whole history, not just this day. It
                     // replaces the question's previous value instead of adding to it.
-                    allScoreValue[fid] = algo.CalculateScoreValue(allScores[fid]);
+                    allScoreValue[fid] = algo.CalculateScoreValue([], allScores[fid]);
                 }
 
                 ts.Savetime = day.Date.ToUnixTimeSeconds();

@@ -55,16 +55,16 @@ namespace Lernplattform.Logic
                     // Otherwise they throw instead of falling back to the global value.
                     if (thema == null) throw new Exception("No thema for setting given but needed");
                     ArgumentException.ThrowIfNullOrWhiteSpace(thema.Gebiet_id);
-                    settingValueTemp = await Service<ISettingAccess>().GetSettingFromDatabase<TValue>(memberExpression.Member.Name, theme_id: null, gebiet_id: thema?.Gebiet_id);
+                    settingValueTemp = await Service<ISettingAccess>().GetSettingFromDatabase<TValue>(memberExpression.Member.Name, themaId: null, gebietId: thema?.Gebiet_id);
                     break;
                 case SettingType.Thema:
                     if (thema == null) throw new Exception("No thema for setting given but needed");
                     ArgumentException.ThrowIfNullOrWhiteSpace(thema.obj_id);
-                    settingValueTemp = await Service<ISettingAccess>().GetSettingFromDatabase<TValue>(memberExpression.Member.Name, theme_id: thema?.obj_id, gebiet_id: null);
+                    settingValueTemp = await Service<ISettingAccess>().GetSettingFromDatabase<TValue>(memberExpression.Member.Name, themaId: thema?.obj_id, gebietId: null);
                     break;
                 case SettingType.Global:
                 default:
-                    settingValueTemp = await Service<ISettingAccess>().GetSettingFromDatabase<TValue>(memberExpression.Member.Name, theme_id: null, gebiet_id: null);
+                    settingValueTemp = await Service<ISettingAccess>().GetSettingFromDatabase<TValue>(memberExpression.Member.Name, themaId: null, gebietId: null);
                     break;
             }
 
@@ -112,16 +112,16 @@ namespace Lernplattform.Logic
                 case SettingType.Gebiet:
                     if (thema == null) throw new Exception("No thema for setting given but needed");
                     ArgumentException.ThrowIfNullOrWhiteSpace(thema.Gebiet_id);
-                    await Service<ISettingAccess>().SaveToDatabase(memberExpression.Member.Name, value, theme_id: null, gebiet_id: thema?.Gebiet_id);
+                    await Service<ISettingAccess>().SaveToDatabase(memberExpression.Member.Name, value, themaId: null, gebietId: thema?.Gebiet_id);
                     break;
                 case SettingType.Thema:
                     if (thema == null) throw new Exception("No thema for setting given but needed");
                     ArgumentException.ThrowIfNullOrWhiteSpace(thema.obj_id);
-                    await Service<ISettingAccess>().SaveToDatabase(memberExpression.Member.Name, value, theme_id: thema.obj_id, gebiet_id: null);
+                    await Service<ISettingAccess>().SaveToDatabase(memberExpression.Member.Name, value, themaId: thema.obj_id, gebietId: null);
                     break;
                 case SettingType.Global:
                 default:
-                    await Service<ISettingAccess>().SaveToDatabase(memberExpression.Member.Name, value, theme_id: null, gebiet_id: null);
+                    await Service<ISettingAccess>().SaveToDatabase(memberExpression.Member.Name, value, themaId: null, gebietId: null);
                     break;
             }
         }
@@ -147,14 +147,14 @@ namespace Lernplattform.Logic
                         // Unlike GetSetting, a missing topic or id skips the property silently,
                         // because a reset without a topic should still clear the global values.
                         if (thema == null || string.IsNullOrWhiteSpace(thema.obj_id)) continue;
-                        await settingAccess.SaveToDatabase(property.Name, property.GetValue(SettingsData), theme_id: thema?.obj_id, gebiet_id: null);
+                        await settingAccess.SaveToDatabase(property.Name, property.GetValue(SettingsData), themaId: thema?.obj_id, gebietId: null);
                         break;
                     case SettingType.Gebiet:
                         if (thema == null || string.IsNullOrWhiteSpace(thema.Gebiet_id)) continue;
-                        await settingAccess.SaveToDatabase(property.Name, property.GetValue(SettingsData), theme_id: null, gebiet_id: thema?.Gebiet_id);
+                        await settingAccess.SaveToDatabase(property.Name, property.GetValue(SettingsData), themaId: null, gebietId: thema?.Gebiet_id);
                         break;
                     default:
-                        await settingAccess.SaveToDatabase(property.Name, property.GetValue(SettingsData), theme_id: null, gebiet_id: null);
+                        await settingAccess.SaveToDatabase(property.Name, property.GetValue(SettingsData), themaId: null, gebietId: null);
                         break;
                 }
             }
@@ -179,14 +179,14 @@ namespace Lernplattform.Logic
                         if (thema == null || string.IsNullOrWhiteSpace(thema.obj_id)) continue;
                         // The non-generic lookup takes a runtime Type, because TValue is not known
                         // inside the reflection loop.
-                        settingValueTemp = await settingAccess.GetSettingFromDatabase(propInfo.Name, propInfo.PropertyType, theme_id: thema?.obj_id, gebiet_id: null);
+                        settingValueTemp = await settingAccess.GetSettingFromDatabase(propInfo.Name, propInfo.PropertyType, themaId: thema?.obj_id, gebietId: null);
                         break;
                     case SettingType.Gebiet:
                         if (thema == null || string.IsNullOrWhiteSpace(thema.Gebiet_id)) continue;
-                        settingValueTemp = await settingAccess.GetSettingFromDatabase(propInfo.Name, propInfo.PropertyType, theme_id: null, gebiet_id: thema?.Gebiet_id);
+                        settingValueTemp = await settingAccess.GetSettingFromDatabase(propInfo.Name, propInfo.PropertyType, themaId: null, gebietId: thema?.Gebiet_id);
                         break;
                     default:
-                        settingValueTemp = await settingAccess.GetSettingFromDatabase(propInfo.Name, propInfo.PropertyType, theme_id: null, gebiet_id: null);
+                        settingValueTemp = await settingAccess.GetSettingFromDatabase(propInfo.Name, propInfo.PropertyType, themaId: null, gebietId: null);
                         break;
                 }
 

@@ -3,7 +3,7 @@ namespace Lernplattform.Logic;
 using System.Globalization;
 using API;
 using Core;
-using Core.Helper;
+using static Core.Helper;
 using Database;
 
 /// <inheritdoc cref="ISynchronisationFunc"/>
@@ -132,7 +132,7 @@ public class SynchronisationFunc : BasisFunc, ISynchronisationFunc
             // Uploaded scores are flagged as synced one by one before the server response is
             // merged.
             toUpdateScoreList[i].SyncedFlag = 1;
-            await generalAccess.ReplaceOrUpdate(toUpdateScoreList[i]);
+            await generalAccess.ReplaceOrUpdate<Score>(toUpdateScoreList[i]);
         }
 
         var frageScoreUpdateList = new List<FrageScore>();
@@ -160,7 +160,7 @@ public class SynchronisationFunc : BasisFunc, ISynchronisationFunc
             var newFrageScoreList = response.Data.Where(x => x.frage_id == frageId);
 
             // calculate new score
-            var followUpDate = await scoresAccess.GetLastFrageScore(frageId, selectedLernalgorithmus);
+            var followUpDate = await scoresAccess.GetLastFrageScore(frageId, selectedLernalgorithmus, 3);
 
             var plainLernalgorythmus = lernsystemFunc.GetPlainLernalgorythmus(selectedLernalgorithmus);
 

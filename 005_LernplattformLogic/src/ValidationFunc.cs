@@ -1,5 +1,4 @@
 using Lernplattform.Core;
-using Lernplattform.Logic.Accounts;
 using System.Text.RegularExpressions;
 
 namespace Lernplattform.Logic;

@@ -253,13 +253,12 @@ public class Helper<TData> : Helper, IHelper where TData : HelperData
             name = "BaseTranslation";
         }
         gruppenKenzeichen ??= CurrentGruppenKenzeichen;
-        try
-
+        var hashKey = HashCode.Combine(name.GetHashCode(), gruppenKenzeichen.GetHashCode());
+        if (Data.ResourceMap.TryGetValue(hashKey, out List<ResourceInfo> resourceInfos) && resourceInfos != null)
         {
-            var hashKey = HashCode.Combine(name.GetHashCode(), gruppenKenzeichen.GetHashCode());
-            if (Data.ResourceMap.TryGetValue(hashKey, out List<ResourceInfo> resourceInfos) && resourceInfos != null)
+            for (var i = 0; i < resourceInfos.Count; i++)
             {
-                for (var i = 0; i < resourceInfos.Count; i++)
+                try
                 {
                     var result = resourceInfos[i].Resource.GetString(textKey);
                     if (result != null)
@@ -271,14 +270,13 @@ public class Helper<TData> : Helper, IHelper where TData : HelperData
                         return result;
                     }
                 }
+                catch (Exception e)
+                {
+                    // A set that throws (e.g. its resource is missing) is reported and skipped, so
+                    // the other sets are still searched.
+                    ReportException(e, true);
+                }
             }
-        }
-        catch (Exception e)
-        {
-
-            ReportException(e, true);
-            // On an exception the key itself is returned and there is no fallback to ALL.
-            return textKey;
         }
         if (gruppenKenzeichen == GruppenKenzeichen.ALL)
         {

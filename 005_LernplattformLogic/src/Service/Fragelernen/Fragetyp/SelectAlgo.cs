@@ -1,6 +1,7 @@
 using Lernplattform.Core;
 using Lernplattform.Database;
 using System.Text.RegularExpressions;
+using Lernplattform.Logic.Service.Fragelernen.Fragetyp.FrageHtml;
 
 namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp;
 
