@@ -1,5 +1,7 @@
+using Lernplattform.API;
 using Lernplattform.Core;
 using Lernplattform.Database;
+using Lernplattform.Logic;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -16,8 +18,11 @@ public static class TestApp
         var path = Path.Combine(Path.GetTempPath(), "lernplattform-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(path);
         var builder = new HelperBuilder<HelperData>();
+        // same order as the app's MauiProgram
         new CoreBuilder(builder).AddServices();
+        new APIBuilder(builder).AddServices();
         new DatabaseBuilder(builder).AddServices();
+        new LogicBuilder(builder).AddServices().AddResources();
         builder.SetApplicationInfo(x => x.DatabasePath, Path.Combine(path, "main.db"));
         builder.SetApplicationInfo(x => x.CashePath, path);
         builder.Build();
