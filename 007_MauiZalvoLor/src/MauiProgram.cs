@@ -2,8 +2,7 @@ using CommunityToolkit.Maui;
 using BrasaTra;
 using Lernplattform.API;
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
-using Lernplattform.Core.Model;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Database;
 using Lernplattform.Logic;
 using Lernplattform.Maui;
@@ -28,10 +27,12 @@ public static class MauiProgram
 		// Three hooks cover crashes from Android callbacks, from faulted tasks nobody awaited, and
 		// from any other thread. The handlers are async void, so the process may end before a
 		// report finishes sending.
+#if ANDROID
 		Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += async (sender, args) =>
 		{
 			await Context.ReportException(args.Exception, true);
 		};
+#endif
 		// This fires only when a faulted task is finalized, so the report can come long after the
 		// fault. The exception is not marked as observed here.
 		TaskScheduler.UnobservedTaskException += async (sender, args) =>

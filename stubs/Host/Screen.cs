@@ -1,0 +1,268 @@
+// Stand-in for the phone's screen: prints the current page and its open popups as text and turns
+// the Host's commands into the touches and key presses a screen would deliver.
+using System.Collections;
+using System.Reflection;
+using System.Text;
+using System.Windows.Input;
+using Microsoft.Maui.Controls;
+
+namespace Lernplattform.Host;
+
+public class Screen(Window window)
+{
+    private readonly Dictionary<(Element, object), View> itemViews = new();
+    private List<(string Text, Element Element, object? Item)> targets = [];
+
+    public Window Window => window;
+
+    /// <summary>The page the user sees: the top popup, else the current page of the window's navigation.</summary>
+    public Page CurrentPage => Popups().LastOrDefault() ?? ShownPage(window.Page);
+
+    public static Page ShownPage(Page? page) => page switch
+    {
+        FlyoutPage flyout when flyout.IsPresented => flyout.Flyout,
+        FlyoutPage flyout => ShownPage(flyout.Detail),
+        NavigationPage navigation => navigation.CurrentPage is { } current ? ShownPage(current) : navigation,
+        _ => page!,
+    };
+
+    public static IReadOnlyList<Page> Popups() =>
+        Mopups.Services.MopupService.Instance.PopupStack.Cast<Page>().ToList();
+
+    public string Render()
+    {
+        targets = [];
+        var text = new StringBuilder();
+        var page = ShownPage(window.Page);
+        Write(text, page, "");
+        foreach (var popup in Popups())
+        {
+            text.AppendLine("--- Popup ---");
+            Write(text, popup, "");
+        }
+        return text.ToString();
+    }
+
+    private void Write(StringBuilder text, Page page, string indent)
+    {
+        text.AppendLine($"== {(string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title)} ==");
+        foreach (var item in (page as IPageContainer<Page>) is null && page is FlyoutPage ? [] : Children(page))
+            WriteElement(text, item, indent);
+        foreach (var toolbar in page.ToolbarItems)
+            Line(text, indent, $"[Menü: {toolbar.Text}]", toolbar, null);
+    }
+
+    private void WriteElement(StringBuilder text, Element element, string indent)
+    {
+        if (element is VisualElement { IsVisible: false }) return;
+        switch (element)
+        {
+            case Label label:
+                var labelText = label.FormattedText?.ToString() ?? label.Text;
+                if (!string.IsNullOrWhiteSpace(labelText)) Line(text, indent, labelText.Trim(), label, null);
+                break;
+            case Entry entry:
+                Line(text, indent, $"[Eingabe {Name(entry) ?? entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}]", entry, null);
+                break;
+            case Editor editor:
+                Line(text, indent, $"[Eingabe {Name(editor) ?? editor.Placeholder}: {editor.Text}]", editor, null);
+                break;
+            case Button button:
+                Line(text, indent, $"[{(string.IsNullOrWhiteSpace(button.Text) ? Name(button) ?? "Knopf" : button.Text)}]", button, null);
+                break;
+            case Switch toggle:
+                Line(text, indent, $"[{Name(toggle) ?? "Schalter"}: {(toggle.IsToggled ? "an" : "aus")}]", toggle, null);
+                break;
+            case CheckBox box:
+                Line(text, indent, $"[{Name(box) ?? "Haken"}: {(box.IsChecked ? "x" : " ")}]", box, null);
+                break;
+            case ProgressBar bar:
+                Line(text, indent, $"[Fortschritt {bar.Progress:P0}]", bar, null);
+                break;
+            case Lernplattform.Maui.Views.HybridWebView web:
+                Attach(web);
+                Line(text, indent, "[Frage-Ansicht (html)]", web, null);
+                break;
+            case ItemsView items when items.ItemsSource is IEnumerable source:
+                foreach (var item in source)
+                {
+                    var view = ItemView(items, item, items.ItemTemplate);
+                    if (view is null) Line(text, indent, "- " + item, items, item);
+                    else
+                    {
+                        var before = text.Length;
+                        WriteElement(text, view, indent + "  ");
+                        if (text.Length == before) Line(text, indent, "- " + item, items, item);
+                        else targets.Add((Flatten(text.ToString(before, text.Length - before)), items, item));
+                    }
+                }
+                return;
+            default:
+                if (HasTap(element) && element is View tapView)
+                {
+                    var before = text.Length;
+                    foreach (var child in Children(element)) WriteElement(text, child, indent);
+                    targets.Add((Flatten(text.ToString(before, text.Length - before)), tapView, null));
+                    return;
+                }
+                break;
+        }
+        foreach (var child in Children(element)) WriteElement(text, child, indent);
+    }
+
+    private static string Flatten(string text) => string.Join(" ", text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.Trim()));
+
+    private void Line(StringBuilder text, string indent, string line, Element element, object? item)
+    {
+        text.Append(indent).AppendLine(line);
+        targets.Add((line, element, item));
+    }
+
+    private View? ItemView(Element owner, object item, DataTemplate? template)
+    {
+        if (template is null) return null;
+        if (itemViews.TryGetValue((owner, item), out var view)) return view;
+        if (template is DataTemplateSelector selector) template = selector.SelectTemplate(item, owner);
+        view = template.CreateContent() switch { View v => v, ViewCell cell => cell.View, _ => null };
+        if (view is null) return null;
+        view.BindingContext = item;
+        view.Parent = owner;
+        itemViews[(owner, item)] = view;
+        return view;
+    }
+
+    public static IEnumerable<Element> Children(Element element) => element switch
+    {
+        ContentPage page => page.Content is null ? [] : [page.Content],
+        ContentView view when view.Content is not null && view is not TemplatedView { ControlTemplate: not null } => [view.Content],
+        _ => ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>()
+            .Concat(element is ContentView { Content: { } c } && !((IVisualTreeElement)element).GetVisualChildren().Contains(c) ? [c] : []),
+    };
+
+    private static bool HasTap(Element element) =>
+        element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+
+    private static string? Name(Element element)
+    {
+        for (Element? e = element; e is not null; e = e.Parent)
+        {
+            if (e is not INameScopeProvider && NameScope.GetNameScope(e) is NameScope scope)
+            {
+                var names = (IDictionary?)typeof(NameScope).GetField("_names", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(scope);
+                if (names is null) continue;
+                foreach (DictionaryEntry entry in names)
+                    if (entry.Value == element) return (string)entry.Key;
+            }
+        }
+        return null;
+    }
+
+    private (string Text, Element Element, object? Item)? Find(string what, Func<Element, bool>? filter = null)
+    {
+        Render();
+        var candidates = targets.Where(t => filter is null || filter(t.Element)).ToList();
+        return candidates.FirstOrDefault(t => t.Text.Trim('[', ']', '-', ' ') == what) is { Element: not null } exact ? exact
+            : candidates.FirstOrDefault(t => t.Text.Contains(what, StringComparison.OrdinalIgnoreCase)) is { Element: not null } part ? part
+            : null;
+    }
+
+    /// <summary>A touch on a button, list item, menu item or tappable view.</summary>
+    public bool Tap(string what)
+    {
+        var found = Find(what, e => e is Button or ItemsView or ToolbarItem or Switch or CheckBox || HasTap(e))
+            ?? Find(what);
+        if (found is not { } target) return false;
+        switch (target.Element)
+        {
+            case Button button:
+                button.SendClicked();
+                break;
+            case ToolbarItem toolbar:
+                ((IMenuItemController)toolbar).Activate();
+                break;
+            case Switch toggle:
+                toggle.IsToggled = !toggle.IsToggled;
+                break;
+            case CheckBox box:
+                box.IsChecked = !box.IsChecked;
+                break;
+            case SelectableItemsView selectable when target.Item is not null:
+                if (selectable.SelectionMode == SelectionMode.Multiple) selectable.SelectedItems.Add(target.Item);
+                else
+                {
+                    selectable.SelectedItem = null;
+                    selectable.SelectedItem = target.Item;
+                }
+                if (itemViews.TryGetValue((selectable, target.Item), out var itemView)) TapInside(itemView);
+                break;
+            case ItemsView items when target.Item is not null && itemViews.TryGetValue((items, target.Item), out var view):
+                TapInside(view);
+                break;
+            case View view:
+                TapInside(view);
+                break;
+            default:
+                return false;
+        }
+        return true;
+    }
+
+    private static void TapInside(Element element)
+    {
+        if (element is View view)
+        {
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+            {
+                if (tap.Command?.CanExecute(tap.CommandParameter) == true) tap.Command.Execute(tap.CommandParameter);
+                typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)?
+                    .Invoke(tap, tap.GetType().GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!.GetParameters().Length == 2 ? [view, null] : [view]);
+                return;
+            }
+            if (view is Button button) { button.SendClicked(); return; }
+        }
+        foreach (var child in Children(element))
+        {
+            TapInside(child);
+            return;
+        }
+    }
+
+    private readonly HashSet<Lernplattform.Maui.Views.HybridWebView> attached = [];
+
+    /// <summary>What the phone's web view does: loads the page (and reports it loaded); it runs no script.</summary>
+    public void Attach(Lernplattform.Maui.Views.HybridWebView web)
+    {
+        if (!attached.Add(web)) return;
+        web.SourceChanged += (_, source) => web.OnPageFinished(web, (source as UrlWebViewSource)?.Url ?? "about:blank");
+        web.ExecuteJavaScriptEvent += (_, request) => Device.Log.Enqueue("Skript: " + request.Script);
+        if (web.Source is { } current) web.OnPageFinished(web, (current as UrlWebViewSource)?.Url ?? "about:blank");
+    }
+
+    private Lernplattform.Maui.Views.HybridWebView? WebView()
+    {
+        Render();
+        return targets.Select(t => t.Element).OfType<Lernplattform.Maui.Views.HybridWebView>().FirstOrDefault();
+    }
+
+    /// <summary>A message from the question page's script, delivered as the phone's JS bridge does.</summary>
+    public bool Js(string context, string id, string data)
+    {
+        var web = WebView();
+        if (web?.ReciveJavaScript is null) return false;
+        web.ReciveJavaScript.Execute((context, id, data));
+        return true;
+    }
+
+    public string? Html() => (WebView()?.Source as HtmlWebViewSource)?.Html;
+
+    /// <summary>Typing into an entry found by its name or placeholder.</summary>
+    public bool Type(string what, string value)
+    {
+        var found = Find(what, e => e is InputView);
+        if (found is not { Element: InputView input }) return false;
+        input.Focus();
+        input.Text = value;
+        input.Unfocus();
+        return true;
+    }
+}
