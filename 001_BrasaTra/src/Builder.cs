@@ -29,7 +29,7 @@ public class Builder : ProjektBuilder<IHelperBuilder>
     public Builder OverrideContentStoreFunction()
     {
 
-        Construct.AddService<IAccountFunc, AccountFunc>();
+        Construct.AddService<IAccountFunc, Logic.Service.AccountFunc>();
 
         return this;
     }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Database;
 using Lernplattform.Logic;
 
@@ -79,7 +79,7 @@ public class AccountFunc : Lernplattform.Logic.AccountFunc
         {
             // Purchases are stored under the local key form, which is why IsThemaBought also
             // checks the converted-back key.
-            await BasisFunc.Service<IGeneralAccess>().Insert(new Produkte
+            await BasisFunc.Service<IGeneralAccess>().Insert<Produkte>(new Produkte
             {
                 StoreKey = CorrectKey(item, false),
                 Gekauft = true,
