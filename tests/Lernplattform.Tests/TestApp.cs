@@ -2,6 +2,7 @@ using Lernplattform.API;
 using Lernplattform.Core;
 using Lernplattform.Database;
 using Lernplattform.Logic;
+using Lernplattform.Server;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -25,11 +26,23 @@ public static class TestApp
         new LogicBuilder(builder).AddServices().AddResources();
         builder.SetApplicationInfo(x => x.DatabasePath, Path.Combine(path, "main.db"));
         builder.SetApplicationInfo(x => x.CashePath, path);
+        // the platform's web service: the stand-in in this process, on a free port
+        var server = WebService.StartAsync().GetAwaiter().GetResult();
+        builder.SetApplicationInfo(x => x.WebApiUrl, server.WebApiUrl);
+        builder.SetApplicationInfo(x => x.Version, "13.1.27");
+        builder.SetApplicationInfo(x => x.ContainerId, "00000000-0000-0000-0000-000000000000");
+        // the phone's network state (006's ConnectionFunc reads MAUI Connectivity)
+        builder.AddService<IConnectionFunc, Online>();
         builder.Build();
         return path;
     });
 
     public static string Folder => folder.Value;
+
+    private class Online : IConnectionFunc
+    {
+        public InternetType IsInternetAvailable() => InternetType.Wifi;
+    }
 
     public static T Service<T>()
     {
