@@ -1,9 +1,7 @@
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Database;
 using Lernplattform.Logic;
-using Lernplattform.Logic.Klassen;
 using Lernplattform.Maui.Builder;
-using Lernplattform.Maui.Helper;
 using Lernplattform.Maui.Services;
 using Lernplattform.Maui.Views;
 using System;

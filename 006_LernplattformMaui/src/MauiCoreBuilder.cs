@@ -105,7 +105,9 @@ public class MauiCoreBuilder : ProjektBuilder<IMauiHelperBuilder>
         {
             builder.ConfigureMauiHandlers(handlers =>
             {
+#if ANDROID
                 handlers.AddHandler<Lernplattform.Maui.Views.HybridWebView, Platforms.Android.HybridWebViewHandler>();
+#endif
             });
         }
 

@@ -78,7 +78,7 @@ public class StoreFunc : BasisFunc, IStoreFunc
                 {
                     // Saved locally with IsSynced = false before syncing, so a failed sync still
                     // leaves the purchase recorded for a later attempt.
-                    await Service<IGeneralAccess>().ReplaceOrUpdate(new Produkte() { DatabaseId = thema.obj_id, StoreKey = storeKey, IsSynced = false });
+                    await Service<IGeneralAccess>().ReplaceOrUpdate<Produkte>(new Produkte() { DatabaseId = thema.obj_id, StoreKey = storeKey, IsSynced = false });
                     await Service<ISynchronisationFunc>().SyncPurchase();
                     return true;
                 }

@@ -10,7 +10,7 @@ public class TextToSpeechFunc : ITextToSpeechFunc
     /// </summary>
     public async Task Speak(string text, CancellationToken? cancellationToken = default)
     {
-        if (cancellationToken != null) await TextToSpeech.Default.SpeakAsync(text, cancellationToken: cancellationToken.Value);
+        if (cancellationToken != null) await TextToSpeech.Default.SpeakAsync(text, cancelToken: cancellationToken.Value);
         else await TextToSpeech.Default.SpeakAsync(text);
 
     }

@@ -9,7 +9,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Networking;
-using Microsoft.Maui.PlatformConfiguration;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using System.Collections.ObjectModel;
 using System.Linq.Expressions;
 

@@ -8,10 +8,10 @@ namespace Lernplattform.Maui.Services
     public interface INavigationFunc
     {
         /// <summary>
-        /// The handler receives the old and new group names as a tuple. The event stays null while
-        /// nothing subscribes.
+        /// The handler receives the type names of the new root page and its view model as a tuple.
+        /// The event stays null while nothing subscribes.
         /// </summary>
-        event EventHandler<(string oldGruppenName, string newGruppenName)>? RootPageChanged;
+        event EventHandler<(string TPageName, string TViewModelName)>? RootPageChanged;
         List<string> GetHistory();
         void SetMainLayoutPage(MenuLayout menuLayout);
         void TriggerFlyoutPage(bool? value = null);

@@ -1,5 +1,5 @@
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Database;
 using Microsoft.Maui.Graphics;
 
@@ -129,7 +129,7 @@ public partial class BalkenDiagrammView : GraphicsView
         public Color WrongColor = Color.FromInt(0);
         public Color CorrectColor = Color.FromInt(0);
 
-        public IImage image;
+        public Microsoft.Maui.Graphics.IImage image;
 
         public async void Draw(ICanvas canvas, RectF dirtyRect)
         {

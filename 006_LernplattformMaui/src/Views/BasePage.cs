@@ -1,4 +1,4 @@
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Microsoft.Maui.Dispatching;
 
 namespace Lernplattform.Maui.Views {

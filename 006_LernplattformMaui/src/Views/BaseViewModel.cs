@@ -1,10 +1,9 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Database;
 using Lernplattform.Logic;
-using Lernplattform.Logic.Helper;
 using Lernplattform.Maui.Builder;
 using Lernplattform.Maui.Services;
 

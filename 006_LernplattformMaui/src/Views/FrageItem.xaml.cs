@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Lernplattform.Core;
-using static Lernplattform.Maui.Views.MainPageOld;
-using static Lernplattform.Maui.Views.NavigationsModiHelper;
 
 namespace Lernplattform.Maui.Views;
 

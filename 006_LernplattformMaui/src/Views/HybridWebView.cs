@@ -3,7 +3,7 @@ using System.Windows.Input;
 
 using CommunityToolkit.Mvvm.Input;
 
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 
 using Microsoft.Maui.Dispatching;
 

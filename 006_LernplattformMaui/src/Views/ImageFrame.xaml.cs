@@ -4,12 +4,10 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
-using Lernplattform.Maui.ViewModels;
 using Microsoft.Maui.Graphics;
 
 namespace Lernplattform.Maui.Views;
 
-[XamlFilePath(@"Views\Components\ImageFrame.xaml")]
 public partial class ImageFrame : ContentView
 {
     /// <summary>

@@ -6,14 +6,12 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
-using Lernplattform.Core.Helper;
-using Lernplattform.Maui.ViewModels;
+using static Lernplattform.Core.Helper;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 
 namespace Lernplattform.Maui.Views;
 
-[XamlFilePath(@"Views\Components\ImageScrollBackground.xaml")]
 public partial class ImageScrollBackground : ContentView
 {
     public static readonly BindableProperty BackgroundSourceProperty = BindableProperty.Create(

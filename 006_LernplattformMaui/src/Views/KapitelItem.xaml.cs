@@ -1,6 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using static Lernplattform.Maui.Views.MainPageOld;
-using static Lernplattform.Maui.Views.NavigationsModiHelper;
 
 namespace Lernplattform.Maui.Views;
 

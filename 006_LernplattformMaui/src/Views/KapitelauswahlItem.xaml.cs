@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using static Lernplattform.Maui.Views.DashboardPage;
 
 namespace Lernplattform.Maui.Views;
 

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using Lernplattform.Core;
 using Lernplattform.Maui.Builder;
 using Lernplattform.Maui.Services;
-using Lernplattform.Maui.Views.Popups.AuswahlPopup;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 
 namespace Lernplattform.Maui.Views;
 
