@@ -9,6 +9,7 @@ namespace Lernplattform.Maui
         Wrong,
         NeedsRepeated,
         Correct,
-        HasUserInput
+        HasUserInput,
+        Incorrect = Wrong
     }
 }

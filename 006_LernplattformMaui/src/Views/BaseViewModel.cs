@@ -178,6 +178,13 @@ namespace Lernplattform.Maui.Views {
             return false;
         }
 
+        /// <summary>
+        /// The value of key, or default when GetParameterValue above finds none.
+        /// </summary>
+        protected T? GetParameterValue<T>(string key) {
+            return GetParameterValue<T>(key, out var value) ? value : default;
+        }
+
         protected async Task LoadBackgroundImage(Thema? thema = null) {
             try {
                 var currentGZ = Service<IAccountFunc>().GetGruppenKenzeichen(thema);

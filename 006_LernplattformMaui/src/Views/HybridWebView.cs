@@ -4,6 +4,7 @@ using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 
 using static Lernplattform.Core.Helper;
+using Lernplattform.Core.Extentions;
 
 using Microsoft.Maui.Dispatching;
 

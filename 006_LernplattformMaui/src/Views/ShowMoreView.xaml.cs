@@ -1,4 +1,5 @@
 using static Lernplattform.Core.Helper;
+using Lernplattform.Core.Extentions;
 
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;

@@ -61,5 +61,13 @@ namespace Lernplattform.Core.Extentions
             }
             return stringBuilder.ToString();
         }
+
+        /// <summary>
+        /// Reports the exception through <see cref="Helper.Context"/>, as <c>Context.ReportException(exception, silent)</c> does.
+        /// </summary>
+        public static Task ReportException(this Exception exception, bool silent = true)
+        {
+            return Helper.Context.ReportException(exception, silent);
+        }
     }
 }
