@@ -1,8 +1,4 @@
 using CommunityToolkit.Maui.Converters;
-using Lernplattform.Constants;
-using Lernplattform.Extensions;
-using Lernplattform.Logic.Backups;
-using Lernplattform.Maui.Constants.Theme;
 using Microsoft.Maui.Controls.Xaml;
 
 namespace Lernplattform.Maui.Views;

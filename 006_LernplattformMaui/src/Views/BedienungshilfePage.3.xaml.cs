@@ -1,9 +1,4 @@
-using Lernplattform.Core.Interfaces;
-using Lernplattform.Core.Models;
 using Lernplattform.Maui.Services;
-using Lernplattform.Maui.ViewModels;
-using Lernplattform.Maui.Views.Components;
-using Lernplattform.Maui.Views.Components.Basic;
 using Plugin.InAppBilling;
 using Console = System.Console;
 

@@ -1,8 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
-using Lernplattform.Logic.ViewModels;
+using static Lernplattform.Core.Helper;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls.Xaml;
 using System;

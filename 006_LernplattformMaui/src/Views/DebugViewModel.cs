@@ -4,7 +4,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Maui.Core;
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Database;
 using Lernplattform.Logic;
 using Microsoft.Maui.ApplicationModel.Communication;
@@ -13,6 +13,7 @@ using File = System.IO.File;
 using Path = System.IO.Path;
 using ZipFile = System.IO.Compression.ZipFile;
 using ZipArchiveMode = System.IO.Compression.ZipArchiveMode;
+using System.IO.Compression;
 using System.Windows.Input;
 using System.Threading.Tasks;
 using System;
@@ -85,7 +86,7 @@ namespace Lernplattform.Maui.Views
             try
             {
                 var SettingsFunc = BaseViewModel.Service<ISettingsFunc>();
-                await SettingsFunc.ResetSettings(CurrentThema, resetLastSync: true);
+                await SettingsFunc.ResetSettings(CurrentThema, syncSettings: true);
             }
             catch (Exception ex)
             {
@@ -118,7 +119,7 @@ namespace Lernplattform.Maui.Views
             ISynchronisationFunc SyncFunc = BaseViewModel.Service<ISynchronisationFunc>();
             try
             {
-                await SyncFunc.SyncPurchase(showMessages: true);
+                await SyncFunc.SyncPurchase();
             }
             catch (Exception ex)
             {
@@ -134,7 +135,7 @@ namespace Lernplattform.Maui.Views
                 {
                     throw new NoThemaException();
                 }
-                await SyncFunc.SyncFragenkatalog(CurrentThema, showMessages: true);
+                await SyncFunc.SyncFragenkatalog(CurrentThema);
             }
             catch (Exception ex)
             {
@@ -166,7 +167,7 @@ namespace Lernplattform.Maui.Views
                 {
                     throw new NoThemaException();
                 }
-                await SyncFunc.SyncScore(CurrentThema, showMessages: true);
+                await SyncFunc.SyncScore(CurrentThema);
             }
             catch (Exception ex)
             {
@@ -191,7 +192,7 @@ namespace Lernplattform.Maui.Views
 
                 for (int i = 0; i < downloaded.Count; i++)
                 {
-                    await generalAccess.ExecuteAsync(query: "UPDATE Thema SET IsDownloaded = 1 WHERE obj_id = ?", args: downloaded[i].Thema_id);
+                    await generalAccess.ExecuteAsync(sql: "UPDATE Thema SET IsDownloaded = 1 WHERE obj_id = ?", args: downloaded[i].Thema_id);
                 }
             }
             catch (Exception ex)
@@ -294,12 +295,12 @@ namespace Lernplattform.Maui.Views
                         FrageScore? score = await frageScoreAccess.GetFrageScore(frage.obj_id, algo);
                         if (score == null)
                         {
-                            scores = await scoresAccess.GetLastFrageScore(frage.obj_id, algo, scoreToKeep: 3);
+                            scores = await scoresAccess.GetLastFrageScore(frage.obj_id, algo, limit: 3);
                             if (scores?.Count > 0)
                             {
                                 backupLernalgo = algo;
                                 score = new FrageScore { frage_id = frage.obj_id, Lernalgorithmus = algo };
-                                score = lernenAlgo.CalculateNewFrageScore(score, frageScore: Array.Empty<Score>(), validScores: scores);
+                                score = lernenAlgo.CalculateNewFrageScore(score, newScoreList: Array.Empty<Score>(), lastScores: scores);
                                 await generalAccess.ReplaceOrUpdate<FrageScore>(score);
                             }
                         }
@@ -396,7 +397,11 @@ namespace Lernplattform.Maui.Views
                     throw new Exception("No MandantEmail is set in ApplicationInfo");
                 }
 
+#if ANDROID
                 string zipFile = System.IO.Path.Combine(System.IO.Path.Combine(Android.OS.Environment.ExternalStorageDirectory!.AbsolutePath, "Download"), "myData.zip");
+#else
+                string zipFile = System.IO.Path.Combine(Microsoft.Maui.Storage.FileSystem.CacheDirectory, "myData.zip");
+#endif
 
                 if (File.Exists(zipFile))
                 {

@@ -1,13 +1,9 @@
-using Lernplattform.Maui.ViewModels;
 using CommunityToolkit.Maui.Views;
 using Mopups.Interfaces;
-using Lernplattform.Maui.Absender;
-using Lernplattform.Maui.Assemblers;
 using Mopups.Services;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Converters;
 using Microsoft.Maui.Controls.Xaml;
-using Lernplattform.Core.Controllers;
 using Color = Microsoft.Maui.Graphics.Color;
 using Lernplattform.Core;
 

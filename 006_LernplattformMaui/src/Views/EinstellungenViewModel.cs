@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.Input;
 using Lernplattform.Core;
 using Lernplattform.Database;
 using Lernplattform.Logic;
-using Lernplattform.Maui.Persistence.Definition;
 using Microsoft.Maui.Dispatching;
 using Mopups.Services;
 

@@ -1,5 +1,3 @@
-using Lernplattform.Maui.ViewModels;
-using Lernplattform.Maui.Views.PopupViews.ExceptionPopup;
 
 namespace Lernplattform.Maui.Views;
 

@@ -6,7 +6,7 @@ using Microsoft.Maui.Graphics;
 
 namespace Lernplattform.Maui.Views
 {
-    public partial class FehlerMeldenPopup : global::Lernplattform.Maui.BasePopup
+    public partial class FehlerMeldenPopup : global::Lernplattform.Maui.Views.BasePopup
     {
         public FehlerMeldenPopup()
         {

@@ -59,7 +59,7 @@ namespace Lernplattform.Maui.Views
                         // over unsaved user input.
                         if (answer.IsAnswered)
                         {
-                            status = answer?.IsCorrect == true ? FrageLernstatus.Correct : FrageLernstatus.Incorrect;
+                            status = answer?.IsCorrect == true ? FrageLernstatus.Correct : FrageLernstatus.Wrong;
                         }
                         else if (answer.HasUserInput)
                         {

@@ -5,12 +5,6 @@ namespace Lernplattform.Maui.Views;
 
 public partial class FragesuchePage : BasePage
 {
-	public FragesuchePage()
-	{
-        InitializeComponent();
-        InitializeMuch();
-    }
-
     private DataTemplate LoadDataTemplate()
     {
         // The factory runs once for each created row, so every row gets its own grid and labels.
@@ -32,9 +26,9 @@ public partial class FragesuchePage : BasePage
                     new RowDefinition(new GridLength(0.8))
                 }
             };
-            // The indexer reads this page's own Resources and throws if "SearchCollection" is not
-            // defined there.
-            rootGrid.Style = (Style)Resources["SearchCollection"];
+            // The indexer reads the application's resources and throws if "SearchCollection" is
+            // not defined there.
+            rootGrid.Style = (Style)Application.Current!.Resources["SearchCollection"];
 
             //TEXTE
 			var selectedText = new Label

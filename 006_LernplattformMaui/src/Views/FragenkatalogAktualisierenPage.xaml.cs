@@ -1,4 +1,3 @@
-using Lernplattform.Logic.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 

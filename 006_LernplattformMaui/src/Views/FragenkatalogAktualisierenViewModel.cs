@@ -2,8 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lernplattform.Core;
 using Lernplattform.Logic;
-using Lernplattform.Maui.Views.Home;
-using Lernplattform.Maui.Views.Lernen;
 using Mopups.Services;   
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
@@ -62,16 +60,16 @@ partial class FragenkatalogAktualisierenViewModel : BaseViewModel
                     switch (item.Key)
                     {
                         case nameof(Frage):
-                            strings.Add(Translation("FragenkatalogAktualisierenPage_FrageUpdateTest", item.Value.Count()));
+                            strings.Add(Translation("FragenkatalogAktualisierenPage_FrageUpdateTest", null, null, item.Value.Count()));
                             break;
                         case nameof(Antwort):
-                            strings.Add(Translation("FragenkatalogAktualisierenPage_AntwortenUpdateTest", item.Value.Count()));
+                            strings.Add(Translation("FragenkatalogAktualisierenPage_AntwortenUpdateTest", null, null, item.Value.Count()));
                             break;
                         case nameof(Bild):
-                            strings.Add(Translation("FragenkatalogAktualisierenPage_BilderUpdateTest", item.Value.Count()));
+                            strings.Add(Translation("FragenkatalogAktualisierenPage_BilderUpdateTest", null, null, item.Value.Count()));
                             break;
                         case nameof(Video):
-                            strings.Add(Translation("FragenkatalogAktualisierenPage_VideoUpdateTest", item.Value.Count()));
+                            strings.Add(Translation("FragenkatalogAktualisierenPage_VideoUpdateTest", null, null, item.Value.Count()));
                             break;
                         default:
                             break;

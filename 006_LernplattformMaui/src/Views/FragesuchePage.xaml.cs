@@ -26,7 +26,7 @@ public partial class FragesuchePage : BasePage
     [MemberNotNull(nameof(SearchEntry))]
     private void InitializeComponent()
     {
-        var frageTemplate = new DataTemplate(LoadDataTemplate);
+        var frageTemplate = LoadDataTemplate();
         Resources = new ResourceDictionary { { "FrageTemplate", frageTemplate } };
         NavigationPage.SetHasNavigationBar(this, false);
 
@@ -285,49 +285,5 @@ public partial class FragesuchePage : BasePage
     {
         IMarkupExtension<string> extension = new GetImage { Key = key };
         return extension.ProvideValue(null!);
-    }
-}
-
-/// <summary>
-/// Picks one of three values, for empty, filled but folded, and filled and unfolded, each with an
-/// optional dark-theme variant.
-/// </summary>
-public class SelectedAndHasItemsToObjectConverter : IMultiValueConverter
-{
-    // NoItems
-    public object NoItems { get; set; }
-
-    public object? NoItemsDark { get; set; }
-
-    // !NoItems && !IsSelected
-    public object ItemsNotSelected { get; set; }
-
-    public object? ItemsNotSelectedDark { get; set; }
-
-    // !NoItems && IsSelected
-    public object ItemsAndSelected { get; set; }
-
-    public object? ItemsAndSelectedDark { get; set; }
-
-    public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
-    {
-        // A null, missing or non-int first value, or a count of zero or less, counts as empty.
-        bool hasItems = values != null && values.Length > 0 && values[0] is int count && count > 0;
-        // A missing second value or a non-bool value counts as not selected.
-        bool isSelected = values != null && values.Length > 1 && values[1] is bool selected && selected;
-        // The theme is read when the conversion runs. A dark variant is used only when it is set;
-        // a null dark value falls back to the light one.
-        bool isDark = Application.Current?.RequestedTheme == AppTheme.Dark;
-
-        if (!hasItems)
-            return isDark && NoItemsDark != null ? NoItemsDark : NoItems;
-        if (!isSelected)
-            return isDark && ItemsNotSelectedDark != null ? ItemsNotSelectedDark : ItemsNotSelected;
-        return isDark && ItemsAndSelectedDark != null ? ItemsAndSelectedDark : ItemsAndSelected;
-    }
-
-    public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
-    {
-        return default;
     }
 }

@@ -1,5 +1,10 @@
 using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Views;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Lernplattform.Core;
+using Lernplattform.Database;
+using Lernplattform.Logic;
 
 namespace Lernplattform.Maui.Views
 {
@@ -16,7 +21,7 @@ namespace Lernplattform.Maui.Views
         public partial FrageItem GesuchteFrageSelected { get; set; }
 
         [ObservableProperty]
-        public partial ViewBindingList<Frage, FrageItem> AllGesuchteFragen { get; set; } = [];
+        public partial ViewBindingList<Frage, FrageItem> AllGesuchteFragen { get; set; } = new();
 
         [ObservableProperty]
         public partial bool IsSearching { get; set; }
@@ -29,7 +34,7 @@ namespace Lernplattform.Maui.Views
         public partial FrageItem FalscheFrageSelected { get; set; }
 
         [ObservableProperty]
-        public partial ViewBindingList<Frage, FrageItem> AllFalscheFragen { get; set; } = [];
+        public partial ViewBindingList<Frage, FrageItem> AllFalscheFragen { get; set; } = new();
 
 
         [ObservableProperty]
@@ -39,7 +44,7 @@ namespace Lernplattform.Maui.Views
         public partial FrageItem GemerkteFrageSelected { get; set; }
 
         [ObservableProperty]
-        public partial ViewBindingList<Frage, FrageItem> AllGemerkteFragen { get; set; } = [];
+        public partial ViewBindingList<Frage, FrageItem> AllGemerkteFragen { get; set; } = new();
 
 
         [ObservableProperty]
@@ -49,7 +54,7 @@ namespace Lernplattform.Maui.Views
         public partial FrageItem UpdatedFrageSelected { get; set; }
 
         [ObservableProperty]
-        public partial ViewBindingList<Frage, FrageItem> AllUpdatedFragen { get; set; } = [];
+        public partial ViewBindingList<Frage, FrageItem> AllUpdatedFragen { get; set; } = new();
 
 
         /// <summary>
@@ -108,7 +113,7 @@ namespace Lernplattform.Maui.Views
                 // has loaded, so the header is never null while loading.
                 FalscheFragen = new()
                 {
-                    HeaderText = Translation("FragesuchePage_FalscheFragen", 0)
+                    HeaderText = Translation("FragesuchePage_FalscheFragen", null, null, 0)
                 };
 
                 AllFalscheFragen.ConvertFunction = convertFunction;
@@ -116,12 +121,12 @@ namespace Lernplattform.Maui.Views
 
                     .Where(x => FilterList.Contains(x.obj_id))];
 
-                FalscheFragen.HeaderText = Translation("FragesuchePage_FalscheFragen", AllFalscheFragen.Count);
+                FalscheFragen.HeaderText = Translation("FragesuchePage_FalscheFragen", null, null, AllFalscheFragen.Count);
 
 
                 GemerkteFragen = new()
                 {
-                    HeaderText = Translation("FragesuchePage_GemerkteFragen", 0)
+                    HeaderText = Translation("FragesuchePage_GemerkteFragen", null, null, 0)
                 };
 
                 AllGemerkteFragen.ConvertFunction = convertFunction;
@@ -129,12 +134,12 @@ namespace Lernplattform.Maui.Views
 
                     .Where(x => FilterList.Contains(x.obj_id))];
 
-                GemerkteFragen.HeaderText = Translation("FragesuchePage_GemerkteFragen", AllGemerkteFragen.Count);
+                GemerkteFragen.HeaderText = Translation("FragesuchePage_GemerkteFragen", null, null, AllGemerkteFragen.Count);
 
 
                 UpdatedFragen = new()
                 {
-                    HeaderText = Translation("FragesuchePage_UpdatedFragen", 0)
+                    HeaderText = Translation("FragesuchePage_UpdatedFragen", null, null, 0)
                 };
 
                 AllUpdatedFragen.ConvertFunction = convertFunction;
@@ -142,13 +147,13 @@ namespace Lernplattform.Maui.Views
 
                     .Where(x => FilterList.Contains(x.obj_id))];
 
-                UpdatedFragen.HeaderText = Translation("FragesuchePage_UpdatedFragen", AllUpdatedFragen.Count);
+                UpdatedFragen.HeaderText = Translation("FragesuchePage_UpdatedFragen", null, null, AllUpdatedFragen.Count);
             }
             catch (Exception e)
             {
                 await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new()
                 {
-                    { nameof(ExceptionPopupViewModel.Exception), e }
+                    { "Exception", e }
                 });
             }
         }
@@ -175,7 +180,7 @@ namespace Lernplattform.Maui.Views
                 // was created.
                 if (FalscheFragen is not null)
                 {
-                    FalscheFragen.HeaderText = Translation("FragesuchePage_FalscheFragen", AllFalscheFragen.Count);
+                    FalscheFragen.HeaderText = Translation("FragesuchePage_FalscheFragen", null, null, AllFalscheFragen.Count);
 
                     if (FalscheFragen.IsUnfolded)
                         AllFalscheFragen.ShowList();
@@ -189,7 +194,7 @@ namespace Lernplattform.Maui.Views
 
                         .Where(x => FilterList.Contains(x.obj_id))];
 
-                    GemerkteFragen.HeaderText = Translation("FragesuchePage_GemerkteFragen", AllGemerkteFragen.Count);
+                    GemerkteFragen.HeaderText = Translation("FragesuchePage_GemerkteFragen", null, null, AllGemerkteFragen.Count);
 
                     if (GemerkteFragen.IsUnfolded)
                         AllGemerkteFragen.ShowList();
@@ -203,7 +208,7 @@ namespace Lernplattform.Maui.Views
 
                         .Where(x => FilterList.Contains(x.obj_id))];
 
-                    UpdatedFragen.HeaderText = Translation("FragesuchePage_UpdatedFragen", AllUpdatedFragen.Count);
+                    UpdatedFragen.HeaderText = Translation("FragesuchePage_UpdatedFragen", null, null, AllUpdatedFragen.Count);
 
                     if (UpdatedFragen.IsUnfolded)
                         AllUpdatedFragen.ShowList();
@@ -213,7 +218,7 @@ namespace Lernplattform.Maui.Views
             {
                 await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new()
                 {
-                    { nameof(ExceptionPopupViewModel.Exception), e }
+                    { "Exception", e }
                 });
             }
         }
@@ -235,7 +240,7 @@ namespace Lernplattform.Maui.Views
             {
                 await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new()
                 {
-                    { nameof(ExceptionPopupViewModel.Exception), e }
+                    { "Exception", e }
                 });
             }
         }
@@ -301,7 +306,7 @@ namespace Lernplattform.Maui.Views
             {
                 await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new()
                 {
-                    { nameof(ExceptionPopupViewModel.Exception), e }
+                    { "Exception", e }
                 });
             }
         }
@@ -319,7 +324,7 @@ namespace Lernplattform.Maui.Views
             {
                 await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new()
                 {
-                    { nameof(ExceptionPopupViewModel.Exception), e }
+                    { "Exception", e }
                 });
             }
         }
@@ -454,7 +459,7 @@ namespace Lernplattform.Maui.Views
             {
                 await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new()
                 {
-                    { nameof(ExceptionPopupViewModel.Exception), e }
+                    { "Exception", e }
                 });
             }
             finally
@@ -514,16 +519,16 @@ namespace Lernplattform.Maui.Views
 
                 await Navigation.GoTo<FragePage, FrageViewModel>(true, new()
                 {
-                    { nameof(FragePageViewModel.Headline), Translation("FrageListePage_SelectedHeadline") },
-                    { nameof(FrageViewModel.GoToFrage), frage.Data.obj_id },
-                    { nameof(FrageViewModel.ILernsystemFunc), lernsystem },
+                    { nameof(FrageViewModel.Headline), Translation("FrageListePage_SelectedHeadline") },
+                    { "GoToFrage", frage.Data.obj_id },
+                    { "ILernsystemFunc", lernsystem },
                 });
             }
             catch (Exception e)
             {
                 await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new()
                 {
-                    { nameof(ExceptionPopupViewModel.Exception), e }
+                    { "Exception", e }
                 });
             }
         }
@@ -549,15 +554,15 @@ namespace Lernplattform.Maui.Views
 
                 await Navigation.GoTo<FragePage, FrageViewModel>(true, new()
                 {
-                    { nameof(FragePageViewModel.Headline), Translation("FrageListePage_GesuchteFragenHeadline") },
-                    { nameof(FrageViewModel.ILernsystemFunc), lernsystem },
+                    { nameof(FrageViewModel.Headline), Translation("FrageListePage_GesuchteFragenHeadline") },
+                    { "ILernsystemFunc", lernsystem },
                 });
             }
             catch (Exception e)
             {
                 await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new()
                 {
-                    { nameof(ExceptionPopupViewModel.Exception), e }
+                    { "Exception", e }
                 });
             }
         }
@@ -581,15 +586,15 @@ namespace Lernplattform.Maui.Views
 
                 await Navigation.GoTo<FragePage, FrageViewModel>(true, new()
                 {
-                    { nameof(FragePageViewModel.Headline), Translation("FrageListePage_WrongHeadline") },
-                    { nameof(FrageViewModel.ILernsystemFunc), lernsystem },
+                    { nameof(FrageViewModel.Headline), Translation("FrageListePage_WrongHeadline") },
+                    { "ILernsystemFunc", lernsystem },
                 });
             }
             catch (Exception e)
             {
                 await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new()
                 {
-                    { nameof(ExceptionPopupViewModel.Exception), e }
+                    { "Exception", e }
                 });
             }
         }
@@ -614,15 +619,15 @@ namespace Lernplattform.Maui.Views
 
                 await Navigation.GoTo<FragePage, FrageViewModel>(true, new()
                 {
-                    { nameof(FragePageViewModel.Headline), Translation("FrageListePage_GemerkteFragenHeadline") },
-                    { nameof(FrageViewModel.ILernsystemFunc), lernsystem },
+                    { nameof(FrageViewModel.Headline), Translation("FrageListePage_GemerkteFragenHeadline") },
+                    { "ILernsystemFunc", lernsystem },
                 });
             }
             catch (Exception e)
             {
                 await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new()
                 {
-                    { nameof(ExceptionPopupViewModel.Exception), e }
+                    { "Exception", e }
                 });
             }
         }
@@ -654,18 +659,18 @@ namespace Lernplattform.Maui.Views
                     await Service<IAccountFunc>().ResetGemerkteFragen(CurrentThema, DateTime.UtcNow);
 
                     if (GemerkteFragen is not null)
-                        GemerkteFragen.HeaderText = Translation("FragesuchePage_GemerkteFragen", 0);
+                        GemerkteFragen.HeaderText = Translation("FragesuchePage_GemerkteFragen", null, null, 0);
 
                     // The displayed list is replaced with a new empty one, so that the section
                     // shows nothing after the reset.
-                    AllGemerkteFragen = [];
+                    AllGemerkteFragen = new();
                 }
             }
             catch (Exception e)
             {
                 await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new()
                 {
-                    { nameof(ExceptionPopupViewModel.Exception), e }
+                    { "Exception", e }
                 });
             }
         }
@@ -690,15 +695,15 @@ namespace Lernplattform.Maui.Views
 
                 await Navigation.GoTo<FragePage, FrageViewModel>(true, new()
                 {
-                    { nameof(FragePageViewModel.Headline), Translation("FrageListePage_UpdatedFragenHeadline") },
-                    { nameof(FrageViewModel.ILernsystemFunc), lernsystem },
+                    { nameof(FrageViewModel.Headline), Translation("FrageListePage_UpdatedFragenHeadline") },
+                    { "ILernsystemFunc", lernsystem },
                 });
             }
             catch (Exception e)
             {
                 await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new()
                 {
-                    { nameof(ExceptionPopupViewModel.Exception), e }
+                    { "Exception", e }
                 });
             }
         }

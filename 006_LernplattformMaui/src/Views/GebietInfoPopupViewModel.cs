@@ -19,9 +19,8 @@ internal partial class GebietInfoPopupViewModel : BaseViewModel
     {
         try
         {
-            // A missing parameter throws already inside GetParameterValue; a null value is
-            // rejected here.
-            if (!GetParameterValue("Thema", out Core.Thema ? thema, throwExceptionWhenParameterNotFound: true) || thema is null)
+            // A missing parameter or a null value is rejected here.
+            if (!GetParameterValue("Thema", out Core.Thema ? thema, noNull: true) || thema is null)
             {
                 throw new ArgumentException("No Thema parameter found");
             }
@@ -212,6 +211,6 @@ internal partial class GebietInfoPopupViewModel : BaseViewModel
         BuyProductInfo? productInfo = productsInfo.GetValueOrDefault(ThemaItem.Data);
         // Shows the price and currency code as one string, for example "4.99 EUR", inside the
         // translated buy text.
-        ThemaItem.Preis = productInfo == null ? Translation("ThemaAuswahlPage_NoPrice") : Translation("ThemaAuswahlPage_BuyButton", null, null, productInfo.Value.Price + " " + productInfo.Value.CurrencyCode);
+        ThemaItem.Preis = productInfo == null ? Translation("ThemaAuswahlPage_NoPrice") : Translation("ThemaAuswahlPage_BuyButton", null, null, productInfo.Price + " " + productInfo.CurrencyCode);
     }
 }

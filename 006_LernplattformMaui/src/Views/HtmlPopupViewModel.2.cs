@@ -3,9 +3,8 @@ using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Logic;
-using Lernplattform.Maui.ViewModels.Base;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 

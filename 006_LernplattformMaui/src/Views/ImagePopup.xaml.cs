@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Logic;
-using Lernplattform.Maui.ViewModels.Base;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Media;
 

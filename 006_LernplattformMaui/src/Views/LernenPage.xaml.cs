@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Input;
-using Lernplattform.Maui.ViewModels;
 
 namespace Lernplattform.Maui.Views;
 

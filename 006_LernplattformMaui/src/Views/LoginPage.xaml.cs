@@ -1,9 +1,9 @@
 namespace Lernplattform.Maui.Views;
 
-public partial class LoginPage : BasePage<LoginViewModel>
+public partial class LoginPage : BasePage
 {
     /// <summary>
-    /// Bindings in the XAML resolve against LoginViewModel, the BasePage type argument.
+    /// Bindings in the XAML resolve against LoginViewModel, per x:DataType.
     /// </summary>
     public LoginPage()
     {

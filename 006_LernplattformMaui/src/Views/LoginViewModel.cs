@@ -1,5 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Lernplattform.Core;
+using Lernplattform.Logic;
 
 namespace Lernplattform.Maui.Views;
 
@@ -74,7 +76,7 @@ public partial class LoginViewModel : BaseViewModel
                 }
                 catch (Exception ex)
                 {
-                    await HelperCore.Context.ReportException(ex, true);
+                    await Helper.Context.ReportException(ex, true);
                 }
 
                 await Navigation.ChangeRootPage<EntdeckenPage, EntdeckenViewModel>();

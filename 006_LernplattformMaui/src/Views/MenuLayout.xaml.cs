@@ -1,4 +1,5 @@
 using Lernplattform.Core;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Logic;
 using Lernplattform.Maui.Services;
 using Microsoft.Maui.Controls;

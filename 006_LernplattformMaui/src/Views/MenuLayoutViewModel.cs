@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Lernplattform.Core;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Logic;
 using Lernplattform.Maui.Services;
 using System.Net;

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lernplattform.Core;
-using Lernplattform.Core.ExtensionMethods;
 using Lernplattform.Logic;
 using System;
 using System.Threading.Tasks;

@@ -1,3 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Lernplattform.Core;
+
 namespace Lernplattform.Maui.Views;
 
 public partial class NewsPopupViewModel : BaseViewModel

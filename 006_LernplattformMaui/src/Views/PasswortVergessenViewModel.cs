@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Lernplattform.Database.TableObjects;
 using Lernplattform.Logic;
 
 namespace Lernplattform.Maui.Views;

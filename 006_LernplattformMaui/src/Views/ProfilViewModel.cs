@@ -1,9 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Logic;
-using Lernplattform.Maui.Components.Popup;
 
 namespace Lernplattform.Maui.Views;
 
@@ -32,7 +31,7 @@ public partial class ProfilViewModel : BaseViewModel
             // from an empty string.
             if (string.IsNullOrWhiteSpace(str))
                 await Context.ReportException(new Exception("No Version is set in ApplicationInfo"));
-            Version = Translation("ProfilPage_Version", str);
+            Version = Translation("ProfilPage_Version", null, null, str);
             Version += " - Release";
             if (currentThema != null)
             {

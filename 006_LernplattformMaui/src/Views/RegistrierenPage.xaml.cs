@@ -51,7 +51,7 @@ public partial class RegistrierenViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new() { { nameof(ExceptionPopupViewModel.Exception), e } });
+            await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new() { { "Exception", e } });
         }
     }
     [RelayCommand]
@@ -63,7 +63,7 @@ public partial class RegistrierenViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new() { { nameof(ExceptionPopupViewModel.Exception), e } });
+            await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new() { { "Exception", e } });
         }
     }
     [RelayCommand]
@@ -75,7 +75,7 @@ public partial class RegistrierenViewModel : BaseViewModel
                 username: Username,
                 email: Email,
                 password: Password,
-                passwordRepeat: PasswordRepeat,
+                passwordRepeated: PasswordRepeat,
                 agb: Agb, newsletter: Newsletter);
 
             // A false result shows no message, but the finally block still clears the passwords
@@ -105,7 +105,7 @@ public partial class RegistrierenViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new() { { nameof(ExceptionPopupViewModel.Exception), e } });
+            await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new() { { "Exception", e } });
         }
         finally
         {

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Maui.Views;
 using CarouselView = Microsoft.Maui.Controls.CarouselView;
-using Logic = Lernplattform.Core.Logic;
 using SelectionChangedEventArgs = Microsoft.Maui.Controls.SelectionChangedEventArgs;
 using Color = Microsoft.Maui.Graphics.Color;
 

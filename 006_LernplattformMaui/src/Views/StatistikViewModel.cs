@@ -54,7 +54,7 @@ namespace Lernplattform.Maui.Views
                 // A passed topic takes precedence; otherwise the account's current topic is
                 // required and its absence ends in the error popup.
                 if (GetParameterValue("Thema", out thema, true) && thema is not null) CurrentThema = thema;
-                else CurrentThema = await this.Service<IAccountFunc>().GetCurrentThema() ?? throw new ArgumentException("No current thema set");
+                else CurrentThema = await Service<IAccountFunc>().GetCurrentThema() ?? throw new ArgumentException("No current thema set");
 
                 var dispatcher = View?.GetDispatcher();
                 if (dispatcher is not null)
@@ -70,11 +70,11 @@ namespace Lernplattform.Maui.Views
                 // Set before the background calculation starts; only CalculateScoreBackground
                 // clears it.
                 IsLoadingStatistik = true;
-                this.Lernalgorithmus = await this.Service<ISettingsFunc>().GetSetting<Lernalgorithmus>(x => x.Lernalgorithmus, CurrentThema);
+                this.Lernalgorithmus = await Service<ISettingsFunc>().GetSetting<Lernalgorithmus>(x => x.Lernalgorithmus, CurrentThema);
 
 
                 //Kreisdiagramm
-                var filterfragen = await this.Service<IFrageFilterFunc>().FilterFrageList(CurrentThema); //Wird auch unten nochmal verwendet, neuer Call um die Ladezeiten besser gestalten zu können
+                var filterfragen = await Service<IFrageFilterFunc>().FilterFrageList(CurrentThema); //Wird auch unten nochmal verwendet, neuer Call um die Ladezeiten besser gestalten zu können
                 // This is a deferred query, re-run each time Contains or Count is called on it.
                 var filterList = filterfragen.Select(x => x.obj_id);
 
@@ -84,7 +84,7 @@ namespace Lernplattform.Maui.Views
 
                 // A score of at least 0.98 counts as right, exactly 0 as wrong, anything between
                 // as partly right; questions with no score row fall in none of these.
-                var frageScore = (await this.Service<IFrageScoreAccess>().GetFrageScore(CurrentThema, Lernalgorithmus)).Where(x => filterList.Contains(x.frage_id));
+                var frageScore = (await Service<IFrageScoreAccess>().GetFrageScore(CurrentThema, Lernalgorithmus)).Where(x => filterList.Contains(x.frage_id));
                 KreisDiaItem = new StatistikKreisDiaItem()
                 {
                     CountFragen = filterList.Count(),
@@ -114,12 +114,12 @@ namespace Lernplattform.Maui.Views
                 if (this.CurrentThema is null) throw new NoThemaException();
 
                 //Balkendiagramm
-                var scoreInfos = await this.Service<IScoresAccess>().GetScores(CurrentThema, Lernalgorithmus);
+                var scoreInfos = await Service<IScoresAccess>().GetScores(CurrentThema, Lernalgorithmus);
                 // Only scores of questions that pass the topic's filter count toward the daily
                 // values.
                 var scores = scoreInfos.Where(x => filterList.Contains(x.frage_id));
-                var frageAnzahl = await this.Service<IContentFunc>().GetFrageAnzahl(CurrentThema);
-                AlleTageswerte = this.Service<IScoreFunc>().CalculateTagesscore(Lernalgorithmus, frageAnzahl, scores);
+                var frageAnzahl = await Service<IContentFunc>().GetFrageAnzahl(CurrentThema);
+                AlleTageswerte = Service<IScoreFunc>().CalculateTagesscore(Lernalgorithmus, frageAnzahl, scores);
                 UpdateBarDiagram(DateTime.UtcNow);
             }
             catch (Exception ex)

@@ -12,7 +12,6 @@ using Microsoft.Maui.Layouts;
 
 namespace Lernplattform.Maui.Views;
 
-[Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("Views\\Pages\\SupportPage\\SupportPage.xaml")]
 public partial class SupportPage : BasePage
 {
     /// <summary>

@@ -2,8 +2,7 @@ using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lernplattform.Core;
-using Lernplattform.Logic.Expression;
-using Lernplattform.Maui.Assets;
+using static Lernplattform.Logic.Expression;
 using Lernplattform.Maui.Services;
 using System;
 using System.Collections.Generic;
@@ -39,7 +38,7 @@ public partial class TaschenrechnerPopupViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new Dictionary<string, object>() { { nameof(ExceptionPopupViewModel.Exception), ex } });
+            await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new Dictionary<string, object>() { { "Exception", ex } });
         }
     }
 
@@ -64,7 +63,7 @@ public partial class TaschenrechnerPopupViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new Dictionary<string, object>() { { nameof(ExceptionPopupViewModel.Exception), ex } });
+            await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new Dictionary<string, object>() { { "Exception", ex } });
         }
     }
 
@@ -155,7 +154,7 @@ public partial class TaschenrechnerPopupViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new Dictionary<string, object>() { { nameof(ExceptionPopupViewModel.Exception), ex } });
+            await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new Dictionary<string, object>() { { "Exception", ex } });
         }
     }
 }
