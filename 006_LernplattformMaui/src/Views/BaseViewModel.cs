@@ -1,10 +1,9 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lernplattform.Core;
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
 using Lernplattform.Database;
 using Lernplattform.Logic;
-using Lernplattform.Logic.Helper;
 using Lernplattform.Maui.Builder;
 using Lernplattform.Maui.Services;
 
@@ -177,6 +176,13 @@ namespace Lernplattform.Maui.Views {
             }
             value = default(T);
             return false;
+        }
+
+        /// <summary>
+        /// The value of key, or default when GetParameterValue above finds none.
+        /// </summary>
+        protected T? GetParameterValue<T>(string key) {
+            return GetParameterValue<T>(key, out var value) ? value : default;
         }
 
         protected async Task LoadBackgroundImage(Thema? thema = null) {

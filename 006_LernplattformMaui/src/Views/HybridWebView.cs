@@ -3,7 +3,8 @@ using System.Windows.Input;
 
 using CommunityToolkit.Mvvm.Input;
 
-using Lernplattform.Core.Helper;
+using static Lernplattform.Core.Helper;
+using Lernplattform.Core.Extentions;
 
 using Microsoft.Maui.Dispatching;
 
