@@ -16,10 +16,10 @@ public class Phone
     /// <summary>Builds the app through its composition root and opens its window on the UI thread.</summary>
     public static Task<Phone> Start(string dataFolder, string serverUrl)
     {
-        Device.Setup(dataFolder);
-        return Device.Ui.Invoke(() =>
+        Geraet.Setup(dataFolder);
+        return Geraet.Ui.Invoke(() =>
         {
-            var mauiApp = Maui.ZalvoLor.MauiProgram.CreateMauiApp();
+            var mauiApp = global::Maui.ZalvoLor.MauiProgram.CreateMauiApp();
             // The app's own address is a fixed setting; the phone stand-in points it at the server stand-in.
             Helper.Context.SetApplicationInfo(x => x.WebApiUrl, serverUrl);
             var application = mauiApp.Services.GetRequiredService<IApplication>();

@@ -11,14 +11,14 @@ for (var i = 0; i < args.Length - 1; i++)
     else if (args[i] == "--data") data = args[++i];
 }
 
-Lernplattform.Server.ServerApp? serverApp = null;
+Lernplattform.Server.WebService? serverApp = null;
 if (server is null)
 {
-    serverApp = await Lernplattform.Server.ServerApp.StartAsync(Path.Combine(data, "server"));
+    serverApp = await Lernplattform.Server.WebService.StartAsync("http://127.0.0.1:0", Path.Combine(data, "server"));
     server = serverApp.BaseUrl;
 }
-var phone = await Phone.Start(data, server.TrimEnd('/') + "/ws/service.asmx");
-await Device.Ui.Idle(1500);
+var phone = await Phone.Start(data, server.TrimEnd('/') + Lernplattform.Server.WebService.Pfad);
+await Geraet.Ui.Idle(1500);
 await Print();
 
 while (Console.ReadLine() is { } line)
@@ -29,7 +29,7 @@ while (Console.ReadLine() is { } line)
     if (command == "") continue;
     if (command == "quit") break;
     string? answer = null;
-    await Device.Ui.Invoke(async () =>
+    await Geraet.Ui.Invoke(async () =>
     {
         switch (command)
         {
@@ -58,7 +58,7 @@ while (Console.ReadLine() is { } line)
         }
         await Task.CompletedTask;
     });
-    await Device.Ui.Idle();
+    await Geraet.Ui.Idle();
     if (answer is not null) Console.WriteLine(answer);
     if (command != "html") await Print();
 }
@@ -66,4 +66,4 @@ while (Console.ReadLine() is { } line)
 if (serverApp is not null) await serverApp.StopAsync();
 return;
 
-async Task Print() => Console.Write(await Device.Ui.Invoke(() => Task.FromResult(phone.Screen.Render())));
+async Task Print() => Console.Write(await Geraet.Ui.Invoke(() => Task.FromResult(phone.Screen.Render())));

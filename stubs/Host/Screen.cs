@@ -146,9 +146,9 @@ public class Screen(Window window)
     {
         for (Element? e = element; e is not null; e = e.Parent)
         {
-            if (e is not INameScopeProvider && NameScope.GetNameScope(e) is NameScope scope)
+            if (Microsoft.Maui.Controls.Internals.NameScope.GetNameScope(e) is { } scope)
             {
-                var names = (IDictionary?)typeof(NameScope).GetField("_names", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(scope);
+                var names = (IDictionary?)scope.GetType().GetField("_names", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(scope);
                 if (names is null) continue;
                 foreach (DictionaryEntry entry in names)
                     if (entry.Value == element) return (string)entry.Key;
@@ -234,7 +234,7 @@ public class Screen(Window window)
     {
         if (!attached.Add(web)) return;
         web.SourceChanged += (_, source) => web.OnPageFinished(web, (source as UrlWebViewSource)?.Url ?? "about:blank");
-        web.ExecuteJavaScriptEvent += (_, request) => Device.Log.Enqueue("Skript: " + request.Script);
+        web.ExecuteJavaScriptEvent += (_, request) => Geraet.Log.Enqueue("Skript: " + request.Script);
         if (web.Source is { } current) web.OnPageFinished(web, (current as UrlWebViewSource)?.Url ?? "about:blank");
     }
 

@@ -14,7 +14,7 @@ using Microsoft.Maui.Storage;
 
 namespace Lernplattform.Host;
 
-public static class Device
+public static class Geraet
 {
     public static string DataFolder { get; private set; } = "";
     public static UiThread Ui { get; } = new();
@@ -216,7 +216,7 @@ public class UiThread
         {
             Volatile.Write(ref busy, 1);
             try { action(); }
-            catch (Exception ex) { Device.Report("Unbehandelte Ausnahme im UI-Thread: " + ex); }
+            catch (Exception ex) { Geraet.Report("Unbehandelte Ausnahme im UI-Thread: " + ex); }
             finally
             {
                 Interlocked.Exchange(ref lastWork, Environment.TickCount64);
@@ -245,11 +245,11 @@ internal class UiDispatcherProvider : IDispatcherProvider
 
 internal class UiDispatcher : IDispatcher
 {
-    public bool IsDispatchRequired => !Device.Ui.IsUiThread;
-    public bool Dispatch(Action action) { Device.Ui.Post(action); return true; }
+    public bool IsDispatchRequired => !Geraet.Ui.IsUiThread;
+    public bool Dispatch(Action action) { Geraet.Ui.Post(action); return true; }
     public bool DispatchDelayed(TimeSpan delay, Action action)
     {
-        _ = Task.Delay(delay).ContinueWith(_ => Device.Ui.Post(action));
+        _ = Task.Delay(delay).ContinueWith(_ => Geraet.Ui.Post(action));
         return true;
     }
     public IDispatcherTimer CreateTimer() => new UiTimer(this);
