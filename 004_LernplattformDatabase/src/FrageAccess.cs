@@ -266,7 +266,7 @@ namespace Lernplattform.Database
             var fileSize = new FileInfo(filePath).Length;
             long importedBytes = 0;
 
-            await database.RunInTransactionAsync(async conn => 
+            await database.RunInTransactionAsync(conn => 
             {
                    
                 using var reader = new StreamReader(filePath, System.Text.Encoding.UTF8);
@@ -276,7 +276,8 @@ namespace Lernplattform.Database
                     // Checked before each line, so cancellation takes effect between records and
                     // never halfway through an upsert.
                     cancellationToken.ThrowIfCancellationRequested();
-                    var records = await converter.ConvertToObject(themaId, line.Split('|'));
+                    // Waited for here, so every line runs inside the transaction.
+                    var records = converter.ConvertToObject(themaId, line.Split('|')).GetAwaiter().GetResult();
 
                     conn.UpsertAll(records);
                     // Counts only the line's own bytes, without the line break. For a 1000-byte

@@ -71,10 +71,10 @@ public class Screen(Window window)
                 Line(text, indent, $"[{(string.IsNullOrWhiteSpace(button.Text) ? Name(button) ?? "Knopf" : button.Text)}]", button, null);
                 break;
             case Switch toggle:
-                Line(text, indent, $"[{Name(toggle) ?? "Schalter"}: {(toggle.IsToggled ? "an" : "aus")}]", toggle, null);
+                Line(text, indent, $"[{Name(toggle) ?? Beschriftung(toggle) ?? "Schalter"}: {(toggle.IsToggled ? "an" : "aus")}]", toggle, null);
                 break;
             case CheckBox box:
-                Line(text, indent, $"[{Name(box) ?? "Haken"}: {(box.IsChecked ? "x" : " ")}]", box, null);
+                Line(text, indent, $"[{Name(box) ?? Beschriftung(box) ?? "Haken"}: {(box.IsChecked ? "x" : " ")}]", box, null);
                 break;
             case ProgressBar bar:
                 Line(text, indent, $"[Fortschritt {bar.Progress:P0}]", bar, null);
@@ -141,6 +141,15 @@ public class Screen(Window window)
 
     private static bool HasTap(Element element) =>
         element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+
+    /// <summary>The label beside a switch: the next one in its layout, else the one before.</summary>
+    private static string? Beschriftung(Element element)
+    {
+        if (element.Parent is null) return null;
+        var siblings = Children(element.Parent).ToList();
+        var at = siblings.IndexOf(element);
+        return siblings.Skip(at + 1).Concat(siblings.Take(at).Reverse()).OfType<Label>().FirstOrDefault(l => !string.IsNullOrWhiteSpace(l.Text))?.Text;
+    }
 
     private static string? Name(Element element)
     {

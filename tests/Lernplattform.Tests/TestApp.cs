@@ -1,7 +1,5 @@
-using Lernplattform.API;
 using Lernplattform.Core;
-using Lernplattform.Database;
-using Lernplattform.Logic;
+using Lernplattform.Host;
 using Lernplattform.Server;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -10,43 +8,36 @@ namespace Lernplattform.Tests;
 
 /// <summary>
 /// The registry (Helper) and the database connection are process-wide and set once, so all tests
-/// share one app built here, with its database in a temp folder.
+/// share one app, built as the phone stand-in builds it (MauiProgram.CreateMauiApp under the
+/// Host's device setup), with its data in a temp folder and the web service stand-in in this
+/// process on a free port.
 /// </summary>
 public static class TestApp
 {
-    private static readonly Lazy<string> folder = new(() =>
+    private static readonly Lazy<(string Folder, WebService Server, Phone Phone, string StartScreen)> app = new(() =>
     {
         var path = Path.Combine(Path.GetTempPath(), "lernplattform-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(path);
-        var builder = new HelperBuilder<HelperData>();
-        // same order as the app's MauiProgram
-        new CoreBuilder(builder).AddServices();
-        new APIBuilder(builder).AddServices();
-        new DatabaseBuilder(builder).AddServices();
-        new LogicBuilder(builder).AddServices().AddResources();
-        builder.SetApplicationInfo(x => x.DatabasePath, Path.Combine(path, "main.db"));
-        builder.SetApplicationInfo(x => x.CashePath, path);
-        // the platform's web service: the stand-in in this process, on a free port
         var server = WebService.StartAsync().GetAwaiter().GetResult();
-        builder.SetApplicationInfo(x => x.WebApiUrl, server.WebApiUrl);
-        builder.SetApplicationInfo(x => x.Version, "13.1.27");
-        builder.SetApplicationInfo(x => x.ContainerId, "00000000-0000-0000-0000-000000000000");
-        // the phone's network state (006's ConnectionFunc reads MAUI Connectivity)
-        builder.AddService<IConnectionFunc, Online>();
-        builder.Build();
-        return path;
+        Geraet.Output = null;
+        var phone = Phone.Start(path, server.WebApiUrl).GetAwaiter().GetResult();
+        Geraet.Ui.Idle(1500).GetAwaiter().GetResult();
+        return (path, server, phone, Geraet.Ui.Invoke(() => Task.FromResult(phone.Screen.Render())).GetAwaiter().GetResult());
     });
 
-    public static string Folder => folder.Value;
+    public static string Folder => app.Value.Folder;
+    public static WebService Server => app.Value.Server;
+    public static Phone Phone => app.Value.Phone;
 
-    private class Online : IConnectionFunc
-    {
-        public InternetType IsInternetAvailable() => InternetType.Wifi;
-    }
+    /// <summary>What the screen showed once the app had started.</summary>
+    public static string StartScreen => app.Value.StartScreen;
+
+    /// <summary>The screen as the Host prints it.</summary>
+    public static string Screen() => Geraet.Ui.Invoke(() => Task.FromResult(Phone.Screen.Render())).GetAwaiter().GetResult();
 
     public static T Service<T>()
     {
-        _ = Folder;
+        _ = app.Value;
         return Helper.Context.GetService<T>();
     }
 }
