@@ -1,5 +1,6 @@
 // Stand-in for the phone's start: what Android's MainApplication and the MAUI platform do to bring
 // the app's window up (MauiProgram.CreateMauiApp, the window, its page events).
+using System.Text.RegularExpressions;
 using Lernplattform.Core;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -12,6 +13,51 @@ public class Phone
     public required MauiApp MauiApp { get; init; }
     public required Window Window { get; init; }
     public required Screen Screen { get; init; }
+
+    /// <summary>
+    /// One command of the Host (show, tap, type, back, js, html), done as the screen would, then
+    /// waits until the app is idle. Returns what the Host prints: a note if the command found
+    /// nothing, and the screen (for html the page's HTML).
+    /// </summary>
+    public async Task<string> Execute(string line)
+    {
+        var parts = Regex.Match(line.Trim(), @"^(\S+)\s*(.*)$");
+        var command = parts.Groups[1].Value;
+        var rest = parts.Groups[2].Value;
+        string? answer = null;
+        await Geraet.Ui.Invoke(() =>
+        {
+            switch (command)
+            {
+                case "show":
+                    break;
+                case "tap":
+                    if (!Screen.Tap(rest)) answer = "Nicht gefunden: " + rest;
+                    break;
+                case "type":
+                    var typed = Regex.Match(rest, @"^(""[^""]*""|\S+)\s*(.*)$");
+                    if (!Screen.Type(typed.Groups[1].Value.Trim('"'), typed.Groups[2].Value)) answer = "Keine Eingabe: " + typed.Groups[1].Value;
+                    break;
+                case "back":
+                    if (!Screen.CurrentPage.SendBackButtonPressed()) answer = "Zurück ohne Wirkung";
+                    break;
+                case "js":
+                    var js = Regex.Match(rest, @"^(\S+)\s+(\S+)\s*(.*)$");
+                    if (!Screen.Js(js.Groups[1].Value, js.Groups[2].Value, js.Groups[3].Value)) answer = "Keine Frage-Ansicht";
+                    break;
+                case "html":
+                    answer = Screen.Html() ?? "Keine Frage-Ansicht";
+                    break;
+                default:
+                    answer = "Befehle: show, tap TEXT, type NAME TEXT, back, js CONTEXT ID DATA, html, quit";
+                    break;
+            }
+        });
+        await Geraet.Ui.Idle();
+        if (command == "html") return answer!;
+        var screen = await Geraet.Ui.Invoke(() => Task.FromResult(Screen.Render()));
+        return answer is null ? screen : answer + Environment.NewLine + screen;
+    }
 
     /// <summary>Builds the app through its composition root and opens its window on the UI thread.</summary>
     public static Task<Phone> Start(string dataFolder, string serverUrl)
