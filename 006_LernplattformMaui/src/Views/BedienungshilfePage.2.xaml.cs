@@ -39,7 +39,7 @@ public partial class BedienungshilfePage : BasePage
                 Translate("BedienungshilfePage_GebieteFreischaltenText2"),
                 Translate("BedienungshilfePage_Link"),
                 ","),
-            HelpImage("bedienungshilfe_obdarex.png")));
+            HelpImage("bedienungshilfe_talvoranet.png")));
 
         var meineGebiete = CreateDropDown("MeineGebiete", "Text",
             TextLabel("BedienungshilfePage_MeineGebieteText1"),

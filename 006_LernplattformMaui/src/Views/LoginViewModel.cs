@@ -22,6 +22,14 @@ public partial class LoginViewModel : BaseViewModel
         return base.OnFirstAppearing();
     }
 
+    /// <summary>
+    /// Coming back from the registration page brings the new user name along.
+    /// </summary>
+    public override Task OnReappearing()
+    {
+        return OnFirstAppearing();
+    }
+
     [RelayCommand]
     public async Task ForgotPassword()
     {
