@@ -9,7 +9,6 @@ namespace Lernplattform.Maui
         Wrong,
         NeedsRepeated,
         Correct,
-        HasUserInput,
-        Incorrect = Wrong
+        HasUserInput
     }
 }

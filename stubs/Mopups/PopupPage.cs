@@ -3,12 +3,4 @@ namespace Mopups.Pages;
 
 public class PopupPage : ContentPage
 {
-    /// <summary>
-    /// The colour behind the popup's content (SelectionPopup.xaml sets it); the same as BackgroundColor.
-    /// </summary>
-    public Color Color
-    {
-        get => BackgroundColor;
-        set => BackgroundColor = value;
-    }
 }
