@@ -171,7 +171,7 @@ namespace Lernplattform.Logic
 
             // Group marker and settings are reset last, after the local tables are cleared.
             Context.SetCurrentGruppenKenzeichen(GruppenKenzeichen.Unknown);
-            await Service<ISettingsFunc>().ResetSettings(thema);
+            await Service<ISettingsFunc>().ResetSettings(thema, true);
         }
 
         public virtual async Task<bool> DeleteAccount()
@@ -186,7 +186,7 @@ namespace Lernplattform.Logic
             // success.
             if (string.IsNullOrWhiteSpace(username) || reviewAccounts.Contains(username))
             {
-                await Service<ISettingsFunc>().ResetSettings();
+                await Service<ISettingsFunc>().ResetSettings(logout: true);
                 await Service<IThemaAccess>().ResetSubscribedThemen();
                 Context.SetCurrentGruppenKenzeichen(GruppenKenzeichen.Unknown);
                 return true; // Bei Apple Accounts soll nichts passieren
@@ -197,7 +197,7 @@ namespace Lernplattform.Logic
             // stays logged in.
             if (response.Data)
             {
-                await Service<ISettingsFunc>().ResetSettings();
+                await Service<ISettingsFunc>().ResetSettings(logout: true);
                 await Service<IThemaAccess>().ResetSubscribedThemen();
                 Context.SetCurrentGruppenKenzeichen(GruppenKenzeichen.Unknown);
             }

@@ -62,7 +62,7 @@ public class Screen(Window window)
                 if (!string.IsNullOrWhiteSpace(labelText)) Line(text, indent, labelText.Trim(), label, null);
                 break;
             case Entry entry:
-                Line(text, indent, $"[Eingabe {Name(entry) ?? entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}]", entry, null);
+                Line(text, indent, $"[Eingabe {Name(entry) ?? (entry.Placeholder is { Length: > 0 } hint ? hint : Davor(entry))}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}]", entry, null);
                 break;
             case Editor editor:
                 Line(text, indent, $"[Eingabe {Name(editor) ?? editor.Placeholder}: {editor.Text}]", editor, null);
@@ -102,6 +102,8 @@ public class Screen(Window window)
                 {
                     var before = text.Length;
                     foreach (var child in Children(element)) WriteElement(text, child, indent);
+                    // an icon alone is named by the label heading its grid row
+                    if (text.Length == before && Name(element) is null && Zeile(element) is { } zeile) text.Append(indent).AppendLine($"[{zeile}]");
                     targets.Add((Flatten(text.ToString(before, text.Length - before)), tapView, null));
                     return;
                 }
@@ -150,6 +152,21 @@ public class Screen(Window window)
         var at = siblings.IndexOf(element);
         return siblings.Skip(at + 1).Concat(siblings.Take(at).Reverse()).OfType<Label>().FirstOrDefault(l => !string.IsNullOrWhiteSpace(l.Text))?.Text;
     }
+
+    /// <summary>The label above an entry: the last one before it (or its frame) in its layout.</summary>
+    private static string? Davor(Element element)
+    {
+        for (var e = element; e.Parent is not null; e = e.Parent)
+        {
+            if (e.Parent is not Layout layout) continue;
+            return layout.Children.OfType<Element>().TakeWhile(c => c != e).OfType<Label>().LastOrDefault(l => !string.IsNullOrWhiteSpace(l.Text))?.Text;
+        }
+        return null;
+    }
+
+    private static string? Zeile(Element element) => element.Parent is Grid grid
+        ? grid.Children.OfType<Label>().FirstOrDefault(l => grid.GetRow(l) == grid.GetRow((IView)element) && !string.IsNullOrWhiteSpace(l.Text))?.Text
+        : null;
 
     private static string? Name(Element element)
     {
