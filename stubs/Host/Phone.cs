@@ -14,6 +14,8 @@ public class Phone
     public required Window Window { get; init; }
     public required Screen Screen { get; init; }
 
+    private long letzterBefehl;
+
     /// <summary>
     /// One command of the Host (show, tap, type, back, js, html), done as the screen would, then
     /// waits until the app is idle. Returns what the Host prints: a note if the command found
@@ -25,6 +27,10 @@ public class Phone
         var command = parts.Groups[1].Value;
         var rest = parts.Groups[2].Value;
         string? answer = null;
+        // A person's next touch comes a moment after the screen changed (the app drops a navigation
+        // within 1000 ms of the last one).
+        var warten = 1100 - (Environment.TickCount64 - letzterBefehl);
+        if (command is "tap" or "back" && warten > 0) await Task.Delay((int)warten);
         await Geraet.Ui.Invoke(() =>
         {
             switch (command)
@@ -54,6 +60,7 @@ public class Phone
             }
         });
         await Geraet.Ui.Idle();
+        letzterBefehl = Environment.TickCount64;
         if (command == "html") return answer!;
         var screen = await Geraet.Ui.Invoke(() => Task.FromResult(Screen.Render()));
         return answer is null ? screen : answer + Environment.NewLine + screen;

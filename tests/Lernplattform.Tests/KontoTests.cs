@@ -17,17 +17,7 @@ public class KontoTests
 
     private static Task<T> Setting<T>(Expression<Func<UserSettings, T>> setting) => TestApp.Service<ISettingsFunc>().GetSetting(setting);
 
-    private static long zuletzt;
-
-    // NavigationFunc drops a navigation (page or popup) within 1000 ms of the last; a user's next tap comes later
-    private static async Task<string> Tippen(string befehl)
-    {
-        var warten = 1100 - (Environment.TickCount64 - zuletzt);
-        if (warten > 0) await Task.Delay((int)warten);
-        var screen = await TestApp.Execute(befehl);
-        zuletzt = Environment.TickCount64;
-        return screen;
-    }
+    private static Task<string> Tippen(string befehl) => TestApp.Execute(befehl);
 
     // several entries typed as "type NAME TEXT" does, then one wait for the app
     private static Task Eingeben(params string[] feldUndText) => TestApp.OnUi(() =>
@@ -36,12 +26,7 @@ public class KontoTests
         return Task.CompletedTask;
     });
 
-    private static async Task<string> Zeige<TPage, TViewModel>() where TPage : BasePage where TViewModel : BaseViewModel
-    {
-        var screen = await TestApp.Zeige<TPage, TViewModel>();
-        zuletzt = Environment.TickCount64;
-        return screen;
-    }
+    private static Task<string> Zeige<TPage, TViewModel>() where TPage : BasePage where TViewModel : BaseViewModel => TestApp.Zeige<TPage, TViewModel>();
 
     // a new account at the server, no stored login, the login page shown
     private static async Task<string> Abgemeldet()
