@@ -76,6 +76,9 @@ public class Screen(Window window)
             case CheckBox box:
                 Line(text, indent, $"[{Name(box) ?? Beschriftung(box) ?? "Haken"}: {(box.IsChecked ? "x" : " ")}]", box, null);
                 break;
+            case Image image when HasTap(image) && image.Source is FileImageSource { File.Length: > 0 }:
+                Line(text, indent, $"[Bild {Path.GetFileNameWithoutExtension((image.Source as FileImageSource)?.File ?? "")}]", image, null);
+                break;
             case ProgressBar bar:
                 Line(text, indent, $"[Fortschritt {bar.Progress:P0}]", bar, null);
                 break;
@@ -222,7 +225,7 @@ public class Screen(Window window)
         {
             foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
             {
-                if (tap.Command?.CanExecute(tap.CommandParameter) == true) tap.Command.Execute(tap.CommandParameter);
+                // SendTapped runs the recognizer's command and its Tapped handlers, as a touch does.
                 typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)?
                     .Invoke(tap, tap.GetType().GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!.GetParameters().Length == 2 ? [view, null] : [view]);
                 return;

@@ -224,7 +224,12 @@ public partial class BedienungshilfePage : BasePage
         {
             formattedText.Spans.Add(new Span { Text = text });
         }
-        return new Label { FormattedText = formattedText };
+        // The label holds the link span, so a tap on it opens the operator's website.
+        var label = new Label { FormattedText = formattedText };
+        var tap = new TapGestureRecognizer();
+        tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("ClickLinkCommand"));
+        label.GestureRecognizers.Add(tap);
+        return label;
     }
 
     /// <summary>

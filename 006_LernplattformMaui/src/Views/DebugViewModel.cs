@@ -280,7 +280,8 @@ namespace Lernplattform.Maui.Views
             try
             {
                 var fragen = await BaseViewModel.Service<IFrageAccess>().GetAllFragen();
-                var algos = Enum.GetValues<Lernalgorithmus>();
+                // only the five modes the old app knew (see SupportViewModel.ImportLernstand)
+                var algos = Enum.GetValues<Lernalgorithmus>().Distinct().Where(x => x <= Lernalgorithmus.Pruefung_Completed);
 
                 foreach (var algo in algos)
                 {

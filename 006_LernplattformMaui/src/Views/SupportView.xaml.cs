@@ -244,7 +244,9 @@ public partial class SupportViewModel : BaseViewModel
 
             // A learning system is created per algorithm so that CalculateNewFrageScore applies
             // that algorithm's rules.
-            foreach (var lernalgo in Enum.GetValues<Lernalgorithmus>())
+            // Only the five modes the old app knew; the other names repeat them, and the later
+            // values have no learning system (GetPlainLernalgorythmus throws).
+            foreach (var lernalgo in Enum.GetValues<Lernalgorithmus>().Distinct().Where(x => x <= Lernalgorithmus.Pruefung_Completed))
             {
                 var lernsystem = Service<ILernsystemFunc>();
                 await lernsystem.CreateLernsystem(lernalgo);
