@@ -251,8 +251,13 @@ public class EinstellungenTests
     }
 
     [Fact]
-    public async Task UpdateToNewVersion_TakesOverTheOldAppsPlainSettings()
+    public async Task UpdateToNewVersion_OnAFreshInstall_RecordsTheVersion_AndTakesOverTheOldAppsPlainSettings()
     {
+        await Settings.SetSetting(x => x.LastVersion, "0.0.0");
+        await TestApp.Service<IAppUpdate>().UpdateToNewVersion();
+        Assert.Equal("13.1.27", await Settings.GetSetting(x => x.LastVersion));
+        Assert.False(await Settings.GetSetting(x => x.PlayAppSounds));
+
         var datei = Path.Combine(TestApp.Folder, "data", "PropertyStore.forms");
         File.WriteAllText(datei, """{ "PlayAppSounds": true, "GemerkteFragenLernenRandomEnabled": false, "WebSyncToken": "WFla" }""");
         try
