@@ -1,6 +1,3 @@
-using Lernplattform.Core;
-using Lernplattform.Logic;
-
 namespace Lernplattform.Tests;
 
 public class AppStartTests
@@ -12,6 +9,5 @@ public class AppStartTests
         Assert.Contains("[Eingabe Benutzername: ]", TestApp.StartScreen);
         Assert.Contains("[Anmelden]", TestApp.StartScreen);
         Assert.Contains("[Registrieren]", TestApp.StartScreen);
-        // the update step's recorded version is checked in EinstellungenTests: any logout resets it
     }
 }
