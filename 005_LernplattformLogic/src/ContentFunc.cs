@@ -279,6 +279,9 @@ namespace Lernplattform.Logic
             }
 
             await Service<IGeneralAccess>().UpdateFromWebserver(ret);
+            // IsSubscribed is no web column, so the upsert keeps the old flag of a known thema.
+            for (int i = 0; i < ret.Count; i++)
+                await Service<IThemaAccess>().SetThemaSubscribed(ret[i].obj_id);
 
             return ret;
         }

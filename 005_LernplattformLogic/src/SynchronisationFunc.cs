@@ -303,7 +303,10 @@ public class SynchronisationFunc : BasisFunc, ISynchronisationFunc
 
         progressCallback?.Report((double)Convert.ToInt32(((changeObjList.Count * 100.0) / response.Data.Count * 0.5) + 10.0));
 
-        // The thema itself is written back together with the changed objects.
+        // The thema itself is written back together with the changed objects, with the new
+        // LastUpdate, so the next change log starts after this sync. LastUpdate is stored as an
+        // invariant-culture text stamp so its format does not depend on the device language.
+        thema.LastUpdate = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         changeObjList.Add(thema);
 
         // Writing and deleting fill the remaining 60 to 100 of the progress range.
@@ -313,9 +316,6 @@ public class SynchronisationFunc : BasisFunc, ISynchronisationFunc
             throw new Exception("Fragenkatalog insert not complete");
         }
 
-        // LastUpdate is stored as an invariant-culture text stamp so its format does not depend on
-        // the device language.
-        thema.LastUpdate = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         await Service<ISettingsFunc>().SetSetting(x => x.LastFragenkatalogSync, DateTime.UtcNow, thema);
 
         progressCallback?.Report(100);

@@ -21,8 +21,8 @@ public class StoreFunc : BasisFunc, IStoreFunc
             if (!connected) throw new Exception("Could not connect to Store");
 
             // Themen without an InAppId are left out of the store query, yet they still get a
-            // (null) entry in the result.
-            var productIds = themen.Where(x => !String.IsNullOrWhiteSpace(x.InAppId)).Select(x => x.InAppId);
+            // (null) entry in the result. The store knows its products by store key.
+            var productIds = themen.Where(x => !String.IsNullOrWhiteSpace(x.InAppId)).Select(x => Service<IAccountFunc>().GetStoreKey(x));
             var products = await billing.GetProductInfoAsync(
                 ItemType.InAppPurchase,
                 productIds.ToArray());
@@ -40,8 +40,7 @@ public class StoreFunc : BasisFunc, IStoreFunc
 
             return themen.ToDictionary(thema => thema, thema =>
             {
-                // Matching uses GetStoreKey, not InAppId directly, so both must yield the same id
-                // for a price to be found.
+                // Matched by the same store key that the query used.
                 var result = productInfos.FirstOrDefault(x => x.ProductId == Service<IAccountFunc>().GetStoreKey(thema));
                 return result;
             });
@@ -79,7 +78,9 @@ public class StoreFunc : BasisFunc, IStoreFunc
                     // Saved locally with IsSynced = false before syncing, so a failed sync still
                     // leaves the purchase recorded for a later attempt.
                     await Service<IGeneralAccess>().ReplaceOrUpdate<Produkte>(new Produkte() { DatabaseId = thema.obj_id, StoreKey = storeKey, IsSynced = false });
-                    await Service<ISynchronisationFunc>().SyncPurchase();
+                    // Forced: the purchase is paid, so the interval since the last purchase sync
+                    // must not keep it from the server.
+                    await Service<ISynchronisationFunc>().SyncPurchase(true);
                     return true;
                 }
             }

@@ -102,7 +102,9 @@ public class Screen(Window window)
                 {
                     var before = text.Length;
                     foreach (var child in Children(element)) WriteElement(text, child, indent);
-                    targets.Add((Flatten(text.ToString(before, text.Length - before)), tapView, null));
+                    // a tappable icon without text (an arrow, a bookmark) is named after the label before it
+                    if (text.Length == before) Line(text, indent, $"[› {Davor(element) ?? "Symbol"}{(element is Image { Source: FileImageSource { File.Length: > 0 } bild } ? $" ({Path.GetFileNameWithoutExtension(bild.File)})" : "")}]", tapView, null);
+                    else targets.Add((Flatten(text.ToString(before, text.Length - before)), tapView, null));
                     return;
                 }
                 break;
@@ -150,6 +152,9 @@ public class Screen(Window window)
         var at = siblings.IndexOf(element);
         return siblings.Skip(at + 1).Concat(siblings.Take(at).Reverse()).OfType<Label>().FirstOrDefault(l => !string.IsNullOrWhiteSpace(l.Text))?.Text;
     }
+
+    private static string? Davor(Element element) => element.Parent is null ? null
+        : Children(element.Parent).TakeWhile(e => e != element).OfType<Label>().LastOrDefault(l => !string.IsNullOrWhiteSpace(l.Text))?.Text;
 
     private static string? Name(Element element)
     {
@@ -222,7 +227,7 @@ public class Screen(Window window)
         {
             foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
             {
-                if (tap.Command?.CanExecute(tap.CommandParameter) == true) tap.Command.Execute(tap.CommandParameter);
+                // SendTapped runs the command and raises Tapped, as a touch does (running the command here too ran it twice)
                 typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)?
                     .Invoke(tap, tap.GetType().GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!.GetParameters().Length == 2 ? [view, null] : [view]);
                 return;

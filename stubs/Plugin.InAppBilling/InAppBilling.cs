@@ -1,7 +1,8 @@
 // Stand-in for Plugin.InAppBilling (the app store's billing service), written from StoreFunc's calls. It answers
-// unpaid: it knows no product prices, holds no purchases, and every purchase attempt ends with an
-// InAppBillingPurchaseException (no payment made), which StoreFunc.PurchaseInAppItem handles as "not bought".
-// Only a test's own call to RecordPurchase adds a purchase, which GetPurchasesAsync then returns.
+// unpaid: it offers each asked product at a placeholder price, holds no purchases, and every purchase
+// attempt ends with an InAppBillingPurchaseException (no payment made), which StoreFunc.PurchaseInAppItem
+// handles as "not bought". Only a test's own call to RecordPurchase adds a purchase, which PurchaseAsync
+// and GetPurchasesAsync then return.
 namespace Plugin.InAppBilling;
 
 public enum ItemType
@@ -57,15 +58,20 @@ public class InAppBillingImplementation : IInAppBilling
     public Task DisconnectAsync() => Task.CompletedTask;
 
     /// <summary>
-    /// The store offers no product, so no price is known.
+    /// Every asked product is offered at a placeholder price.
     /// </summary>
     public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds)
     {
-        return Task.FromResult<IEnumerable<InAppBillingProduct>>(Array.Empty<InAppBillingProduct>());
+        return Task.FromResult<IEnumerable<InAppBillingProduct>>(productIds.Select(id => new InAppBillingProduct { ProductId = id, LocalizedPrice = "0,99", CurrencyCode = "EUR" }).ToList());
     }
 
+    /// <summary>
+    /// Only a purchase recorded by a test is paid; any other attempt ends unpaid.
+    /// </summary>
     public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType)
     {
+        lock (purchases)
+            if (purchases.FirstOrDefault(p => p.ProductId == productId) is { } paid) return Task.FromResult(paid);
         throw new InAppBillingPurchaseException($"The purchase of '{productId}' was not completed: no payment was made");
     }
 

@@ -166,11 +166,11 @@ namespace Lernplattform.Maui.Views
 
                 var abonnierteThemen = await Service<IContentFunc>().DownloadSubscribedThemen(containerId);
 
-                // At most the first 20 server entries are checked. Themen already known locally
-                // are skipped so they do not appear twice in the list.
+                // At most the first 20 server entries are checked. Themen already listed (downloaded
+                // or subscribed before) are skipped so they do not appear twice in the list.
                 for (int i = 0; i < abonnierteThemen.Count && i < 20; i++)
                 {
-                    if (!themen.Any(x => x.obj_id == abonnierteThemen[i].obj_id))
+                    if (!themen.Any(x => x.obj_id == abonnierteThemen[i].obj_id && (x.IsDownloaded || x.IsSubscribed)))
                     {
                         // This appends to UnmarkedThemaList from the background task started in
                         // OnFirstAppearing.

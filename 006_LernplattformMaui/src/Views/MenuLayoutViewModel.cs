@@ -129,6 +129,9 @@ public partial class MenuLayoutViewModel : BaseViewModel
             if (newsList.Count != 0)
             {
                 var navigationService = Service<INavigationFunc>();
+                // The root page was just set at start; a popup within the navigation block would
+                // be dropped while its news is already marked as shown.
+                await Task.Delay(Context.GetApplicationInfo<int>(x => x.NavigationBlockTimer));
 
                 // Popups open one at a time in list order with a 200 ms pause between them, so
                 // three news items take at least 600 ms.
