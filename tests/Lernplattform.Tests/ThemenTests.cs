@@ -81,7 +81,7 @@ public class ThemenTests
     {
         await TestApp.Anmelden();
         // downloaded once (so the server lists it for the user), then deleted on this phone
-        var thema = await TestApp.ThemaWaehlen(Frei);
+        var thema = await FrischGeladen(Frei);
         await TestApp.OnUi(() => Helper.Context.GetService<IContentFunc>().DeleteThema(thema));
         await TestApp.Zeige<MeineGebietePage, MeineGebieteViewModel>();
         await Task.Delay(1500);
