@@ -76,9 +76,6 @@ public class Screen(Window window)
             case CheckBox box:
                 Line(text, indent, $"[{Name(box) ?? Beschriftung(box) ?? "Haken"}: {(box.IsChecked ? "x" : " ")}]", box, null);
                 break;
-            case Image image when HasTap(image) && image.Source is FileImageSource { File.Length: > 0 }:
-                Line(text, indent, $"[Bild {Path.GetFileNameWithoutExtension((image.Source as FileImageSource)?.File ?? "")}]", image, null);
-                break;
             case ProgressBar bar:
                 Line(text, indent, $"[Fortschritt {bar.Progress:P0}]", bar, null);
                 break;
@@ -105,9 +102,9 @@ public class Screen(Window window)
                 {
                     var before = text.Length;
                     foreach (var child in Children(element)) WriteElement(text, child, indent);
-                    // an icon alone is named by the label heading its grid row
-                    if (text.Length == before && Name(element) is null && Zeile(element) is { } zeile) text.Append(indent).AppendLine($"[{zeile}]");
-                    targets.Add((Flatten(text.ToString(before, text.Length - before)), tapView, null));
+                    // a tappable icon without text (an arrow, a bookmark) is named after the label of its row, else the one before it
+                    if (text.Length == before) Line(text, indent, $"[› {Zeile(element) ?? Davor(element) ?? "Symbol"}{(element is Image { Source: FileImageSource { File.Length: > 0 } bild } ? $" ({Path.GetFileNameWithoutExtension(bild.File)})" : "")}]", tapView, null);
+                    else targets.Add((Flatten(text.ToString(before, text.Length - before)), tapView, null));
                     return;
                 }
                 break;
