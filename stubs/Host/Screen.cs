@@ -102,8 +102,8 @@ public class Screen(Window window)
                 {
                     var before = text.Length;
                     foreach (var child in Children(element)) WriteElement(text, child, indent);
-                    // a tappable icon without text (an arrow, a bookmark) is named after the label of its row, else the one before it
-                    if (text.Length == before) Line(text, indent, $"[› {Zeile(element) ?? Davor(element) ?? "Symbol"}{(element is Image { Source: FileImageSource { File.Length: > 0 } bild } ? $" ({Path.GetFileNameWithoutExtension(bild.File)})" : "")}]", tapView, null);
+                    // a tappable icon without text (an arrow, a bookmark) is named after the labels of its row and before it
+                    if (text.Length == before) Line(text, indent, $"[› {string.Join(" ", new[] { Zeile(element), Davor(element) }.OfType<string>().Distinct().DefaultIfEmpty("Symbol"))}{(element is Image { Source: FileImageSource { File.Length: > 0 } bild } ? $" ({Path.GetFileNameWithoutExtension(bild.File)})" : "")}]", tapView, null);
                     else targets.Add((Flatten(text.ToString(before, text.Length - before)), tapView, null));
                     return;
                 }

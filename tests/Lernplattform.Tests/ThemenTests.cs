@@ -61,17 +61,17 @@ public class ThemenTests
         await TestApp.Anmelden();
         var thema = await TestApp.ThemaWaehlen(Verkauft);
         var screen = await TestApp.Zeige<LernenPage, LernenViewModel>();
-        Assert.Contains("[› Technik (alle_shoppingcart", screen);
-        Assert.DoesNotContain("[› Grundstoff (alle_shoppingcart", screen);
+        Assert.Contains("Technik (alle_shoppingcart", screen);
+        Assert.DoesNotContain("Grundstoff (alle_shoppingcart", screen);
 
         // the store answers unpaid: the chapter stays locked
-        screen = await TestApp.Execute("tap › Technik");
-        Assert.Contains("[› Technik (alle_shoppingcart", screen);
+        screen = await TestApp.Execute("tap Technik (alle_shoppingcart");
+        Assert.Contains("Technik (alle_shoppingcart", screen);
         Assert.False(await TestApp.Service<IAccountFunc>().IsThemaBought(thema));
 
         // paid in the store: the purchase is reported to the server at once and unlocks the topic
         CrossInAppBilling.Current.RecordPurchase(TestApp.Service<IAccountFunc>().GetStoreKey(thema));
-        screen = await TestApp.Execute("tap › Technik");
+        screen = await TestApp.Execute("tap Technik (alle_shoppingcart");
         Assert.DoesNotContain("alle_shoppingcart", screen);
         Assert.True(await TestApp.Service<IAccountFunc>().IsThemaBought(thema));
     }
