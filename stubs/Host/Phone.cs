@@ -15,7 +15,7 @@ public class Phone
     public required Screen Screen { get; init; }
 
     /// <summary>
-    /// One command of the Host (show, tap, type, back, js, html), done as the screen would, then
+    /// One command of the Host (show, tap, type, enter, back, js, html), done as the screen would, then
     /// waits until the app is idle. Returns what the Host prints: a note if the command found
     /// nothing, and the screen (for html the page's HTML).
     /// </summary>
@@ -38,6 +38,9 @@ public class Phone
                     var typed = Regex.Match(rest, @"^(""[^""]*""|\S+)\s*(.*)$");
                     if (!Screen.Type(typed.Groups[1].Value.Trim('"'), typed.Groups[2].Value)) answer = "Keine Eingabe: " + typed.Groups[1].Value;
                     break;
+                case "enter":
+                    if (!Screen.Enter(rest.Trim('"'))) answer = "Keine Eingabe: " + rest;
+                    break;
                 case "back":
                     if (!Screen.CurrentPage.SendBackButtonPressed()) answer = "Zurück ohne Wirkung";
                     break;
@@ -49,7 +52,7 @@ public class Phone
                     answer = Screen.Html() ?? "Keine Frage-Ansicht";
                     break;
                 default:
-                    answer = "Befehle: show, tap TEXT, type NAME TEXT, back, js CONTEXT ID DATA, html, quit";
+                    answer = "Befehle: show, tap TEXT, type NAME TEXT, enter NAME, back, js CONTEXT ID DATA, html, quit";
                     break;
             }
         });

@@ -222,7 +222,7 @@ public class Screen(Window window)
         {
             foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
             {
-                if (tap.Command?.CanExecute(tap.CommandParameter) == true) tap.Command.Execute(tap.CommandParameter);
+                // SendTapped runs the recognizer's command and its Tapped event, as a touch does
                 typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)?
                     .Invoke(tap, tap.GetType().GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!.GetParameters().Length == 2 ? [view, null] : [view]);
                 return;
@@ -263,6 +263,14 @@ public class Screen(Window window)
     }
 
     public string? Html() => (WebView()?.Source as HtmlWebViewSource)?.Html;
+
+    /// <summary>The keyboard's Enter key in an entry found by its name or placeholder.</summary>
+    public bool Enter(string what)
+    {
+        if (Find(what, e => e is Entry) is not { Element: Entry entry }) return false;
+        entry.SendCompleted();
+        return true;
+    }
 
     /// <summary>Typing into an entry found by its name or placeholder.</summary>
     public bool Type(string what, string value)
