@@ -53,6 +53,8 @@ namespace Lernplattform.Logic
             switch (lernalgorithmus)
             {
                 case Lernalgorithmus.Talvora:
+                // a tapped bookmark (FragesuchePage) learns its list as the default mode does
+                case Lernalgorithmus.Marks:
                     return Service<LernenTalvoraAlgo>();
                 case Lernalgorithmus.Schnell:
                     return Service<LernenSchnellAlgo>();
