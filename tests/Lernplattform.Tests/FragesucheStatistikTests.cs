@@ -3,6 +3,8 @@ using Lernplattform.Database;
 using Lernplattform.Host;
 using Lernplattform.Logic;
 using Lernplattform.Maui.Views;
+using Microsoft.Maui.Graphics;
+using System.Reflection;
 
 namespace Lernplattform.Tests;
 
@@ -12,6 +14,26 @@ public class FragesucheStatistikTests
     private const string ThemaId = "e323a3f9-7370-4d28-ba72-7a734392d838";
     private const string Kreuzung = "d06f77f1-af40-4c08-9fc0-18be489cf787";
     private const string Stoppschild = "99d96d51-df09-4033-b5a6-4cc5a6dee277";
+    private const string Zeichen = "6599a68c-c772-44bb-9699-edcaf3a642d6";
+
+    /// <summary>A canvas that records the drawing calls (the Host has no screen to draw on).</summary>
+    public class Leinwand : DispatchProxy
+    {
+        public List<(string Name, object?[] Args)> Aufrufe = [];
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            Aufrufe.Add((method!.Name, args ?? []));
+            return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+        }
+
+        public static List<(string Name, object?[] Args)> Zeichne(IDrawable drawable)
+        {
+            var canvas = Create<ICanvas, Leinwand>();
+            drawable.Draw(canvas, new RectF(0, 0, 400, 600));
+            return ((Leinwand)(object)canvas).Aufrufe;
+        }
+    }
 
     /// <summary>A new user with the free topic and the given answers, saved by the learning system as the question page does.</summary>
     private static async Task<Thema> Nutzer(params (string FrageId, bool Richtig, int TageZurueck)[] antworten)
@@ -33,6 +55,9 @@ public class FragesucheStatistikTests
     }
 
     private static T ViewModel<T>() => (T)Screen.ShownPage(TestApp.Phone.Window.Page).BindingContext;
+
+    private static T Finde<T>(Microsoft.Maui.Controls.Element element) where T : class =>
+        element as T ?? Screen.Children(element).Select(Finde<T>).FirstOrDefault(x => x is not null)!;
 
     private static async Task<string> Suche(string text)
     {
@@ -131,5 +156,63 @@ public class FragesucheStatistikTests
         Assert.Empty(await TestApp.Service<IFrageAccess>().GetGemerkteFragen(thema));
         var reset = await TestApp.Service<ISettingsFunc>().GetSetting(x => x.LastGemerkteFragenResetDate, thema);
         Assert.InRange(reset, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+    }
+
+    [Fact]
+    public async Task Statistik_NachBekanntenAntworten_KreisUndBalkenMitBlaettern()
+    {
+        // wrong today, right once today (score 0.5), right on three days ending 10 days ago (score 1)
+        await Nutzer((Kreuzung, false, 0), (Stoppschild, true, 0), (Zeichen, true, 12), (Zeichen, true, 11), (Zeichen, true, 10));
+        await TestApp.Zeige<StatistikPage, StatistikViewModel>();
+        var vm = ViewModel<StatistikViewModel>();
+
+        Assert.Equal(13, vm.KreisDiaItem.CountFragen);
+        Assert.Equal((1, 1, 1), (vm.KreisDiaItem.Score_Statistik.FragenCount_Richtig, vm.KreisDiaItem.Score_Statistik.FragenCount_TeilweiseRichtig, vm.KreisDiaItem.Score_Statistik.FragenCount_Falsch));
+        var page = Screen.ShownPage(TestApp.Phone.Window.Page);
+        var kreis = Leinwand.Zeichne(Finde<KreisDiagrammView>(page).Drawable).Where(x => x.Name == "FillPath").Select(x => (PathF)x.Args[0]!).ToList();
+        // each answered share is 1/13 of the circle, clockwise from the top; the rest is not learned
+        Assert.Equal([90f, 62.3f, 34.6f, 6.9f], kreis.Select(x => (float)Math.Round(x.GetArcAngle(0), 1)));
+        Assert.Equal([62.3f, 34.6f, 6.9f, -270f], kreis.Select(x => (float)Math.Round(x.GetArcAngle(1), 1)));
+
+        // the last seven days: today 1 right, 1 wrong, progress 100/13 * (1 + 0.5) = 12
+        Assert.Equal(7, vm.Tageswerte.Count);
+        Assert.Equal((1, 1.0, 12), (vm.Tageswerte[6].Correct, (double)vm.Tageswerte[6].False, (int)vm.Tageswerte[6].Score));
+        var balken = Leinwand.Zeichne(Finde<BalkenDiagrammView>(page).Drawable);
+        // axis 10 questions = 500 px, so each answer is a 50 px bar; the progress axis 25 = 500 px
+        Assert.Equal([-50f, -50f], balken.Where(x => x.Name == "FillRectangle").Select(x => (float)x.Args[3]!).Where(x => x != 0));
+        // today's progress dot (a circle of radius 4) at 12 of 25
+        Assert.Equal(515 - 12 * 20f - 4, (float)balken.Last(x => x.Name == "FillEllipse").Args[1]!);
+
+        Assert.True(vm.LeftButtonVisible);
+        Assert.False(vm.RightButtonVisible);
+        await TestApp.Execute("tap ◀");
+        var zurueck = await TestApp.Execute("tap ◀");
+        // the oldest window starts at the first day with answers
+        Assert.Equal(DateTime.UtcNow.Date.AddDays(-12).ToUnixTimeSeconds(), vm.Tageswerte[0].Savetime);
+        Assert.Equal((1, 0.0), (vm.Tageswerte[0].Correct, (double)vm.Tageswerte[0].False));
+        Assert.DoesNotContain("◀", zurueck);
+        Assert.Contains("▶", zurueck);
+        await TestApp.Execute("tap ▶");
+        Assert.Equal(DateTime.UtcNow.Date.AddDays(-4).ToUnixTimeSeconds(), vm.Tageswerte[6].Savetime);
+    }
+
+    [Fact]
+    public async Task FragenListe_ZeigtStatusJeFrage_PopupMitLetztenVersuchen()
+    {
+        await Nutzer((Kreuzung, false, 2), (Kreuzung, true, 1), (Kreuzung, false, 0), (Stoppschild, true, 2), (Stoppschild, true, 1), (Stoppschild, true, 0), (Zeichen, false, 0));
+        await TestApp.Zeige<StatistikPage, StatistikViewModel>();
+        await TestApp.Execute("tap Kreisdiagramm");
+        var liste = (await TestApp.Execute("tap Ausführliche Statistik")).ReplaceLineEndings("\n");
+        Assert.Matches("Wer hat an einer Kreuzung.*\n  NeedsRepeated", liste);
+        Assert.Contains("Wie heißt das achteckige rote Verkehrszeichen? Setzen Sie das Wort aus Buchstaben zusammen.\n  Correct", liste);
+        Assert.Contains("Was bedeutet dieses Zeichen?\n  Wrong", liste);
+        Assert.Contains("Ziehen Sie alle Verbotszeichen in den Korb.\n  New", liste);
+
+        await Task.Delay(1100);
+        var popup = await TestApp.Execute("tap Wer hat an einer Kreuzung");
+        Assert.Contains("Lernstand Frage 1", popup);
+        // newest first
+        Assert.Matches("- Falsch\\s+.*- Richtig\\s+.*- Falsch", popup);
+        Assert.DoesNotContain("--- Popup ---", await TestApp.Execute("tap OK"));
     }
 }

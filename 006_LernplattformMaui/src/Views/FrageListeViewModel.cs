@@ -46,7 +46,8 @@ namespace Lernplattform.Maui.Views {
 
                 // Task.WhenAll keeps input order. Nummer falls back to Nr when Org_id is blank.
                 // Status: no score is NeedsRepeated, FollowUpDate 0 is New, CorrectInRow 0 is
-                // Wrong, Score 1 is Correct, otherwise NeedsRepeated.
+                // Wrong, Score from 0.98 (right, as in the statistics; three right answers give
+                // 0.999…) is Correct, otherwise NeedsRepeated.
                 IBbCodeConverter converter = Service<IBbCodeConverter>();
 
                 // Start all conversions simultaneously
@@ -57,7 +58,7 @@ namespace Lernplattform.Maui.Views {
                         ? (x.Item2.FollowUpDate != 0
                             ? (x.Item2.CorrectInRow == 0
                                 ? FrageLernstatus.Wrong
-                                : (x.Item2.Score == 1 ? FrageLernstatus.Correct : FrageLernstatus.NeedsRepeated))
+                                : (x.Item2.Score >= 0.98 ? FrageLernstatus.Correct : FrageLernstatus.NeedsRepeated))
                             : FrageLernstatus.New)
                         : FrageLernstatus.NeedsRepeated,
                     Data = x.Item1

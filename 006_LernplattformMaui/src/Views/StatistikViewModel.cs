@@ -226,9 +226,9 @@ namespace Lernplattform.Maui.Views
                 LeftButtonVisible = true;
             }
 
-            // Window is the seven days ending at setDate, compared as Unix seconds; e.g. setDate
-            // at midnight of day 10 covers midnight of day 4 through midnight of day 10.
-            Tageswerte = new List<Tageswert>(AlleTageswerte.Where(x => x.Savetime >= setDate.AddDays(-6).ToUnixTimeSeconds() && x.Savetime <= setDate.ToUnixTimeSeconds()));
+            // Window is the seven days ending at setDate's day, compared as Unix seconds; e.g.
+            // setDate on day 10 covers midnight of day 4 through midnight of day 10.
+            Tageswerte = new List<Tageswert>(AlleTageswerte.Where(x => x.Savetime >= setDate.Date.AddDays(-6).ToUnixTimeSeconds() && x.Savetime <= setDate.Date.ToUnixTimeSeconds()));
         }
 
         [RelayCommand]
