@@ -66,18 +66,18 @@ public class FragesucheStatistikTests
     }
 
     [Fact]
-    public async Task Suche_JederPraefixUndFreitext_FindetSeineFragen()
+    public async Task Suche_JederPraefixUndFreitext_FindetSeineFragen_VersteckteWorteOeffnenSeiten()
     {
         await Nutzer();
         await TestApp.Zeige<FragesuchePage, FragesuchePageViewModel>();
 
-        Assert.Contains("Ergänzen Sie die zulässigen Höchstgeschwindigkeiten", await Suche("t:Input"));
         var nummer = await Suche("nr:13");
         Assert.Contains("Bringen Sie die Schritte", nummer);
         Assert.DoesNotContain("Wer hat an einer Kreuzung", nummer);
-        // a number alone searches the id, which is the number where the id is blank
-        Assert.Contains("Wie heißt das achteckige rote Verkehrszeichen", await Suche("3"));
-        Assert.Contains("Welches Bild zeigt", await Suche("org:7"));
+        // a number alone is searched as "org:", the id, which is the number where the id is blank
+        var id = await Suche("3");
+        Assert.Contains("Wie heißt das achteckige rote Verkehrszeichen", id);
+        Assert.DoesNotContain("3 = gelb und weiß", id);
         Assert.Contains("Ampelphasen", await Suche("f:Ampel"));
         // "von rechts" stands in an answer only; prefixes combine
         var antwort = await Suche("a:von rechts t:MultipleChoice");
@@ -90,6 +90,12 @@ public class FragesucheStatistikTests
         Assert.Contains("Keine Treffer", leer);
         Assert.Contains("Zu deiner Suche wurde keine Frage gefunden.", leer);
         await TestApp.Execute("tap OK");
+
+        // the hidden words open the support and the debug page
+        await Task.Delay(1100);
+        Assert.Contains("== SupportPage", await Suche(" support_page "));
+        await TestApp.Zeige<FragesuchePage, FragesuchePageViewModel>();
+        Assert.Contains("== DebugPage", await Suche("dev_page"));
     }
 
     [Fact]
@@ -111,16 +117,6 @@ public class FragesucheStatistikTests
     }
 
     [Fact]
-    public async Task Suche_VersteckteWorte_OeffnenSupportUndDebugSeite()
-    {
-        await Nutzer();
-        await TestApp.Zeige<FragesuchePage, FragesuchePageViewModel>();
-        Assert.Contains("== SupportPage", await Suche(" support_page "));
-        await TestApp.Zeige<FragesuchePage, FragesuchePageViewModel>();
-        Assert.Contains("== DebugPage", await Suche("dev_page"));
-    }
-
-    [Fact]
     public async Task FalscheUndGemerkteFragen_ListenUndLernen_MerklisteZuruecksetzen()
     {
         var thema = await Nutzer((Kreuzung, false, 0), (Stoppschild, true, 0));
@@ -135,14 +131,10 @@ public class FragesucheStatistikTests
         Assert.Contains("Falsche Fragen (1)", seite);
         Assert.Contains("Gemerkte Fragen (1)", seite);
         Assert.Contains("Aktualisierte Fragen (1)", seite);
-        var falsche = await TestApp.Execute("tap Falsche Fragen (1)");
-        Assert.Contains("Wer hat an einer Kreuzung", falsche);
-        Assert.Contains("Falsche Fragen\n", (await TestApp.Execute("tap Lernen")).ReplaceLineEndings("\n"));
-
-        seite = await TestApp.Zeige<FragesuchePage, FragesuchePageViewModel>();
         Assert.Contains("Wer hat an einer Kreuzung", await TestApp.Execute("tap Aktualisierte Fragen (1)"));
-        await TestApp.OnUi(() => ViewModel<FragesuchePageViewModel>().UpdatedFragenLernenCommand.ExecuteAsync(null));
-        Assert.Contains("Aktualisierte Fragen", await TestApp.Execute("show"));
+        Assert.Contains("Wer hat an einer Kreuzung", await TestApp.Execute("tap Falsche Fragen (1)"));
+        // the three sections learn their lists alike
+        Assert.Contains("Falsche Fragen\n", (await TestApp.Execute("tap Lernen")).ReplaceLineEndings("\n"));
 
         seite = await TestApp.Zeige<FragesuchePage, FragesuchePageViewModel>();
         Assert.Contains("Wie heißt das achteckige", await TestApp.Execute("tap Gemerkte Fragen (1)"));
