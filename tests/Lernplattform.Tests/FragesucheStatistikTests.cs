@@ -12,7 +12,7 @@ namespace Lernplattform.Tests;
 public class FragesucheStatistikTests
 {
     private const string ThemaId = "e323a3f9-7370-4d28-ba72-7a734392d838";
-    private const string Kreuzung = "d06f77f1-af40-4c08-9fc0-18be489cf787";
+    private const string Korb = "5b817d17-f7ff-4d6e-aba8-8d563214a333";
     private const string Stoppschild = "99d96d51-df09-4033-b5a6-4cc5a6dee277";
     private const string Zeichen = "6599a68c-c772-44bb-9699-edcaf3a642d6";
 
@@ -119,7 +119,7 @@ public class FragesucheStatistikTests
     [Fact]
     public async Task FalscheUndGemerkteFragen_ListenUndLernen_MerklisteZuruecksetzen()
     {
-        var thema = await Nutzer((Kreuzung, false, 0), (Stoppschild, true, 0));
+        var thema = await Nutzer((Korb, false, 0), (Stoppschild, true, 0));
         await TestApp.OnUi(async () =>
         {
             await TestApp.Service<IFrageAccess>().ToggleFrageMerken(await TestApp.Service<IFrageAccess>().GetFrage(Stoppschild));
@@ -132,7 +132,7 @@ public class FragesucheStatistikTests
         Assert.Contains("Gemerkte Fragen (1)", seite);
         Assert.Contains("Aktualisierte Fragen (1)", seite);
         Assert.Contains("Wer hat an einer Kreuzung", await TestApp.Execute("tap Aktualisierte Fragen (1)"));
-        Assert.Contains("Wer hat an einer Kreuzung", await TestApp.Execute("tap Falsche Fragen (1)"));
+        Assert.Contains("Ziehen Sie alle Verbotszeichen in den Korb.", await TestApp.Execute("tap Falsche Fragen (1)"));
         // the three sections learn their lists alike
         Assert.Contains("Falsche Fragen\n", (await TestApp.Execute("tap Lernen")).ReplaceLineEndings("\n"));
 
@@ -154,7 +154,7 @@ public class FragesucheStatistikTests
     public async Task Statistik_NachBekanntenAntworten_KreisUndBalkenMitBlaettern()
     {
         // wrong today, right once today (score 0.5), right on three days ending 10 days ago (score 1)
-        await Nutzer((Kreuzung, false, 0), (Stoppschild, true, 0), (Zeichen, true, 12), (Zeichen, true, 11), (Zeichen, true, 10));
+        await Nutzer((Korb, false, 0), (Stoppschild, true, 0), (Zeichen, true, 12), (Zeichen, true, 11), (Zeichen, true, 10));
         await TestApp.Zeige<StatistikPage, StatistikViewModel>();
         var vm = ViewModel<StatistikViewModel>();
 
@@ -191,18 +191,18 @@ public class FragesucheStatistikTests
     [Fact]
     public async Task FragenListe_ZeigtStatusJeFrage_PopupMitLetztenVersuchen()
     {
-        await Nutzer((Kreuzung, false, 2), (Kreuzung, true, 1), (Kreuzung, false, 0), (Stoppschild, true, 2), (Stoppschild, true, 1), (Stoppschild, true, 0), (Zeichen, false, 0));
+        await Nutzer((Zeichen, false, 2), (Zeichen, true, 1), (Zeichen, false, 0), (Stoppschild, true, 2), (Stoppschild, true, 1), (Stoppschild, true, 0), (Korb, false, 0));
         await TestApp.Zeige<StatistikPage, StatistikViewModel>();
         await TestApp.Execute("tap Kreisdiagramm");
         var liste = (await TestApp.Execute("tap Ausführliche Statistik")).ReplaceLineEndings("\n");
-        Assert.Matches("Wer hat an einer Kreuzung.*\n  NeedsRepeated", liste);
+        Assert.Contains("Was bedeutet dieses Zeichen?\n  NeedsRepeated", liste);
         Assert.Contains("Wie heißt das achteckige rote Verkehrszeichen? Setzen Sie das Wort aus Buchstaben zusammen.\n  Correct", liste);
-        Assert.Contains("Was bedeutet dieses Zeichen?\n  Wrong", liste);
-        Assert.Contains("Ziehen Sie alle Verbotszeichen in den Korb.\n  New", liste);
+        Assert.Contains("Ziehen Sie alle Verbotszeichen in den Korb.\n  Wrong", liste);
+        Assert.Contains("Tippen Sie die Ampelphasen in ihrer Reihenfolge an, beginnend mit Rot.\n  New", liste);
 
         await Task.Delay(1100);
-        var popup = await TestApp.Execute("tap Wer hat an einer Kreuzung");
-        Assert.Contains("Lernstand Frage 1", popup);
+        var popup = await TestApp.Execute("tap Was bedeutet dieses Zeichen");
+        Assert.Contains("Lernstand Frage 4", popup);
         // newest first
         Assert.Matches("- Falsch\\s+.*- Richtig\\s+.*- Falsch", popup);
         Assert.DoesNotContain("--- Popup ---", await TestApp.Execute("tap OK"));
