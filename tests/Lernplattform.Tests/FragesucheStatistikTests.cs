@@ -61,8 +61,9 @@ public class FragesucheStatistikTests
 
     private static async Task<string> Suche(string text)
     {
-        await TestApp.Execute("type Suchbegriff " + text);
-        return await TestApp.Execute("enter Suchbegriff");
+        // typing and the Enter key as the Host's "type" and "enter" do, waiting once
+        await TestApp.OnUi(() => Task.FromResult(TestApp.Phone.Screen.Type("Suchbegriff", text) && TestApp.Phone.Screen.Enter("Suchbegriff")));
+        return TestApp.Screen();
     }
 
     [Fact]
