@@ -169,9 +169,10 @@ namespace Lernplattform.Logic
             await generalAccess.ClearTable<FrageScore>();
             await Service<IThemaAccess>().ResetSubscribedThemen();
 
-            // Group marker and settings are reset last, after the local tables are cleared.
+            // Group marker and settings are reset last, after the local tables are cleared; only
+            // the settings marked DeleteOnLogout (LastVersion, sounds, vibration stay).
             Context.SetCurrentGruppenKenzeichen(GruppenKenzeichen.Unknown);
-            await Service<ISettingsFunc>().ResetSettings(thema);
+            await Service<ISettingsFunc>().ResetSettings(thema, true);
         }
 
         public virtual async Task<bool> DeleteAccount()
