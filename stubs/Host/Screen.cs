@@ -281,6 +281,14 @@ public class Screen(Window window)
 
     public string? Html() => (WebView()?.Source as HtmlWebViewSource)?.Html;
 
+    /// <summary>The keyboard's Enter key in an entry found by its name or placeholder.</summary>
+    public bool Enter(string what)
+    {
+        if (Find(what, e => e is Entry) is not { Element: Entry entry }) return false;
+        entry.SendCompleted();
+        return true;
+    }
+
     /// <summary>Typing into an entry found by its name or placeholder.</summary>
     public bool Type(string what, string value)
     {
