@@ -79,6 +79,9 @@ public class Screen(Window window)
             case ProgressBar bar:
                 Line(text, indent, $"[Fortschritt {bar.Progress:P0}]", bar, null);
                 break;
+            case Lernplattform.Maui.Views.ProgressBarView bar:
+                Line(text, indent, $"[Leiste {bar.Progress:0} % {bar.Description}]", bar, null);
+                break;
             case Lernplattform.Maui.Views.HybridWebView web:
                 Attach(web);
                 Line(text, indent, "[Frage-Ansicht (html)]", web, null);
