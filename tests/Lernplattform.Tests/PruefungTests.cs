@@ -79,6 +79,7 @@ public class PruefungTests
         Assert.False(erste.IsAnswered);
 
         await TestApp.Execute("tap von 10");
+        await NaechsteNavigation();
         var uebersicht = (FrageListePruefungViewModel)TestApp.Phone.Screen.CurrentPage.BindingContext;
         Assert.Equal(10, uebersicht.FrageList.Count);
         var markiert = Assert.Single(uebersicht.FrageList, f => f.IsMarked);
@@ -86,7 +87,6 @@ public class PruefungTests
 
         // back to another question
         var andere = uebersicht.FrageList[^1];
-        await NaechsteNavigation();
         Assert.Contains("== FragePage ==", await TestApp.Execute("tap " + andere.Text));
         Assert.Equal(andere.FrageId, Pruefung.GetCurrentFrage().Frage.obj_id);
 
