@@ -1,5 +1,6 @@
 // Stand-in for the phone's start: what Android's MainApplication and the MAUI platform do to bring
 // the app's window up (MauiProgram.CreateMauiApp, the window, its page events).
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Lernplattform.Core;
 using Microsoft.Maui;
@@ -70,6 +71,23 @@ public class Phone
             Helper.Context.SetApplicationInfo(x => x.WebApiUrl, serverUrl);
             var application = mauiApp.Services.GetRequiredService<IApplication>();
             var window = (Window)application.CreateWindow(new ActivationState(new MauiContext(mauiApp.Services)));
+            // The platform's navigation reports each finished page change (NavigatedFrom / NavigatedTo) to the pages.
+            var navigationen = new HashSet<NavigationPage>();
+            void Melden(Element element)
+            {
+                if (element is not NavigationPage navigation || !navigationen.Add(navigation)) return;
+                var vorher = navigation.CurrentPage;
+                navigation.PropertyChanged += (_, e) =>
+                {
+                    if (e.PropertyName != nameof(NavigationPage.CurrentPage) || navigation.CurrentPage == vorher) return;
+                    var von = vorher;
+                    var art = navigation.Navigation.NavigationStack.Contains(von) ? NavigationType.Push : NavigationType.Pop;
+                    vorher = navigation.CurrentPage;
+                    navigation.Dispatcher.Dispatch(() => typeof(NavigationPage).GetMethod("SendNavigated", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(navigation, [von, art]));
+                };
+            }
+            window.DescendantAdded += (_, e) => Melden(e.Element);
+            foreach (var element in ((IVisualTreeElement)window).GetVisualTreeDescendants().OfType<Element>()) Melden(element);
             ((IWindow)window).Created();
             ((IWindow)window).Activated();
             return Task.FromResult(new Phone { MauiApp = mauiApp, Window = window, Screen = new Screen(window) });

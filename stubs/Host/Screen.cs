@@ -1,8 +1,12 @@
 // Stand-in for the phone's screen: prints the current page and its open popups as text and turns
-// the Host's commands into the touches and key presses a screen would deliver.
+// the Host's commands into the touches and key presses a screen would deliver. The question page's
+// web view runs no script: it keeps the loaded HTML as text and applies what the app's scripts
+// `changeDivContent("#id", "…")` ask for (the element of that id gets the new content), so `html`
+// shows the question on screen; other scripts are only logged.
 using System.Collections;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Input;
 using Microsoft.Maui.Controls;
 
@@ -78,6 +82,17 @@ public class Screen(Window window)
                 break;
             case ProgressBar bar:
                 Line(text, indent, $"[Fortschritt {bar.Progress:P0}]", bar, null);
+                break;
+            case GraphicsView drawing:
+                // A drawn view (progress, charts): the values and texts it draws.
+                var werte = new[] { "Progress", "ProgressText", "DescriptionText", "Description" }
+                    .Select(n => drawing.GetType().GetProperty(n)?.GetValue(drawing)?.ToString()).Where(v => !string.IsNullOrWhiteSpace(v)).ToList();
+                if (werte.Count > 0) Line(text, indent, "(" + string.Join(" ", werte) + ")", drawing, null);
+                break;
+            case WebView webView when webView.Source is HtmlWebViewSource { Html: { } seite }:
+                // A web page (a hint): the text it shows.
+                var seitenText = Regex.Replace(Regex.Replace(seite, @"<(script|style)\b.*?</\1>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase), "<[^>]*>", " ");
+                Line(text, indent, System.Net.WebUtility.HtmlDecode(Regex.Replace(seitenText, @"\s+", " ")).Trim(), webView, null);
                 break;
             case Lernplattform.Maui.Views.HybridWebView web:
                 Attach(web);
@@ -236,15 +251,40 @@ public class Screen(Window window)
         }
     }
 
-    private readonly HashSet<Lernplattform.Maui.Views.HybridWebView> attached = [];
+    private readonly Dictionary<Lernplattform.Maui.Views.HybridWebView, string?> pages = [];
 
-    /// <summary>What the phone's web view does: loads the page (and reports it loaded); it runs no script.</summary>
+    /// <summary>What the phone's web view does: loads the page (and reports it loaded) and applies changeDivContent.</summary>
     public void Attach(Lernplattform.Maui.Views.HybridWebView web)
     {
-        if (!attached.Add(web)) return;
-        web.SourceChanged += (_, source) => web.OnPageFinished(web, (source as UrlWebViewSource)?.Url ?? "about:blank");
-        web.ExecuteJavaScriptEvent += (_, request) => Geraet.Log.Enqueue("Skript: " + request.Script);
+        if (!pages.TryAdd(web, (web.Source as HtmlWebViewSource)?.Html)) return;
+        web.SourceChanged += (_, source) =>
+        {
+            pages[web] = (source as HtmlWebViewSource)?.Html;
+            web.OnPageFinished(web, (source as UrlWebViewSource)?.Url ?? "about:blank");
+        };
+        web.ExecuteJavaScriptEvent += (_, request) =>
+        {
+            Geraet.Log.Enqueue("Skript: " + request.Script);
+            var aendern = Regex.Match(request.Script, @"^changeDivContent\(""#([^""]+)"", ""((?:[^""\\]|\\.)*)""\);$", RegexOptions.Singleline);
+            if (aendern.Success && pages[web] is { } html) pages[web] = SetInner(html, aendern.Groups[1].Value, Regex.Unescape(aendern.Groups[2].Value));
+        };
         if (web.Source is { } current) web.OnPageFinished(web, (current as UrlWebViewSource)?.Url ?? "about:blank");
+    }
+
+    /// <summary>The content of the element with this id replaced (its end tag found by counting the same tags in between).</summary>
+    private static string SetInner(string html, string id, string content)
+    {
+        var start = Regex.Match(html, $@"<(\w+)[^>]*\bid=['""]{Regex.Escape(id)}['""][^>]*>");
+        if (!start.Success) return html;
+        var tag = start.Groups[1].Value;
+        var from = start.Index + start.Length;
+        var depth = 1;
+        foreach (Match m in Regex.Matches(html[from..], $@"<(/?){tag}\b[^>]*>"))
+        {
+            depth += m.Groups[1].Value == "/" ? -1 : 1;
+            if (depth == 0) return html[..from] + content + html[(from + m.Index)..];
+        }
+        return html;
     }
 
     private Lernplattform.Maui.Views.HybridWebView? WebView()
@@ -262,7 +302,7 @@ public class Screen(Window window)
         return true;
     }
 
-    public string? Html() => (WebView()?.Source as HtmlWebViewSource)?.Html;
+    public string? Html() => WebView() is { } web ? pages.GetValueOrDefault(web) : null;
 
     /// <summary>Typing into an entry found by its name or placeholder.</summary>
     public bool Type(string what, string value)

@@ -125,6 +125,9 @@ public partial class FrageViewModel : BaseViewModel
             #endregion
             switch (Lernsystem.Lernalgorithmus)
             {
+                case Lernalgorithmus.Talvora:
+                case Lernalgorithmus.Schnell:
+                case Lernalgorithmus.Reihenfolge:
                 case Lernalgorithmus.LernenDurchKarteikarten:
                     await SettingShowLernleiste(frageliste);
                     await SettingShowTimer();
@@ -723,8 +726,8 @@ public partial class FrageViewModel : BaseViewModel
         var frageAlgo = Service<IFragelernenFunc>().GetFragetypAlgo(frageState.Frage.Fragentyp);
 
         string html = await frageAlgo.GetFrageHtml(frageState) ?? string.Empty;
-        // Escape ' and " for js function
-        html = html.Replace("\"", "\\\"").Replace("'", "\\'");
+        // Escape \, ', " and line breaks for the js string
+        html = html.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
 
         // Replaces the content of the #frage element with the rendered question.
         ExecJavascript?.Execute($"changeDivContent(\"{"#frage"}\", \"{html}\");");

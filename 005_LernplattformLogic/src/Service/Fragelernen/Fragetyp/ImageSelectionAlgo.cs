@@ -4,16 +4,13 @@ using static Lernplattform.Core.Helper;
 namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp
 {
     /// <summary>
-    /// Single image selection: the answer area is left empty and the images are expected to be
-    /// drawn by the page itself.
+    /// Single image selection: the images are the answers, and a tap on one selects it.
     /// </summary>
     public class ImageSelectionAlgo(Lernalgorithmus context, double displayDensity, bool darkMode) : FragetypBaseAlgo(context, displayDensity, darkMode)
     {
         protected override async Task<string> GetHtmlAntwortContent(FrageState frageState)
         {
-            await Task.Yield();
-
-            return "<div class='antwortDiv'>" + string.Empty + "</div>";
+            return await FrageHtml.AntwortContent.GetAntwortenHtml(frageState);
         }
 
         /// <summary>

@@ -11,9 +11,8 @@ namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp
     {
         protected override async Task<string> GetHtmlAntwortContent(FrageState frageState)
         {
-            await Task.Yield();
-
-            return "<div class='antwortDiv'>" + string.Empty + "</div>";
+            // The page sends the side an image is swiped to (0 left, 1 right) with the side its Zuordnung (1, 2) names.
+            return await FrageHtml.AntwortContent.GetAntwortenHtml(frageState, a => "correct='" + (a.Zuordnung - 1) + "'");
         }
 
         /// <summary>

@@ -11,9 +11,7 @@ namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp
     {
         protected override async Task<string> GetHtmlAntwortContent(FrageState frageState)
         {
-            await Task.Yield();
-
-            return "<div class='antwortDiv'>" + string.Empty + "</div>";
+            return await FrageHtml.AntwortContent.GetAntwortenHtml(frageState);
         }
 
         /// <summary>

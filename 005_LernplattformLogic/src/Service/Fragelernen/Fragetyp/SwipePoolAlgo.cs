@@ -10,8 +10,7 @@ public class SwipePoolAlgo(Lernalgorithmus context, double displayDensity, bool 
 {
     protected override async Task<string> GetHtmlAntwortContent(FrageState frageState)
     {
-        await Task.Yield();
-        return $"<div class='antwortDiv'>{string.Empty}</div>";
+        return await FrageHtml.AntwortContent.GetAntwortenHtml(frageState);
     }
     /// <summary>
     /// Input is "add:&lt;obj_id&gt;" or "remove:&lt;obj_id&gt;"; anything malformed or an unknown

@@ -10,8 +10,7 @@ public class TextSequenzAlgo(Lernalgorithmus context, double displayDensity, boo
 {
     protected override async Task<string> GetHtmlAntwortContent(FrageState frageState)
     {
-        await Task.Yield();
-        return $"<div class='antwortDiv'>{string.Empty}</div>";
+        return await FrageHtml.AntwortContent.GetAntwortenHtml(frageState);
     }
     /// <summary>
     /// Input is a ";"-separated list of obj_ids in the chosen order; the state is reset first, and
