@@ -47,7 +47,6 @@ public class Phone
                     if (!Screen.Js(js.Groups[1].Value, js.Groups[2].Value, js.Groups[3].Value)) answer = "Keine Frage-Ansicht";
                     break;
                 case "html":
-                    answer = Screen.Html() ?? "Keine Frage-Ansicht";
                     break;
                 default:
                     answer = "Befehle: show, tap TEXT, type NAME TEXT, back, js CONTEXT ID DATA, html, quit";
@@ -55,7 +54,8 @@ public class Phone
             }
         });
         await Geraet.Ui.Idle();
-        if (command == "html") return answer!;
+        // the page shows what the app put into it once it is idle
+        if (command == "html") return await Geraet.Ui.Invoke(() => Task.FromResult(Screen.Html() ?? "Keine Frage-Ansicht"));
         var screen = await Geraet.Ui.Invoke(() => Task.FromResult(Screen.Render()));
         return answer is null ? screen : answer + Environment.NewLine + screen;
     }
