@@ -171,7 +171,7 @@ namespace Lernplattform.Logic
 
             // Group marker and settings are reset last, after the local tables are cleared.
             Context.SetCurrentGruppenKenzeichen(GruppenKenzeichen.Unknown);
-            await Service<ISettingsFunc>().ResetSettings(thema);
+            await Service<ISettingsFunc>().ResetSettings(thema, logout: true);
         }
 
         public virtual async Task<bool> DeleteAccount()

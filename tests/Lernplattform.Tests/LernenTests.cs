@@ -21,6 +21,7 @@ public class LernenTests
         await TestApp.Service<ISettingsFunc>().SetSetting(x => x.Lernalgorithmus, modus, thema);
         await TestApp.Service<IScoreFunc>().ResetLernstand(thema);
         await TestApp.Zeige<LernenPage, LernenViewModel>();
+        await Task.Delay(1100); // the next navigation may follow
         return thema;
     }
 
@@ -70,7 +71,7 @@ public class LernenTests
         await Lernen(Lernalgorithmus.Talvora);
         foreach (var richtig in new[] { true, false })
         {
-            await Task.Delay(1100);
+            if (!richtig) await Task.Delay(1100);
             Assert.Contains("== FragePage ==", await TestApp.Execute("tap Alles lernen"));
             // the question on screen first: one answered after others were opened is not scored (algo guard)
             var erste = FrageId(await Frage());
@@ -106,7 +107,6 @@ public class LernenTests
         foreach (var (id, score, faellig) in new[] { ("9c38fe05-db4e-4c70-9e2c-5653a8fb51e8", 0.9, 2 * 86400), ("a749d575-9027-4d07-98fa-8f43755ba0ca", 0.5, -3600),
             ("b1f26825-7e43-4790-ad53-a91eafb8ab2a", 0.1, 86400), ("c7fe8763-2e8e-4899-8125-b5e68cfcc868", 0.9, 3 * 86400) })
             await TestApp.Service<IGeneralAccess>().ReplaceOrUpdate<FrageScore>(new FrageScore { frage_id = id, Score = score, CorrectInRow = 1, FollowUpDate = jetzt + faellig, Lernalgorithmus = modus });
-        await Task.Delay(1100);
 
         var seite = await TestApp.Execute("tap Geschwindigkeit und Abstand");
         Assert.Contains("\n0\n(60)\n1\n", seite.ReplaceLineEndings("\n")); // none new, 60 %, one due
@@ -139,5 +139,32 @@ public class LernenTests
         await Task.Delay(1100);
         Assert.Contains("== FragePage ==", await TestApp.Execute("tap Gemerkte Fragen"));
         Assert.Equal(id, FrageId(await Frage()));
+    }
+
+    [Fact]
+    public async Task Hinweis_Vorlesen_UndVibrationBeiFalscherAntwort()
+    {
+        var thema = await Lernen(Lernalgorithmus.Reihenfolge);
+        var settings = TestApp.Service<ISettingsFunc>();
+        await settings.SetSetting(x => x.VibrationOnIncorrectAnswer, true, thema);
+        await settings.SetSetting(x => x.VorlesefunktionEnabled, true);
+        try
+        {
+            await TestApp.Execute("tap Vorfahrt und Verkehrszeichen");
+            await TestApp.Execute("tap 1.1 Vorfahrtregeln");
+            var html = await Frage(); // in order: question 1, multiple choice with a hint
+            var id = FrageId(html);
+            Assert.Contains("invokeCSCode(\"textToSpeechAction\"", html);
+            Geraet.Log.Clear();
+            await TestApp.Execute($"js textToSpeechAction {id} Wer hat Vorfahrt?");
+            await TestApp.Execute($"js resolveAction {id} {id}-2;");
+            Assert.Contains("rechts vor links", await TestApp.Execute($"js showHinweis {id}"));
+            Assert.Contains("Spricht: Wer hat Vorfahrt?", Geraet.Log);
+            Assert.Contains(Geraet.Log, l => l.StartsWith("Vibriert"));
+        }
+        finally
+        {
+            await settings.SetSetting(x => x.VorlesefunktionEnabled, false);
+        }
     }
 }
