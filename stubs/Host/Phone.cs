@@ -1,5 +1,6 @@
 // Stand-in for the phone's start: what Android's MainApplication and the MAUI platform do to bring
 // the app's window up (MauiProgram.CreateMauiApp, the window, its page events).
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Lernplattform.Core;
 using Microsoft.Maui;
@@ -55,7 +56,6 @@ public class Phone
                     if (!Screen.Js(js.Groups[1].Value, js.Groups[2].Value, js.Groups[3].Value)) answer = "Keine Frage-Ansicht";
                     break;
                 case "html":
-                    answer = Screen.Html() ?? "Keine Frage-Ansicht";
                     break;
                 default:
                     answer = "Befehle: show, tap TEXT, type NAME TEXT, enter NAME, back, js CONTEXT ID DATA, html, quit";
@@ -64,7 +64,8 @@ public class Phone
         });
         await Geraet.Ui.Idle();
         letzterBefehl = Environment.TickCount64;
-        if (command == "html") return answer!;
+        // the page shows what the app put into it once it is idle
+        if (command == "html") return await Geraet.Ui.Invoke(() => Task.FromResult(Screen.Html() ?? "Keine Frage-Ansicht"));
         var screen = await Geraet.Ui.Invoke(() => Task.FromResult(Screen.Render()));
         return answer is null ? screen : answer + Environment.NewLine + screen;
     }
@@ -80,6 +81,23 @@ public class Phone
             Helper.Context.SetApplicationInfo(x => x.WebApiUrl, serverUrl);
             var application = mauiApp.Services.GetRequiredService<IApplication>();
             var window = (Window)application.CreateWindow(new ActivationState(new MauiContext(mauiApp.Services)));
+            // The platform's navigation reports each finished page change (NavigatedFrom / NavigatedTo) to the pages.
+            var navigationen = new HashSet<NavigationPage>();
+            void Melden(Element element)
+            {
+                if (element is not NavigationPage navigation || !navigationen.Add(navigation)) return;
+                var vorher = navigation.CurrentPage;
+                navigation.PropertyChanged += (_, e) =>
+                {
+                    if (e.PropertyName != nameof(NavigationPage.CurrentPage) || navigation.CurrentPage == vorher) return;
+                    var von = vorher;
+                    var art = navigation.Navigation.NavigationStack.Contains(von) ? NavigationType.Push : NavigationType.Pop;
+                    vorher = navigation.CurrentPage;
+                    navigation.Dispatcher.Dispatch(() => typeof(NavigationPage).GetMethod("SendNavigated", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(navigation, [von, art]));
+                };
+            }
+            window.DescendantAdded += (_, e) => Melden(e.Element);
+            foreach (var element in ((IVisualTreeElement)window).GetVisualTreeDescendants().OfType<Element>()) Melden(element);
             ((IWindow)window).Created();
             ((IWindow)window).Activated();
             return Task.FromResult(new Phone { MauiApp = mauiApp, Window = window, Screen = new Screen(window) });
