@@ -83,9 +83,6 @@ public class Screen(Window window)
             case ProgressBar bar:
                 Line(text, indent, $"[Fortschritt {bar.Progress:P0}]", bar, null);
                 break;
-            case Lernplattform.Maui.Views.ProgressBarView bar:
-                Line(text, indent, $"[Leiste {bar.Progress:0} % {bar.Description}]", bar, null);
-                break;
             case GraphicsView drawing:
                 // A drawn view (progress, charts): the values and texts it draws.
                 var werte = new[] { "Progress", "ProgressText", "DescriptionText", "Description" }
