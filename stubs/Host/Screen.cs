@@ -75,7 +75,7 @@ public class Screen(Window window)
                 Line(text, indent, $"[{(string.IsNullOrWhiteSpace(button.Text) ? Name(button) ?? "Knopf" : button.Text)}]", button, null);
                 break;
             case Switch toggle:
-                Line(text, indent, $"[{Name(toggle) ?? Beschriftung(toggle) ?? "Schalter"}: {(toggle.IsToggled ? "an" : "aus")}]", toggle, null);
+                Line(text, indent, $"[{string.Join(" ", new[] { Name(toggle), Beschriftung(toggle) }.OfType<string>().Distinct().DefaultIfEmpty("Schalter"))}: {(toggle.IsToggled ? "an" : "aus")}]", toggle, null);
                 break;
             case CheckBox box:
                 Line(text, indent, $"[{Name(box) ?? Beschriftung(box) ?? "Haken"}: {(box.IsChecked ? "x" : " ")}]", box, null);
