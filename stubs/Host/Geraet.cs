@@ -198,7 +198,7 @@ public class UiThread
     public Task Invoke(Action action) => Invoke(() => { action(); return Task.CompletedTask; });
 
     /// <summary>Waits until the UI thread has had nothing to do for the given quiet time.</summary>
-    public async Task Idle(int quietMs = 600, int maxMs = 15000)
+    public async Task Idle(int quietMs = 400, int maxMs = 15000)
     {
         var start = Environment.TickCount64;
         while (Environment.TickCount64 - start < maxMs)

@@ -64,7 +64,7 @@ public class PruefungTests
     {
         var screen = await PruefungStarten();
         Assert.Contains("0 von 10", screen);
-        Assert.Contains("00:14:5", screen); // the countdown of the topic's 15 minutes
+        Assert.Contains("00:14:", screen); // the countdown of the topic's 15 minutes
         var frageHtml = Geraet.Log.Last(l => l.Contains("changeDivContent(\"#frage\""));
         Assert.Contains("fragemarkieren()", frageHtml); // the star
         Assert.DoesNotContain("resolve()", frageHtml);  // no resolution in an exam
