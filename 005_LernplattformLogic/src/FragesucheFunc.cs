@@ -35,7 +35,7 @@ namespace Lernplattform.Logic
 
             return new FrageSuche()
             {
-                SearchText = searchObj.SearchText.Replace(toRemove, string.Empty),
+                SearchText = searchObj.SearchText.Replace(toRemove, string.Empty).Trim(),
                 FrageListe = searchObj.FrageListe.Where(x => propertyExpression.Invoke(x, searchFor)).ToList()
             };
         }

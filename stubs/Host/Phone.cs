@@ -49,7 +49,7 @@ public class Phone
                     if (!Screen.Enter(rest.Trim('"'))) answer = "Keine Eingabe: " + rest;
                     break;
                 case "back":
-                    if (!Screen.CurrentPage.SendBackButtonPressed()) answer = "Zurück ohne Wirkung";
+                    if (!Screen.Back()) answer = "Zurück ohne Wirkung";
                     break;
                 case "js":
                     var js = Regex.Match(rest, @"^(\S+)\s+(\S+)\s*(.*)$");
@@ -63,6 +63,9 @@ public class Phone
             }
         });
         await Geraet.Ui.Idle();
+        // A person touches a question page only once it shows its question.
+        for (var i = 0; i < 150 && await Geraet.Ui.Invoke(() => Task.FromResult(Screen.LaedtFrage())); i++)
+            await Geraet.Ui.Idle(100);
         letzterBefehl = Environment.TickCount64;
         // the page shows what the app put into it once it is idle
         if (command == "html") return await Geraet.Ui.Invoke(() => Task.FromResult(Screen.Html() ?? "Keine Frage-Ansicht"));

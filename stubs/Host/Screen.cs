@@ -33,7 +33,19 @@ public class Screen(Window window)
     public static IReadOnlyList<Page> Popups() =>
         Mopups.Services.MopupService.Instance.PopupStack.Cast<Page>().ToList();
 
+    // Tappable texts that stand more than once on the screen; they are named after their section.
+    private HashSet<string> doppelt = [];
+
     public string Render()
+    {
+        doppelt = [];
+        var text = Schreibe();
+        doppelt = targets.Where(t => t.Item is null && (t.Element is Button || HasTap(t.Element))).GroupBy(t => t.Text)
+            .Where(g => g.Count() > 1).Select(g => g.Key).ToHashSet();
+        return doppelt.Count == 0 ? text : Schreibe();
+    }
+
+    private string Schreibe()
     {
         targets = [];
         var text = new StringBuilder();
@@ -88,6 +100,7 @@ public class Screen(Window window)
                 var werte = new[] { "Progress", "ProgressText", "DescriptionText", "Description" }
                     .Select(n => drawing.GetType().GetProperty(n)?.GetValue(drawing)?.ToString()).Where(v => !string.IsNullOrWhiteSpace(v)).ToList();
                 if (werte.Count > 0) Line(text, indent, "(" + string.Join(" ", werte) + ")", drawing, null);
+                else foreach (var zeile in Gezeichnet(drawing)) Line(text, indent, zeile, drawing, null);
                 break;
             case WebView webView when webView.Source is HtmlWebViewSource { Html: { } seite }:
                 // A web page (a hint): the text it shows.
@@ -131,6 +144,9 @@ public class Screen(Window window)
 
     private void Line(StringBuilder text, string indent, string line, Element element, object? item)
     {
+        // a text that stands more than once (a "Lernen" under each list) is named by the label of its section
+        if (item is null && doppelt.Contains(line) && (element is Button || HasTap(element)) && Abschnitt(element) is { } abschnitt)
+            line = line.EndsWith(']') ? $"{line[..^1]} ({abschnitt})]" : $"{line} ({abschnitt})";
         text.Append(indent).AppendLine(line);
         targets.Add((line, element, item));
     }
@@ -177,6 +193,50 @@ public class Screen(Window window)
             return layout.Children.OfType<Element>().TakeWhile(c => c != e).OfType<Label>().LastOrDefault(l => !string.IsNullOrWhiteSpace(l.Text))?.Text;
         }
         return null;
+    }
+
+    /// <summary>The section a view stands in: the first label shown by the nearest view before it or before one of its parents.</summary>
+    private static string? Abschnitt(Element element)
+    {
+        for (var e = element; e.Parent is not null and not Page; e = e.Parent)
+            foreach (var davor in Children(e.Parent).TakeWhile(c => c != e).Reverse())
+                if (ErstesLabel(davor) is { } text) return text;
+        return null;
+    }
+
+    private static string? ErstesLabel(Element element) => element switch
+    {
+        VisualElement { IsVisible: false } => null,
+        Label { Text: { } text } when !string.IsNullOrWhiteSpace(text) => text,
+        _ => Children(element).Select(ErstesLabel).FirstOrDefault(t => t is not null),
+    };
+
+    /// <summary>
+    /// What a chart shows: it is drawn as on the screen, and its figures are read from the drawing as it
+    /// stands then (the pie's shares, each bar's labels under and above it and the day it stands for).
+    /// </summary>
+    private static IEnumerable<string> Gezeichnet(GraphicsView view)
+    {
+        if (view.Drawable is null) return [];
+        var aufrufe = Leinwand.Zeichne(view.Drawable);
+        var de = System.Globalization.CultureInfo.GetCultureInfo("de-DE");
+        switch (view.Drawable)
+        {
+            case Lernplattform.Maui.Views.KreisDiagrammView.KreisDiagrammDrawing { Statistik.Score_Statistik: not null } kreis:
+                string Anteil(string feld) => ((float)kreis.GetType().GetField(feld, BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(kreis)!).ToString("0.#", de) + " %";
+                return [$"(Kreis: {Anteil("richtig")} richtig, {Anteil("teilweiseRichtig")} teilweise richtig, {Anteil("falsch")} falsch, {Anteil("nichtGelernt")} nicht gelernt)"];
+            case Lernplattform.Maui.Views.BalkenDiagrammView.BalkenDiagrammDrawing balken:
+                // the bars stand in columns; what is written in a column is its total and the day under it
+                var spalten = aufrufe.Where(a => a.Name == "FillRectangle").Select(a => (float)a.Args[0]!).Distinct().ToList();
+                return spalten.Take(balken.CurrentStats.Count).Select((x, i) =>
+                {
+                    var texte = aufrufe.Where(a => a.Name == "DrawString" && (float)a.Args[1]! == x).Select(a => (string)a.Args[0]!).ToList();
+                    var tag = balken.CurrentStats[i];
+                    return $"(Balken {string.Join(" ", texte.Where(t => !int.TryParse(t, out _)))}: {string.Join(" ", texte.Where(t => int.TryParse(t, out _)))} = {tag.Correct} richtig + {tag.False} falsch, Lernstand {tag.Score.ToString("0.#", de)})";
+                });
+            default:
+                return [];
+        }
     }
 
     private static string? Zeile(Element element) => element.Parent is Grid grid
@@ -309,6 +369,28 @@ public class Screen(Window window)
         Render();
         return targets.Select(t => t.Element).OfType<Lernplattform.Maui.Views.HybridWebView>().FirstOrDefault();
     }
+
+    /// <summary>
+    /// The phone's back key: the top popup gets it first and closes unless it handles back itself; else
+    /// the window's page: an open menu closes, otherwise the page shown in it gets the key.
+    /// </summary>
+    public bool Back()
+    {
+        if (Popups().LastOrDefault() is { } popup)
+        {
+            if (!popup.SendBackButtonPressed()) _ = Mopups.Services.MopupService.Instance.PopAsync();
+            return true;
+        }
+        if (window.Page is FlyoutPage { IsPresented: true } flyout)
+        {
+            flyout.IsPresented = false;
+            return true;
+        }
+        return ShownPage(window.Page).SendBackButtonPressed();
+    }
+
+    /// <summary>True while a question page is shown without its question (its #frage element still empty).</summary>
+    public bool LaedtFrage() => Popups().Count == 0 && Html() is { } html && Regex.IsMatch(html, @"\bid=['""]frage['""][^>]*>\s*</div>");
 
     /// <summary>A message from the question page's script, delivered as the phone's JS bridge does.</summary>
     public bool Js(string context, string id, string data)

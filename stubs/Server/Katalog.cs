@@ -67,9 +67,12 @@ class Katalog
     IEnumerable<(string Typ, string Id, string Zeile)> Zeilen(Thema t, bool aktuell)
     {
         var p = t.Pruefung;
+        // Die aktuelle Themenzeile trägt das Datum ihrer letzten Änderung, wo es nach dem Stand liegt; die Datei behält den Stand.
+        var fragenIds = t.Kapitel.SelectMany(k => (k.Fragen ?? []).Concat((k.Unterkapitel ?? []).SelectMany(u => u.Fragen ?? []))).Select(f => f.Id).ToHashSet();
+        var stand = aktuell ? Daten.Aenderungen.Where(x => x.Typ == "Thema" ? x.Id == t.Id : fragenIds.Contains(x.Id)).Select(x => x.Datum).Append(Daten.Stand).Max()! : Daten.Stand;
         yield return ("Thema", t.Id, Z("Thema", t.Id, B(t.Name), B(t.Beschreibung), B(t.Name), B(t.Beschreibung), B(t.Copyright), B(t.Email),
             p != null, p?.Dauer ?? 0, false, p?.Fragen ?? 0, p?.Korrekt ?? 0, p?.Prozent ?? 0, B(p?.Text ?? ""), B(t.InAppId),
-            Daten.Stand, B(""), t.Gebiet, "", t.Kostenlos, 0, 0, "", "", "", "", "", "", Png));
+            stand, B(""), t.Gebiet, "", t.Kostenlos, 0, 0, "", "", "", "", "", "", Png));
         var nr = 0;
         for (var k = 0; k < t.Kapitel.Count; k++)
         {

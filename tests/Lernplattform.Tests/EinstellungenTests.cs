@@ -233,7 +233,7 @@ public class EinstellungenTests
     public async Task SupportPage_Import_ReportsTheUndecryptableLogin_AndWithoutOldDataEndsQuietly()
     {
         await TestApp.Anmelden();
-        await TestApp.ThemaWaehlen(Frei);
+        var thema = await TestApp.ThemaWaehlen(Frei);
         var datei = Path.Combine(TestApp.Folder, "data", "PropertyStore.forms");
         File.WriteAllText(datei, """{ "WebSyncUserName": "QUJDREVG" }""");
         try
@@ -248,6 +248,12 @@ public class EinstellungenTests
         }
         // every learning mode of the old app, and no error for the later ones
         Assert.DoesNotContain("Popup", await Tippe("Alte Daten importieren"));
+
+        // the sync times alone go back; the login stays
+        await Settings.SetSetting(x => x.LastScoreSync, DateTime.UtcNow, thema);
+        await Tippe("Sync Timer zurücksetzen");
+        Assert.Equal(DateTime.MinValue, await Settings.GetSetting(x => x.LastScoreSync, thema));
+        Assert.NotEmpty(await Settings.GetSetting(x => x.UserToken));
     }
 
     [Fact]

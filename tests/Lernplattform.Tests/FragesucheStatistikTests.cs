@@ -4,7 +4,6 @@ using Lernplattform.Host;
 using Lernplattform.Logic;
 using Lernplattform.Maui.Views;
 using Microsoft.Maui.Graphics;
-using System.Reflection;
 
 namespace Lernplattform.Tests;
 
@@ -15,25 +14,6 @@ public class FragesucheStatistikTests
     private const string Korb = "5b817d17-f7ff-4d6e-aba8-8d563214a333";
     private const string Stoppschild = "99d96d51-df09-4033-b5a6-4cc5a6dee277";
     private const string Zeichen = "6599a68c-c772-44bb-9699-edcaf3a642d6";
-
-    /// <summary>A canvas that records the drawing calls (the Host has no screen to draw on).</summary>
-    public class Leinwand : DispatchProxy
-    {
-        public List<(string Name, object?[] Args)> Aufrufe = [];
-
-        protected override object? Invoke(MethodInfo? method, object?[]? args)
-        {
-            Aufrufe.Add((method!.Name, args ?? []));
-            return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
-        }
-
-        public static List<(string Name, object?[] Args)> Zeichne(IDrawable drawable)
-        {
-            var canvas = Create<ICanvas, Leinwand>();
-            drawable.Draw(canvas, new RectF(0, 0, 400, 600));
-            return ((Leinwand)(object)canvas).Aufrufe;
-        }
-    }
 
     /// <summary>A new user with the free topic and the given answers, saved by the learning system as the question page does.</summary>
     private static async Task<Thema> Nutzer(params (string FrageId, bool Richtig, int TageZurueck)[] antworten)
@@ -81,6 +61,10 @@ public class FragesucheStatistikTests
         Assert.DoesNotContain("3 = gelb und weiß", id);
         Assert.Contains("Ampelphasen", await Suche("f:Ampel"));
         // "von rechts" stands in an answer only; prefixes combine
+        // free text before a prefix: both filter
+        var beide = await Suche("Vorfahrt t:MultipleChoice");
+        Assert.Contains("Wer hat an einer Kreuzung", beide);
+        Assert.Contains("Was bedeutet dieses Zeichen", beide);
         var antwort = await Suche("a:von rechts t:MultipleChoice");
         Assert.Contains("Wer hat an einer Kreuzung", antwort);
         Assert.DoesNotContain("Was bedeutet dieses Zeichen", antwort);
@@ -115,6 +99,11 @@ public class FragesucheStatistikTests
         await TestApp.Execute("back");
         await Task.Delay(1100);
         Assert.Contains("Gesuchte Fragen", await TestApp.Execute("tap Lernen"));
+
+        // an emptied search field takes the found questions' "Lernen" with them
+        await Task.Delay(1100);
+        await TestApp.Execute("back");
+        Assert.DoesNotContain("\nLernen\n", (await TestApp.Execute("type Suchbegriff ")).ReplaceLineEndings("\n"));
     }
 
     [Fact]
@@ -135,7 +124,7 @@ public class FragesucheStatistikTests
         Assert.Contains("Wer hat an einer Kreuzung", await TestApp.Execute("tap Aktualisierte Fragen (1)"));
         Assert.Contains("Ziehen Sie alle Verbotszeichen in den Korb.", await TestApp.Execute("tap Falsche Fragen (1)"));
         // the three sections learn their lists alike
-        Assert.Contains("Falsche Fragen\n", (await TestApp.Execute("tap Lernen")).ReplaceLineEndings("\n"));
+        Assert.Contains("Falsche Fragen\n", (await TestApp.Execute("tap Lernen (Falsche")).ReplaceLineEndings("\n"));
 
         seite = await TestApp.Zeige<FragesuchePage, FragesuchePageViewModel>();
         Assert.Contains("Wie heißt das achteckige", await TestApp.Execute("tap Gemerkte Fragen (1)"));
@@ -149,6 +138,11 @@ public class FragesucheStatistikTests
         Assert.Empty(await TestApp.Service<IFrageAccess>().GetGemerkteFragen(thema));
         var reset = await TestApp.Service<ISettingsFunc>().GetSetting(x => x.LastGemerkteFragenResetDate, thema);
         Assert.InRange(reset, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+
+        // a question bookmarked after the reset shows in the open section
+        await TestApp.Execute("tap Lernen (Falsche");
+        await TestApp.Execute($"js frageMerkenAction {Korb}");
+        Assert.Matches(@"Gemerkte Fragen \(1\)\s+▲\s+\d+\s+Ziehen Sie alle Verbotszeichen", await TestApp.Execute("back"));
     }
 
     [Fact]

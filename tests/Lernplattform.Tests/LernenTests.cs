@@ -73,8 +73,8 @@ public class LernenTests
         {
             if (!richtig) await Task.Delay(1100);
             Assert.Contains("== FragePage ==", await TestApp.Execute("tap Alles lernen"));
-            // the question on screen first: one answered after others were opened is not scored (algo guard)
-            var erste = FrageId(await Frage());
+            // the question on screen first, answered at once: one answered after others were opened is not scored (algo guard)
+            var erste = ((LernsystemFunc)TestApp.Service<ILernsystemFunc>()).LernenAlgo!.GetCurrentFrage().Frage.obj_id;
             foreach (var zeile in Fragetypen.OrderBy(z => (string)z[0] != erste))
             {
                 var id = (string)zeile[0];

@@ -122,6 +122,21 @@ public class PruefungTests
         await NaechsteNavigation();
         var screen = (await TestApp.Execute("tap OK")).ReplaceLineEndings("\n");
         Assert.Contains("Nicht bestanden\nAnzahl Fragen\n10\nBestanden ab\n7\nRichtige Antworten\n0\n", screen);
+
+        // the review: a tapped question opens on the question page, next and previous move through the exam's questions
+        await NaechsteNavigation();
+        await TestApp.Execute("tap Fragen anzeigen");
+        await NaechsteNavigation();
+        var uebersicht = (FrageListePruefungViewModel)TestApp.Phone.Screen.CurrentPage.BindingContext;
+        var fragen = uebersicht.FrageList.Select(f => f.FrageId).ToList();
+        await TestApp.Execute("tap " + uebersicht.FrageList[^1].Text);
+        await Task.Delay(1500); // the exam page opens the question once the navigation block has passed
+        Assert.Contains($"value='{fragen[^1]}'", await TestApp.Execute("html"));
+        await TestApp.Execute($"js nextFrageAction {fragen[^1]}");
+        var naechste = (await TestApp.Execute("html")).Split("id='FrageId' value='")[1][..36];
+        Assert.Contains(naechste, fragen.SkipLast(1));
+        await TestApp.Execute($"js previousFrageAction {naechste}");
+        Assert.Contains($"value='{fragen[^1]}'", await TestApp.Execute("html"));
     }
 
     [Fact]

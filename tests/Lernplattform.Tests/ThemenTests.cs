@@ -118,7 +118,10 @@ public class ThemenTests
 
         Assert.Contains("Der Fragenkatalog ist aktuell.", screen);
         Assert.Equal(GeaenderterText, await FrageText(GeaenderteFrage));
-        // the new LastUpdate was stored with the topic, so the edit is not offered again
+        // the new LastUpdate was stored with the topic, so the edit is not offered again, nor after my topics wrote the server's row
+        Assert.Empty(await TestApp.Service<ISynchronisationFunc>().IsFragenkatalogUpdateAvailable((await Thema(Frei))!));
+        await TestApp.Zeige<MeineGebietePage, MeineGebieteViewModel>();
+        await Task.Delay(1500);
         Assert.Empty(await TestApp.Service<ISynchronisationFunc>().IsFragenkatalogUpdateAvailable((await Thema(Frei))!));
     }
 

@@ -318,7 +318,10 @@ namespace Lernplattform.Maui.Views
             try
             {
                 if (string.IsNullOrWhiteSpace(SuchText))
+                {
                     AllGesuchteFragen.Clear();
+                    AllGesuchteFragen.SourceList = [];
+                }
             }
             catch (Exception e)
             {
@@ -347,6 +350,7 @@ namespace Lernplattform.Maui.Views
                 // Old results are cleared before the early returns, so an empty search or a
                 // reserved word leaves no stale list on screen.
                 AllGesuchteFragen.Clear();
+                AllGesuchteFragen.SourceList = [];
 
                 if (string.IsNullOrWhiteSpace(SuchText))
                     return;
@@ -661,9 +665,10 @@ namespace Lernplattform.Maui.Views
                     if (GemerkteFragen is not null)
                         GemerkteFragen.HeaderText = Translation("FragesuchePage_GemerkteFragen", null, null, 0);
 
-                    // The displayed list is replaced with a new empty one, so that the section
-                    // shows nothing after the reset.
-                    AllGemerkteFragen = new();
+                    // The displayed list is emptied in place, so that the section shows nothing
+                    // after the reset and keeps its ConvertFunction for new bookmarks.
+                    AllGemerkteFragen.SourceList = [];
+                    AllGemerkteFragen.Clear();
                 }
             }
             catch (Exception e)

@@ -42,6 +42,9 @@ namespace Lernplattform.Maui.Views
 
         protected List<PruefungAuswahl> Pruefungsauswahl = new();
 
+        // The learning system of the last exam's review, on which a question tapped in its list opens.
+        protected ILernsystemFunc? AuswertungLernsystem;
+
         public override async Task OnFirstAppearing()
         {
             try
@@ -66,7 +69,8 @@ namespace Lernplattform.Maui.Views
         }
 
         /// <summary>
-        /// Coming back from an exam shows its result.
+        /// Coming back from an exam shows its result; coming back from the review list with a
+        /// tapped question (GoToFrage) opens that question of the review.
         /// </summary>
         public override async Task OnReappearing()
         {
@@ -74,6 +78,20 @@ namespace Lernplattform.Maui.Views
             {
                 if (CurrentThema is null) return;
                 await LoadLetzteAuswertung();
+
+                if (AuswertungLernsystem != null && GetParameterValue("GoToFrage", out string? goToFrage) && goToFrage != null)
+                {
+                    // The back step has just started the navigation block; a GoTo within it would be
+                    // dropped, so this waits a little longer than the block.
+                    await Task.Delay(Helper.Context.GetApplicationInfo<int>(x => x.NavigationBlockTimer) + 100);
+                    await Navigation.GoTo<FragePage, FrageViewModel>(true,
+                        new Dictionary<string, object>
+                        {
+                            { "Headline", Translation("PruefungPage_Titel") },
+                            { "GoToFrage", goToFrage },
+                            { nameof(ILernsystemFunc), AuswertungLernsystem }
+                        });
+                }
             }
             catch (Exception ex)
             {
@@ -174,6 +192,7 @@ namespace Lernplattform.Maui.Views
                 ILernsystemFunc lernsystem = Service<ILernsystemFunc>();
                 await lernsystem.CreateLernsystem(Lernalgorithmus.PruefungFinish);
                 await lernsystem.AddAuswertung(antworten);
+                AuswertungLernsystem = lernsystem;
                 await Navigation.GoTo<FrageListePruefungPage, FrageListePruefungViewModel>(true,
                     new Dictionary<string, object>
                     {

@@ -64,7 +64,7 @@ public partial class SupportViewModel : BaseViewModel
         try
         {
             // CurrentThema may be null here. The call is made without a check.
-            await Service<ISettingsFunc>().ResetSettings(CurrentThema);
+            await Service<ISettingsFunc>().ResetSettings(CurrentThema, syncSettings: true);
         }
         catch (Exception ex)
         {
