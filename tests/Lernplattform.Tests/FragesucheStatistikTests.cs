@@ -113,7 +113,8 @@ public class FragesucheStatistikTests
         await TestApp.OnUi(async () =>
         {
             await TestApp.Service<IFrageAccess>().ToggleFrageMerken(await TestApp.Service<IFrageAccess>().GetFrage(Stoppschild));
-            // the catalogue update marks the question that the change log edits
+            // the catalogue update since the catalogue file's date marks the question that the change log edits
+            thema.LastUpdate = "2025-03-01 08:00:00";
             await TestApp.Service<ISynchronisationFunc>().SyncFragenkatalog(thema, null, true);
         });
 

@@ -122,7 +122,9 @@ public class ThemenTests
         Assert.Empty(await TestApp.Service<ISynchronisationFunc>().IsFragenkatalogUpdateAvailable((await Thema(Frei))!));
         await TestApp.Zeige<MeineGebietePage, MeineGebieteViewModel>();
         await Task.Delay(1500);
-        Assert.Empty(await TestApp.Service<ISynchronisationFunc>().IsFragenkatalogUpdateAvailable((await Thema(Frei))!));
+        await TestApp.Zeige<ProfilPage, ProfilViewModel>();
+        await Task.Delay(1100);
+        Assert.Contains("Der Fragenkatalog ist aktuell.", await TestApp.Execute("tap › Fragen"));
     }
 
     [Fact]
