@@ -60,11 +60,11 @@ public class FragesucheStatistikTests
         Assert.Contains("Wie heißt das achteckige rote Verkehrszeichen", id);
         Assert.DoesNotContain("3 = gelb und weiß", id);
         Assert.Contains("Ampelphasen", await Suche("f:Ampel"));
-        // "von rechts" stands in an answer only; prefixes combine
         // free text before a prefix: both filter
         var beide = await Suche("Vorfahrt t:MultipleChoice");
         Assert.Contains("Wer hat an einer Kreuzung", beide);
         Assert.Contains("Was bedeutet dieses Zeichen", beide);
+        // "von rechts" stands in an answer only; prefixes combine
         var antwort = await Suche("a:von rechts t:MultipleChoice");
         Assert.Contains("Wer hat an einer Kreuzung", antwort);
         Assert.DoesNotContain("Was bedeutet dieses Zeichen", antwort);
