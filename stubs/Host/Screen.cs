@@ -262,7 +262,9 @@ public class Screen(Window window)
     {
         Render();
         var candidates = targets.Where(t => filter is null || filter(t.Element)).ToList();
+        // a target that shows the text itself, or begins with it, before one that only holds it (an icon named after its row)
         return candidates.FirstOrDefault(t => t.Text.Trim('[', ']', '-', ' ') == what) is { Element: not null } exact ? exact
+            : candidates.FirstOrDefault(t => t.Text.Trim('[', ']', '-', ' ').StartsWith(what, StringComparison.OrdinalIgnoreCase)) is { Element: not null } start ? start
             : candidates.FirstOrDefault(t => t.Text.Contains(what, StringComparison.OrdinalIgnoreCase)) is { Element: not null } part ? part
             : null;
     }

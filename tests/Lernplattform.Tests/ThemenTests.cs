@@ -95,8 +95,17 @@ public class ThemenTests
         Assert.Contains("Meine Themen\n  Verkehrsregeln Grundwissen\n", screen.Replace("\r", ""));
         Assert.Contains("Lernen", await Menue());
 
+        // with a second topic in my topics, tapping the first by its name makes it current, not its bookmark icon
+        await TestApp.ThemaWaehlen(Verkauft);
+        await TestApp.Zeige<LernenPage, LernenViewModel>();
+        await TestApp.Zeige<MeineGebietePage, MeineGebieteViewModel>();
+        await Task.Delay(1500);
+        screen = await TestApp.Execute("tap Verkehrsregeln Grundwissen");
+        Assert.Contains("[› Symbol (Führerschein Klasse B – Theorie)]", screen);
+        Assert.Equal(Frei, (await TestApp.Service<IAccountFunc>().GetCurrentThema())?.obj_id);
+
         // its bookmark takes it out of my topics and unselects it
-        screen = await TestApp.Execute("tap › Symbol");
+        screen = await TestApp.Execute("tap Symbol (Verkehrsregeln");
         Assert.Contains("Weitere Themen\n  Verkehrsregeln Grundwissen", screen.Replace("\r", ""));
         Assert.Null(await TestApp.Service<IAccountFunc>().GetCurrentThema());
         Assert.DoesNotContain("Lernen", await Menue());
