@@ -95,7 +95,8 @@ public class ThemenTests
         Assert.Contains("Meine Themen\n  Verkehrsregeln Grundwissen\n", screen.Replace("\r", ""));
         Assert.Contains("Lernen", await Menue());
 
-        // with a second topic in my topics, tapping the first by its name makes it current, not its bookmark icon
+        // with the sold topic current and in my topics too, tapping the free one by its name makes it current, not its bookmark icon
+        // (Meine Gebiete is left first, as Zeige does not open the page type that is showing)
         await TestApp.ThemaWaehlen(Verkauft);
         await TestApp.Zeige<LernenPage, LernenViewModel>();
         await TestApp.Zeige<MeineGebietePage, MeineGebieteViewModel>();
