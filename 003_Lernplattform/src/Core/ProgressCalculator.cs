@@ -67,9 +67,10 @@ public class ProgressCalculator
                 }
 
                 initialProgress += progressPerInterval;
-                // Report cancels this method's own token, so the loop stops after the first step
-                // and only one increment is applied.
-                Report(initialProgress);
+                // Updates directly instead of calling Report, which would cancel this method's own
+                // token.
+                currentProgress = initialProgress;
+                updateCallback.Invoke(start + (initialProgress / 100) * range, message);
                 await Task.Delay(100, cancellationToken);
             }
         }
