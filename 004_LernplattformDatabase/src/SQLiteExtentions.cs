@@ -117,12 +117,9 @@ public static class SQLiteExtentions
         // Each non-key column is set to the proposed value via SQLite's excluded pseudo-table,
         // e.g. "Text = excluded.Text".
         var updates = updateColumns.Select(x => x + " = excluded." + x).ToArray();
-        // SQLite needs the ON CONFLICT column list to match a unique index or primary key exactly;
-        // a table with both a primary key and a separate unique column produces a combined target
-        // that may have no matching index.
-        var upsert = $"ON CONFLICT({string.Join(",", upsertColumns, 0, upsertIndex)}) " +
-            $"DO UPDATE " +
-            $"SET {string.Join(", ", updates, 0, updateIndex)}";
+        // SQLite needs each ON CONFLICT column list to match a unique index or primary key exactly;
+        // a table with both a primary key and a separate unique column gets one clause per target.
+        var upsert = BuildConflictClause(mapping, upsertColumns, upsertIndex, updates, updateIndex);
         await connection.ExecuteWithLogAsync(query + " " + upsert, args[..count]);
         return true;
     }
@@ -137,7 +134,8 @@ public static class SQLiteExtentions
             // Inside the transaction, any exception is reported through Context.ReportException
             // and swallowed, so the caller still receives true and the transaction callback
             // completes normally.
-            await connection.RunInTransactionAsync(async (conn) =>
+            Exception error = null;
+            await connection.RunInTransactionAsync((conn) =>
             {
                 try
                 {
@@ -193,21 +191,20 @@ public static class SQLiteExtentions
                         {
                             // continue moves on to the next object, unlike the single-object
                             // variant, which returns.
-                            await connection.ExecuteWithLogAsync(query, args[..count]);
+                            conn.ExecuteWithLog(query, args[..count]);
                             continue;
                         }
                         var updates = updateColumns.Select(x => x + " = excluded." + x).ToArray();
-                        var upsert = $"ON CONFLICT({string.Join(",", upsertColumns, 0, upsertIndex)}) " +
-                            $"DO UPDATE " +
-                            $"SET {string.Join(", ", updates, 0, updateIndex)}";
-                        await connection.ExecuteWithLogAsync(query + " " + upsert, args[..count]);
+                        var upsert = BuildConflictClause(mapping, upsertColumns, upsertIndex, updates, updateIndex);
+                        conn.ExecuteWithLog(query + " " + upsert, args[..count]);
                     }
                 }
                 catch (Exception ex)
                 {
-                    await Context.ReportException(ex);
+                    error = ex;
                 }
             });
+            if (error != null) await Context.ReportException(error);
         }
         else
         {
@@ -262,9 +259,7 @@ public static class SQLiteExtentions
                     continue;
                 }
                 var updates = updateColumns.Select(x => x + " = excluded." + x).ToArray();
-                var upsert = $"ON CONFLICT({string.Join(",", upsertColumns, 0, upsertIndex)}) " +
-                    $"DO UPDATE " +
-                    $"SET {string.Join(", ", updates, 0, updateIndex)}";
+                var upsert = BuildConflictClause(mapping, upsertColumns, upsertIndex, updates, updateIndex);
                 await connection.ExecuteWithLogAsync(query + " " + upsert, args[..count]);
             }
         }
@@ -325,9 +320,7 @@ public static class SQLiteExtentions
             return true;
         }
         var updates = updateColumns.Select(x => x + " = excluded." + x).ToArray();
-        var upsert = $"ON CONFLICT({string.Join(",", upsertColumns, 0, upsertIndex)}) " +
-            $"DO UPDATE " +
-            $"SET {string.Join(", ", updates, 0, updateIndex)}";
+        var upsert = BuildConflictClause(mapping, upsertColumns, upsertIndex, updates, updateIndex);
         connection.ExecuteWithLog(query + " " + upsert, args[..count]);
         return true;
     }
@@ -391,9 +384,7 @@ public static class SQLiteExtentions
                         continue;
                     }
                     var updates = updateColumns.Select(x => x + " = excluded." + x).ToArray();
-                    var upsert = $"ON CONFLICT({string.Join(",", upsertColumns, 0, upsertIndex)}) " +
-                        $"DO UPDATE " +
-                        $"SET {string.Join(", ", updates, 0, updateIndex)}";
+                    var upsert = BuildConflictClause(mapping, upsertColumns, upsertIndex, updates, updateIndex);
                     connection.ExecuteWithLog(query + " " + upsert, args[..count]);
                 }
             });
@@ -450,12 +441,19 @@ public static class SQLiteExtentions
                     continue;
                 }
                 var updates = updateColumns.Select(x => x + " = excluded." + x).ToArray();
-                var upsert = $"ON CONFLICT({string.Join(",", upsertColumns, 0, upsertIndex)}) " +
-                    $"DO UPDATE " +
-                    $"SET {string.Join(", ", updates, 0, updateIndex)}";
+                var upsert = BuildConflictClause(mapping, upsertColumns, upsertIndex, updates, updateIndex);
                 connection.ExecuteWithLog(query + " " + upsert, args[..count]);
             }
         }
         return true;
+    }
+    private static string BuildConflictClause(TableMapping mapping, string[] upsertColumns, int upsertIndex, string[] updates, int updateIndex)
+    {
+        var action = updateIndex == 0 ? "DO NOTHING" : $"DO UPDATE SET {string.Join(", ", updates, 0, updateIndex)}";
+        var keys = upsertColumns.Take(upsertIndex).ToList();
+        var pk = mapping.PK?.Name;
+        if (pk == null || keys.Count < 2 || !keys.Remove(pk))
+            return $"ON CONFLICT({string.Join(",", upsertColumns, 0, upsertIndex)}) {action}";
+        return $"ON CONFLICT({pk}) {action} ON CONFLICT({string.Join(",", keys)}) {action}";
     }
 }
