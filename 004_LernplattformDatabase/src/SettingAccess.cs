@@ -1,7 +1,6 @@
 using System;
 using System.Text.Encodings.Web;
 using System.Text.Json;
-using System.Text.Json.Serialization.Metadata;
 using Lernplattform.Core;
 
 namespace Lernplattform.Database;
@@ -78,8 +77,7 @@ public class SettingAccess : DatabaseClient, ISettingAccess
         {
             // A parsed old text value is written back into NewValue, so the next read uses the
             // byte path.
-            var result = JsonSerializer.Deserialize(setting.Value,
-                JsonTypeInfo.CreateJsonTypeInfo(valueType, jsonSerializerOptions));
+            var result = JsonSerializer.Deserialize(setting.Value, valueType, jsonSerializerOptions);
             if (result != null)
                 await SaveToDatabase(name, result, themaId, gebietId);
             return result;

@@ -48,5 +48,9 @@ public class DatabaseTests
         Assert.Equal(4, await access.GetSettingFromDatabase<int>("Testwert"));
         Assert.Equal(7, await access.GetSettingFromDatabase<int>("Testwert", themaId: "t-1"));
         Assert.Null(await access.GetSettingFromDatabase<int>("Fehlt"));
+
+        // chapters that an older version kept in the text column are still read
+        await TestApp.Service<IGeneralAccess>().ReplaceOrUpdate<Setting>(new Setting { Key = "Altwert", Value = "[\"k-1\"]" });
+        Assert.Contains("k-1", (HashSet<string>)(await access.GetSettingFromDatabase<HashSet<string>>("Altwert"))!);
     }
 }
