@@ -104,7 +104,7 @@ public partial class BbCodeConverter : BasisFunc, IBbCodeConverter
                     break;
                 case "list":
                     replaceStr += $"<ul {match.Groups["optionalAttributes"].Value}>";
-                    replaceStr += Regex.Replace(match.Groups["value"].Value, "(?<alles>\\[\\s\\*\\s\\](?<text>.*?)$)", delegate (Match y)
+                    replaceStr += Regex.Replace(match.Groups["value"].Value, "(?<alles>\\[\\s*\\*\\s*\\](?<text>.*?)(?=\\[\\s*\\*\\s*\\]|$))", delegate (Match y)
                     {
                         return $"<li>{y.Groups["text"].Value}</li>";
                     });
@@ -129,7 +129,7 @@ public partial class BbCodeConverter : BasisFunc, IBbCodeConverter
                 case "phon":
                     replaceStr +=   $"{replaceStr}" +
                                     $"{match.Groups["value"].Value}" +
-                                    $"<a href='#' onclick='javascript:invokeCSCode(\"textToSpeechAction\",\"{match.Groups["value"].Value}\");return false;'/>" +
+                                    $"<a href='#' onclick='javascript:invokeCSCode(\"textToSpeechAction\",\"{match.Groups["value"].Value.Replace("'", "&#39;")}\");return false;'/>" +
                                     $"<i>{match.Groups["bbCodeAtributes"].Value}</i>&nbsp;&nbsp;" +
                                     $"<img style='width:20px;height:20px;' alt='play' src='data:image/png;base64,{Convert.ToBase64String(await Context.GetResourceByte(ResourcenType.Bild, "FragePlaySound"))}' />" +
                                     $"</a>";
@@ -138,7 +138,7 @@ public partial class BbCodeConverter : BasisFunc, IBbCodeConverter
                 case "read":
                     replaceStr +=   $"{replaceStr}" +
                                     $"{match.Groups["value"].Value}" +
-                                    $"<a href='#' onclick='javascript:invokeCSCode(\"textToSpeechAction\",\"{match.Groups["value"].Value}\");return false;'/>" +
+                                    $"<a href='#' onclick='javascript:invokeCSCode(\"textToSpeechAction\",\"{match.Groups["value"].Value.Replace("'", "&#39;")}\");return false;'/>" +
                                     $"<img style='width:20px;height:20px;' alt='play' src='data:image/png;base64,{Convert.ToBase64String(await Context.GetResourceByte(ResourcenType.Bild, "FragePlaySound"))}' />" +
                                     $"</a>";
 
@@ -431,7 +431,7 @@ public partial class BbCodeConverter : BasisFunc, IBbCodeConverter
                     replaceStr += Regex.Replace(match.Groups["value"].Value, "(?<alles>\\[\\*\\](?<text>.*?)$)", delegate (Match y)
                     {
                         return $"- {y.Groups["text"].Value}";
-                    });
+                    }, RegexOptions.Multiline);
                     break;
                 case "phon":
                     replaceStr += $"{match.Groups["value"].Value} [{match.Groups["bbCodeAtributes"].Value}]";
@@ -508,7 +508,8 @@ public partial class BbCodeConverter : BasisFunc, IBbCodeConverter
         string plainTextToSpeech = (await ConvertBBCodeToText(textToSpeech))
             .Replace("\r", "")
             .Replace("\n", "")
-            .Replace("\"", "");
+            .Replace("\"", "")
+            .Replace("'", "&#39;");
 
         byte[] voice = await Context.GetResourceByte(ResourcenType.Bild, "FragePlaySound");
 
