@@ -551,8 +551,8 @@ public partial class Expression : IExpressionItem
         return Evaluate(new ItemReader(Items));
     }
     /// <summary>
-    /// Left-to-right fold. When an operand's priority exceeds the previous item's, the reader steps
-    /// back and a nested fold evaluates the higher-priority run. Example: "2+3×4": 3 has priority 2
+    /// Left-to-right fold. When an operand's priority exceeds the previous item's, the operand and
+    /// the items after it are collected and a nested fold evaluates that higher-priority run. Example: "2+3×4": 3 has priority 2
     /// and "+" has 1, so the nested fold gives 12 and the result is 14.
     /// </summary>
     private static double Evaluate(ItemReader reader)
@@ -574,12 +574,16 @@ public partial class Expression : IExpressionItem
             else if (operatorItem != null)
             {
                 double number = 0;
-                // The nested fold continues to the end of the items, not only to the end of the
-                // higher-priority run.
+                // The nested fold covers only the higher-priority run, which ends before the next
+                // operator of lower priority.
                 if (lastPriority != null && item.Priority > lastPriority)
                 {
-                    reader.Back();
-                    number = Evaluate(reader);
+                    List<IExpressionItem> run = new List<IExpressionItem> { item };
+                    while (reader.HasItems && !(reader.GetCurrentItem() is Operator next && next.Priority < item.Priority))
+                    {
+                        run.Add(reader.GetNextItem());
+                    }
+                    number = Evaluate(new ItemReader(run));
                 }
                 else
                 {

@@ -134,6 +134,18 @@ public class LogicTests
         rechner.AddNummer(6);
         Assert.Equal("8÷2+3×√(16", rechner.GetFormel());
         Assert.Equal("16", rechner.GetErgebnis());
+
+        // the product after a minus binds alone: the term after it is not subtracted as well
+        rechner.Clear();
+        rechner.AddNummer(1);
+        rechner.AddNummer(0);
+        rechner.AddOperator("-");
+        rechner.AddNummer(3);
+        rechner.AddOperator("×");
+        rechner.AddNummer(4);
+        rechner.AddOperator("+");
+        rechner.AddNummer(1);
+        Assert.Equal("-1", rechner.GetErgebnis());
     }
 
     [Fact]
