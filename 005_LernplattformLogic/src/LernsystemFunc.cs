@@ -142,20 +142,14 @@ namespace Lernplattform.Logic
             bool pruefungsFragen = Lernalgorithmus == Lernalgorithmus.Pruefung;
             frageListe = await Service<IFrageFilterFunc>().FilterFrageList(thema, frageListe, null, null, pruefungsFragen);
 
-            IGeneralAccess dbAccess = Service<IGeneralAccess>();
-            
-            // Scores are fetched one per question in parallel; questions without a stored score
+            // Scores of the current mode are fetched for the Thema; questions without a stored score
             // are dropped from the score list, so it can be shorter than the question list.
             await LernenAlgo.AddFragen(frageListe,
                                new FrageScoreCollection<FrageScore>(
-                               // get the scores for the frageards. If not found -> null is used
-                               (await Task.WhenAll
-                                    (frageListe.Select(async item =>
-                                                     await dbAccess.GetObjectWhere<FrageScore>(x => x.frage_id == item.obj_id
-                                                                      ))
-                                    ))
-                               // convert to a list. if item is null -> will be ignored
-                               .Where( (a) => a != null)
+                               // get the scores of the current learning mode for the fragen
+                               (await Service<IFrageScoreAccess>().GetFrageScore(thema, Lernalgorithmus))
+                               // keep only scores of questions in the list
+                               .Where( (a) => a != null && frageListe.Any(item => item.obj_id == a.frage_id))
                                .ToList()));
         }
 
