@@ -142,7 +142,7 @@ namespace Lernplattform.Logic
                     {
                         Correct = 0,
                         False = 0,
-                        Score = (Convert.ToInt32((100.0 / fragenCount) * allScoreValue.Sum(x => x.Value))),
+                        Score = fragenCount == 0 ? 0 : (Convert.ToInt32((100.0 / fragenCount) * allScoreValue.Sum(x => x.Value))),
                         Savetime = day.Date.ToUnixTimeSeconds(),
                     });
 
