@@ -181,21 +181,21 @@ public class MultipleChoiceAlgo(Lernalgorithmus context, double displayDensity, 
     public override bool ProcessVoiceInput(string resolveParams, FrageState frageState, CancellationToken cancellationToken)
     {
         // Because "und" is split even inside words, a piece may be only part of a word.
-        var splitListendText = resolveParams.Split(["und", ","], StringSplitOptions.RemoveEmptyEntries);
+        var splitListendText = resolveParams.Split(["und", ","], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
         for (var i = 0; i < splitListendText.Length; i++)
         {
             var antwort = frageState.Antworten.FirstOrDefault(x => x.Antworttext.Contains(splitListendText[i]));
 
-            if (antwort != null)
+            if (antwort != null && !frageState.GegebeneAntworten.Contains(antwort))
             {
-                // GegebeneAntworten is not cleared here, so repeated voice input adds to it and
-                // can add duplicates.
+                // GegebeneAntworten is not cleared here, so repeated voice input adds to it, but
+                // an answer already selected is not added again.
                 frageState.GegebeneAntworten.Add(antwort);
             }
 
             var index = BasisFunc.Service<ISpeechToTextFunc>().GetVoiceAntwortToIndex(splitListendText[i], frageState.Antworten.Count);
-            if (index != -1)
+            if (index != -1 && !frageState.GegebeneAntworten.Contains(frageState.Antworten[index]))
                 frageState.GegebeneAntworten.Add(frageState.Antworten[index]);
         }
 
