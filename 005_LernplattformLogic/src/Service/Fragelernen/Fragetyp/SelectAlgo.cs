@@ -54,10 +54,10 @@ public class SelectAlgo(Lernalgorithmus context, double displayDensity, bool dar
 
                 // A gap left without an answer shows only the solution, outlined as correct.
                 if (string.IsNullOrEmpty(gegebeneAntwortText))
-                    return @$"<div class='dropdown-solution trueBorder'>{antwortItemList.FirstOrDefault(x => x.Nr.ToString() == selectInfo[1])?.Text}</div>";
+                    return @$"<div class='dropdown-solution trueBorder'>{antwortItemList.FirstOrDefault(x => selectInfo[1].Split(separatorRichtigeAntworten).Contains(x.Nr.ToString()))?.Text}</div>";
 
                 return @$"<div class='dropdown-resolveBox {(gegebeneAntwortIsCorrect ? "true" : "false")}'>{(string.IsNullOrEmpty(gegebeneAntwortText) ? Context.GetTranslation("AntwortAuswaehlen") : gegebeneAntwortText)}</div>" +
-                            $"{(gegebeneAntwortIsCorrect ? string.Empty : $"<div class='dropdown-rightSolution'>({antwortItemList.FirstOrDefault(x => x.Nr.ToString() == selectInfo[1])?.Text})</div>")}";
+                            $"{(gegebeneAntwortIsCorrect ? string.Empty : $"<div class='dropdown-rightSolution'>({antwortItemList.FirstOrDefault(x => selectInfo[1].Split(separatorRichtigeAntworten).Contains(x.Nr.ToString()))?.Text})</div>")}";
             });
         }
         else
@@ -81,7 +81,7 @@ public class SelectAlgo(Lernalgorithmus context, double displayDensity, bool dar
                 var itemsHtml = string.Empty;
                 for (var i = 0; i != antwortItemList.Count; i++)
                 {
-                    itemsHtml += @"<div class='dropdown-item " + ((gegebeneAntwort != null && gegebeneAntwort[2] == antwortItemList[i].Nr.ToString()) || (Context.GetApplicationInfo<bool>(x => x.ShowCorrectAnswer) && antwortItemList[i].Nr.ToString() == selectInfo[1]) ? "d-itemActive" : "") + @"' aswerid='" + antwortItemList[i].Nr + @"' value='" + antwortItemList[i].Antwort_id + @"'>" + antwortItemList[i].Text + @"</div>" +
+                    itemsHtml += @"<div class='dropdown-item " + ((gegebeneAntwort != null && gegebeneAntwort[2] == antwortItemList[i].Nr.ToString()) || (Context.GetApplicationInfo<bool>(x => x.ShowCorrectAnswer) && selectInfo[1].Split(separatorRichtigeAntworten).Contains(antwortItemList[i].Nr.ToString())) ? "d-itemActive" : "") + @"' aswerid='" + antwortItemList[i].Nr + @"' value='" + antwortItemList[i].Antwort_id + @"'>" + antwortItemList[i].Text + @"</div>" +
                         (i < antwortItemList.Count - 1 ? "<div class='dropdown-itemSpacer'></div>" : string.Empty);
                 }
 
@@ -120,13 +120,11 @@ public class SelectAlgo(Lernalgorithmus context, double displayDensity, bool dar
             foreach (var gegebeneAntwortRaw in gegebeneAntworten)
             {
                 var gegebeneAntwort = gegebeneAntwortRaw.Split(separatorAntwort);
-                // Skipping unselected gaps shifts later gaps down one position, which affects the
+                // Unselected gaps are kept so later gaps stay at their position for the
                 // position-based match in the renderer.
-                if (gegebeneAntwort[2] == "undefined")
-                    continue;
-
                 // UserInput is set only if at least one gap was filled.
-                frageState.UserInput = resolveParams;
+                if (gegebeneAntwort[2] != "undefined")
+                    frageState.UserInput = resolveParams;
                 frageState.GegebeneAntworten.Add(gegebeneAntwort);
             }
         }
@@ -137,7 +135,7 @@ public class SelectAlgo(Lernalgorithmus context, double displayDensity, bool dar
     /// </summary>
     public override void CheckAnswer(FrageState frageState)
     {
-        if (frageState.GegebeneAntworten.Count == 0)
+        if (!frageState.GegebeneAntworten.Cast<string[]>().Any(x => x[2] != "undefined"))
         {
             frageState.IsCorrect = false;
         }
@@ -146,7 +144,7 @@ public class SelectAlgo(Lernalgorithmus context, double displayDensity, bool dar
             frageState.IsCorrect = !frageState.GegebeneAntworten.Any(x =>
             {
                 if (x is string[] antwort)
-                    return !antwort[1].Split(separatorRichtigeAntworten).Contains(antwort[2]);
+                    return antwort[2] != "undefined" && !antwort[1].Split(separatorRichtigeAntworten).Contains(antwort[2]);
 
                 return false;
             });
