@@ -109,6 +109,11 @@ public class LogicTests
         Assert.False(await IsCorrect("lern-f1", "lern-a1;lern-a2;"));
         Assert.True(await IsCorrect("lern-f2", "0♠ BERLIN"));
         Assert.False(await IsCorrect("lern-f2", "0♠Bonn"));
+
+        // an assignment with only one of its two items assigned is not right
+        var zuordnung = new FrageState(new Frage { Fragentyp = FragenTyp.Zuordnung }) { Antworten = [new Antwort { Nr = 1, Zuordnung = 1 }, new Antwort { Nr = 2, Zuordnung = 2 }] };
+        TestApp.Service<IFragelernenFunc>().GetFragetypAlgo(FragenTyp.Zuordnung).CheckAnswer(zuordnung, "1♠1♠1♦2♠2♠undefined♦");
+        Assert.False(zuordnung.IsCorrect);
     }
 
     [Fact]

@@ -121,7 +121,8 @@ namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp
 		{
 			if (((List<object>)frageState.GegebeneAntworten).Count > 0)
 			{
-				frageState.IsCorrect = !((List<object>)frageState.GegebeneAntworten).Exists(x =>
+				frageState.IsCorrect = frageState.Antworten.All(a => ((List<object>)frageState.GegebeneAntworten).Exists(y => y is string[] sa && sa[0] == a.Nr.ToString()))
+					&& !((List<object>)frageState.GegebeneAntworten).Exists(x =>
 				{
 					if (x is not string[] st) return false;
 					return !st[1].Split(separatorRichtigeAntworten).Contains(st[2]);
