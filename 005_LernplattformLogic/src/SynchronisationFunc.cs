@@ -362,9 +362,9 @@ public class SynchronisationFunc : BasisFunc, ISynchronisationFunc
             foreach (var gemerkteFrage in response.Data.Marks)
             {
                 var sourceObjekt = gemerkteFragenList.FirstOrDefault(x => x.frage_id == gemerkteFrage.frage_id);
-                // When the local mark was saved earlier than the server copy, the local IsGemerkt
+                // When the local mark was saved later than the server copy, the local IsGemerkt
                 // value is taken over before storing.
-                if (sourceObjekt != null && sourceObjekt.SaveTime < gemerkteFrage.SaveTime)
+                if (sourceObjekt != null && sourceObjekt.SaveTime > gemerkteFrage.SaveTime)
                 {
                     gemerkteFrage.IsGemerkt = sourceObjekt.IsGemerkt;
                 }
@@ -589,6 +589,11 @@ public class SynchronisationFunc : BasisFunc, ISynchronisationFunc
 
         if (thema == null)
         {
+            if (syncException != null)
+            {
+                throw syncException;
+            }
+
             return;
         }
 

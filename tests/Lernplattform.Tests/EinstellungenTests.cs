@@ -111,10 +111,16 @@ public class EinstellungenTests
         await TestApp.OnUi(() => TestApp.Service<IDebugFunc>().CreateFakeScore(thema, 10, 50, 2));
         var anzahl = await Scores(thema);
         await Settings.SetSetting(x => x.LastScoreSync, DateTime.MinValue, thema);
+        // a bookmark set here before another device took it back: the newer state on the server stays
+        await Settings.SetSetting(x => x.LastGemerkteFragenSync, DateTime.MinValue, thema);
+        var jetzt = DateTime.UtcNow.ToUnixTimeSeconds();
+        await TestApp.Service<IGeneralAccess>().ReplaceOrUpdate<GemerkteFrage>(new GemerkteFrage { frage_id = Frage1, IsGemerkt = true, SaveTime = jetzt });
+        await TestApp.Service<IApiAccess>().SyncGemerkteFragen(thema.obj_id, [new GemerkteFrage { frage_id = Frage1, SaveTime = jetzt + 60 }], DateTime.MinValue);
 
         await TestApp.Zeige<ProfilPage, ProfilViewModel>();
         await Tippe("profil_sync");
         Assert.DoesNotContain("fehlgeschlagen", await TestApp.Execute("tap OK"));
+        Assert.False(await TestApp.Service<IFrageAccess>().IsFrageGemerkt(Frage1));
         var server = await TestApp.Service<IApiAccess>().SyncScoresAsync(thema.obj_id, [], DateTime.MinValue);
         Assert.Equal(anzahl, server.Data.Count);
 
