@@ -88,7 +88,7 @@ namespace Lernplattform.Maui.Builder
 
         /// <summary>
         /// Never throws to the caller: when resolving or binding fails, the error is reported and a
-        /// bare BasePopup is returned without a viewmodel.
+        /// bare BasePopup is returned without a viewmodel, or null when TPopup is a subclass.
         /// </summary>
         public async Task<TPopup> GetPopup<TPopup, TViewModel>(IDictionary<string, object>? parameters = null) where TPopup : BasePopup where TViewModel : BaseViewModel
         {
@@ -106,8 +106,8 @@ namespace Lernplattform.Maui.Builder
             {
                 await Helper.Context.ReportException(e);
 
-                // If TPopup is a subclass of BasePopup, this cast throws an InvalidCastException.
-                return (TPopup)new BasePopup();
+                // If TPopup is a subclass of BasePopup, null is returned instead.
+                return (new BasePopup() as TPopup)!;
             }
         }
 
@@ -120,8 +120,9 @@ namespace Lernplattform.Maui.Builder
             gruppenKenzeichen ??= CurrentGruppenKenzeichen;
 
             // The key must be built the same way the resources were registered. A group with
-            // nothing registered makes this indexer throw before the fallback is reached.
-            foreach (ResourceInfo resource in Data.ResourceMap[HashCode.Combine(ResourcenType.Image.GetHashCode(), gruppenKenzeichen.GetHashCode())])
+            // nothing registered yields no entries, so the fallback is reached.
+            Data.ResourceMap.TryGetValue(HashCode.Combine(ResourcenType.Image.GetHashCode(), gruppenKenzeichen.GetHashCode()), out var resources);
+            foreach (ResourceInfo resource in resources ?? Enumerable.Empty<ResourceInfo>())
             {
                 if (resource.Name == name)
                 {
