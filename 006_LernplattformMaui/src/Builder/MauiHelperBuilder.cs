@@ -94,13 +94,13 @@ namespace Lernplattform.Maui.Builder
                     var list = Data.MauiResourceMap[gruppenKenzeichen].ToList();
 
                     // This assumes ToList keeps insertion order, so index beforeCount and later
-                    // are the new entries. Every colour found is registered under Default,
-                    // whatever the group is.
+                    // are the new entries. Every colour found is registered under the group
+                    // being loaded.
                     for (; beforeCount < Data.MauiResourceMap[gruppenKenzeichen].Count; beforeCount++)
                     {
                         if (list[beforeCount].Value is Color c)
                         {
-                            base.AddColor(list[beforeCount].Key, c.ToArgbHex(), GruppenKenzeichen.Default);
+                            base.AddColor(list[beforeCount].Key, c.ToArgbHex(), gruppenKenzeichen);
                         }
                     }
                 }
