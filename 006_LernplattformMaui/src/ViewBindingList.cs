@@ -51,7 +51,7 @@ namespace Lernplattform.Maui
             int counter = 0;
             IEnumerable<TSource> sourceEnumerable;
             if (orderByFunc != null) sourceEnumerable = SourceList.OrderBy(orderByFunc);
-            else sourceEnumerable = SourceList;
+            else sourceEnumerable = SourceList.ToList();
             foreach (var source in sourceEnumerable)
             {
                 if (token.IsCancellationRequested) break;
