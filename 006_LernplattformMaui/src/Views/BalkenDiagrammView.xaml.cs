@@ -257,9 +257,9 @@ public partial class BalkenDiagrammView : GraphicsView
                 canvas.StrokeSize = 3;
                 // The last day has no next column, so only the dot is drawn for it.
                 if (i + 1 + 1 > stats.Count()) continue;
-                // The segment keeps the same y at both ends, which draws the score as a horizontal
-                // step toward the next day rather than a sloped line.
-                canvas.DrawLine(x * (i + 1) + offset, 515 - y * (float)element.Score, x * (i + 1 + 1) + offset, 515 - y * (float)element.Score);
+                // The segment runs from this day's score to the next day's score, which draws the
+                // score as a sloped line between the dots.
+                canvas.DrawLine(x * (i + 1) + offset, 515 - y * (float)element.Score, x * (i + 1 + 1) + offset, 515 - y * (float)stats.ElementAt(i + 1).Score);
             }
         }
         public static void DrawWochenTage(ICanvas canvas, IEnumerable<Tageswert> stats, float x, float y, float offset)
