@@ -308,7 +308,7 @@ namespace Lernplattform.Maui.Views
                 // 50 turns it 90 degrees to the top, and 100 turns it 180 degrees to the right.
                 // Progress is not clamped, so values outside 0 to 100 swing past the ends of the
                 // gauge.
-                canvas.FillPath(arrow.Rotate((float)1.8 * Progress, new PointF(dirtyRect.Width / 2, dirtyRect.Height - 10)));
+                canvas.FillPath(arrow.Rotate((float)1.8 * Progress, new PointF(arcSize / 2, dirtyRect.Height - 10)));
 
                 //Der Prozentsatz
                 float textboxheigth = 500 / (7 * 2f);
