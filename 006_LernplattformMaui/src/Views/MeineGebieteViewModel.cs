@@ -10,6 +10,7 @@ using Lernplattform.Database;
 using Lernplattform.Maui.Extentions;
 using Lernplattform.Logic;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.ApplicationModel;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -108,6 +109,7 @@ namespace Lernplattform.Maui.Views
                 {
                     await OnFirstAppearing();
                 }
+                IsLoading = false;
             }
             catch (Exception ex)
             {
@@ -172,9 +174,10 @@ namespace Lernplattform.Maui.Views
                 {
                     if (!themen.Any(x => x.obj_id == abonnierteThemen[i].obj_id && (x.IsDownloaded || x.IsSubscribed)))
                     {
-                        // This appends to UnmarkedThemaList from the background task started in
-                        // OnFirstAppearing.
-                        UnmarkedThemaList.Add(await ConvertToMeineGebieteItem(abonnierteThemen[i], CurrentThema));
+                        // The item is built in the background task started in OnFirstAppearing
+                        // and appended to UnmarkedThemaList on the main thread.
+                        var newItem = await ConvertToMeineGebieteItem(abonnierteThemen[i], CurrentThema);
+                        await MainThread.InvokeOnMainThreadAsync(() => UnmarkedThemaList.Add(newItem));
                     }
                 }
             }
@@ -237,11 +240,10 @@ namespace Lernplattform.Maui.Views
                                 });
 
                                 // A dismissed popup or any non-true result skips this card without
-                                // expanding or downloading it. The loop then continues with the
-                                // remaining cards.
+                                // expanding or downloading it. The whole action is then cancelled.
                                 if (result is not bool b || !b)
                                 {
-                                    continue;
+                                    return;
                                 }
 
                                 // IsExpanded is toggled before IsDownloaded is set, which keeps
