@@ -150,9 +150,9 @@ namespace Lernplattform.Maui.Views {
 
 				@this.ShadowBox.IsVisible = true;
 
-				// Unlike the HeightFolded handler, no minimum of 40 is applied here, so a
-				// HeightFolded below 40 gives a negative row height.
-				hiddenRow.Height = @this.HeightFolded - 40;
+				// As in the HeightFolded handler, heights below 40 are raised to 40, so the row
+				// height never becomes negative.
+				hiddenRow.Height = Math.Max(@this.HeightFolded, 40) - 40;
 				VisualStateManager.GoToState(@this, "IsHidden");
 			}
 		}
