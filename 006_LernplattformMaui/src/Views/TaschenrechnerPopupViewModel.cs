@@ -31,6 +31,7 @@ public partial class TaschenrechnerPopupViewModel : BaseViewModel
             // The formula and result are read from the service, so an earlier calculation
             // reappears when the popup opens again.
             Eingabe = Service<Logic.ITaschenrechner>().GetFormel();
+            RadDegButton = Function.isRad == "rad" ? "rad" : "deg";
             // The "= " prefix is added only for a non-empty result, so a fresh calculator shows an
             // empty result line.
             if (!String.IsNullOrEmpty(Service<Logic.ITaschenrechner>().GetLastErgebnis()))
