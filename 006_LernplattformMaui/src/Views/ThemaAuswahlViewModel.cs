@@ -91,6 +91,7 @@ namespace Lernplattform.Maui.Views
                 {
                     await OnFirstAppearing();
                 }
+                IsLoading = false;
             }
             catch (Exception ex)
             {
