@@ -118,6 +118,8 @@ public partial class EntdeckenViewModel : BaseViewModel
             // return.
             if (ThemaListe.Count == 0)
                 await OnFirstAppearing();
+            else
+                IsLoading = false;
         }
         catch (Exception ex)
         {
