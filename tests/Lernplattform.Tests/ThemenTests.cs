@@ -9,7 +9,7 @@ using Plugin.InAppBilling;
 
 namespace Lernplattform.Tests;
 
-/// <summary>Topics: download, purchase, my topics, catalogue update, news (issue I).</summary>
+/// <summary>Topics: download, purchase, my topics, catalogue update, news.</summary>
 public class ThemenTests
 {
     const string Frei = "e323a3f9-7370-4d28-ba72-7a734392d838";
