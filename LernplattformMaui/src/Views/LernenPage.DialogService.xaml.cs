@@ -14,7 +14,7 @@ namespace Lernplattform.Maui.Views;
 public partial class LernenPage : BasePage
 {
     /// <summary>
-    /// <see cref="DireogService"/> für die Anzeige der Oberfläche
+    /// <see cref="DialogService"/> für die Anzeige der Oberfläche
     /// </summary>
-    public DireogService DireogService { get; } = ServiceLocator.Instance.Resolve<DireogService>();
+    public DialogService DialogService { get; } = ServiceLocator.Instance.Resolve<DialogService>();
 }
