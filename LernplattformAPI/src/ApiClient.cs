@@ -14,7 +14,7 @@ namespace Lernplattform.API;
 /// </summary>
 public class ApiClient : IApiClient
 {
-    const string Soap_Header = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>{0}</soap:Body></soap:Envelope>";
+    const string Soap_Envelope = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>{0}</soap:Body></soap:Envelope>";
     
     protected HttpClient ApiRequestClient;
     protected HttpClient FileDownloadClient;
@@ -168,7 +168,7 @@ public class ApiClient : IApiClient
             {
                 Method = httpMethod,
                 RequestUri = new Uri(webApiUrl),
-                Content = new StringContent(string.Format(Soap_Header, GetXmlBody(wsMethod, parameter)), Encoding.UTF8, "text/xml"),
+                Content = new StringContent(string.Format(Soap_Envelope, GetXmlBody(wsMethod, parameter)), Encoding.UTF8, "text/xml"),
                 Headers =
                 {
                     { "SOAPAction", $"http://www.learnservice.example/WS/{wsMethod}" },
