@@ -406,7 +406,7 @@ public class ApiAccess : IApiAccess
     /// <summary>
     /// Datenbankdatei eines einzelnen Themas in den Caches-Ordner holen. Pfad der heruntergeladenen Datei wird als Ergebnis zurückgegeben.
     /// </summary>
-    public virtual async Task<ApiResponse<(string Path, long ByteLength, DateTime LastModified)>> GetDatabaseFileInfo(string themaId, bool sFull)
+    public virtual async Task<ApiResponse<(string Path, long ByteLength, DateTime LastModified)>> GetDatabaseFileInfo(string themaId, bool bFull)
     {
         var objectConverter = Context.GetService<IObjectConverter>();
         var apiClient = Context.GetService<IApiClient>();
@@ -415,7 +415,7 @@ public class ApiAccess : IApiAccess
         {
             new("sAT", GetAppToken()),
             new("sThemaId", themaId),
-            new("bFull", sFull.ToString().ToLower())
+            new("bFull", bFull.ToString().ToLower())
         };
 
         var response = await apiClient.SendRequest<string>(sApiFunction, lstData);

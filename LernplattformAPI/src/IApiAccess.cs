@@ -36,9 +36,9 @@ public interface IApiAccess
     Task<ApiResponse<List<object>>> GetGebiete();
     Task<ApiResponse<List<News>>> GetNews(string? themaId = null);
     /// <summary>
-    /// sFull selects the full database file instead of an update.
+    /// bFull selects the full database file instead of an update.
     /// </summary>
-    Task<ApiResponse<(string Path, long ByteLength, DateTime LastModified)>> GetDatabaseFileInfo(string themaId, bool sFull);
+    Task<ApiResponse<(string Path, long ByteLength, DateTime LastModified)>> GetDatabaseFileInfo(string themaId, bool bFull);
     Task<ApiResponse<List<Legal>>> GetLegals(string sMandantID);
     Task<ApiResponse<List<string>>> GetContainerThemenFromUsr(string sContainerId);
     Task<ApiResponse<List<Thema>>> GetThemen(string sContainerId, string sGebietId = "");
