@@ -29,9 +29,9 @@ namespace Lernplattform.Core
         /// <summary>
         /// createItem runs only when the condition is true.
         /// </summary>
-        public static List<T> AddIf<T>(this List<T> list, bool expressions, Func<T> createItem)
+        public static List<T> AddIf<T>(this List<T> list, bool condition, Func<T> createItem)
         {
-            if (expressions)
+            if (condition)
                 list.Add(createItem());
             return list;
         }
@@ -39,9 +39,9 @@ namespace Lernplattform.Core
         /// Index rules are those of List.Insert; an out-of-range index throws only when the
         /// condition is true.
         /// </summary>
-        public static List<T> InsertIf<T>(this List<T> list, bool expressions, int insertIndex, Func<T> createItem)
+        public static List<T> InsertIf<T>(this List<T> list, bool condition, int insertIndex, Func<T> createItem)
         {
-            if (expressions)
+            if (condition)
                 list.Insert(insertIndex, createItem());
             return list;
         }
