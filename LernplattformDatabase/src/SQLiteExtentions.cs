@@ -103,10 +103,10 @@ public static class SQLiteExtentions
             }
         }
         // One "?" placeholder per written column, e.g. three columns give "VALUES (?,?,?)".
-        var argsArrays = new string[count];
-        Array.Fill(argsArrays, "?");
+        var placeholders = new string[count];
+        Array.Fill(placeholders, "?");
         var query = $"INSERT INTO {mapping.TableName} ({string.Join(',', columns, 0, count)}) " +
-            $"VALUES ({string.Join(',', argsArrays)})";
+            $"VALUES ({string.Join(',', placeholders)})";
         // With no key column there is nothing to conflict on, so a plain INSERT is issued and
         // every call adds a new row.
         if (upsertIndex == 0) // kein Index vorhanden
@@ -183,10 +183,10 @@ public static class SQLiteExtentions
                                 updateIndex++;
                             }
                         }
-                        var argsArrays = new string[count];
-                        Array.Fill(argsArrays, "?");
+                        var placeholders = new string[count];
+                        Array.Fill(placeholders, "?");
                         var query = $"INSERT INTO {mapping.TableName} ({string.Join(',', columns, 0, count)}) " +
-                            $"VALUES ({string.Join(',', argsArrays)})";
+                            $"VALUES ({string.Join(',', placeholders)})";
                         if (upsertIndex == 0) // kein Index vorhanden
                         {
                             // continue moves on to the next object, unlike the single-object
@@ -249,10 +249,10 @@ public static class SQLiteExtentions
                         updateIndex++;
                     }
                 }
-                var argsArrays = new string[count];
-                Array.Fill(argsArrays, "?");
+                var placeholders = new string[count];
+                Array.Fill(placeholders, "?");
                 var query = $"INSERT INTO {mapping.TableName} ({string.Join(',', columns, 0, count)}) " +
-                    $"VALUES ({string.Join(',', argsArrays)})";
+                    $"VALUES ({string.Join(',', placeholders)})";
                 if (upsertIndex == 0) // kein Index vorhanden
                 {
                     await connection.ExecuteWithLogAsync(query, args[..count]);
@@ -310,10 +310,10 @@ public static class SQLiteExtentions
                 updateIndex++;
             }
         }
-        var argsArrays = new string[count];
-        Array.Fill(argsArrays, "?");
+        var placeholders = new string[count];
+        Array.Fill(placeholders, "?");
         var query = $"INSERT INTO {mapping.TableName} ({string.Join(',', columns, 0, count)}) " +
-            $"VALUES ({string.Join(',', argsArrays)})";
+            $"VALUES ({string.Join(',', placeholders)})";
         if (upsertIndex == 0) // kein Index vorhanden
         {
             connection.ExecuteWithLog(query, args[..count]);
@@ -374,10 +374,10 @@ public static class SQLiteExtentions
                             updateIndex++;
                         }
                     }
-                    var argsArrays = new string[count];
-                    Array.Fill(argsArrays, "?");
+                    var placeholders = new string[count];
+                    Array.Fill(placeholders, "?");
                     var query = $"INSERT INTO {mapping.TableName} ({string.Join(',', columns, 0, count)}) " +
-                        $"VALUES ({string.Join(',', argsArrays)})";
+                        $"VALUES ({string.Join(',', placeholders)})";
                     if (upsertIndex == 0) // kein Index vorhanden
                     {
                         connection.ExecuteWithLog(query, args[..count]);
@@ -431,10 +431,10 @@ public static class SQLiteExtentions
                         updateIndex++;
                     }
                 }
-                var argsArrays = new string[count];
-                Array.Fill(argsArrays, "?");
+                var placeholders = new string[count];
+                Array.Fill(placeholders, "?");
                 var query = $"INSERT INTO {mapping.TableName} ({string.Join(',', columns, 0, count)}) " +
-                    $"VALUES ({string.Join(',', argsArrays)})";
+                    $"VALUES ({string.Join(',', placeholders)})";
                 if (upsertIndex == 0) // kein Index vorhanden
                 {
                     connection.ExecuteWithLog(query, args[..count]);
