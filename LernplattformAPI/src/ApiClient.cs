@@ -64,8 +64,7 @@ public class ApiClient : IApiClient
             using Stream? stream = await FileDownloadClient.GetStreamAsync(downloadUrl, cancellationToken);
             // Append mode is what makes resuming work: the ranged reply is written after the bytes
             // kept on disk. Without tryToContinue an existing file still gets appended to.
-            var fileStream = new FileStream(saveToFilePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
-            using var _ = fileStream;
+            using var fileStream = new FileStream(saveToFilePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
             var buffer = new byte[8192];
             while (await stream.ReadAsync(buffer, cancellationToken) is var bytesRead && bytesRead > 0)
             {
