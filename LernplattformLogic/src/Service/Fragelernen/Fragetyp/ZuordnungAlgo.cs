@@ -58,7 +58,7 @@ namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp
 			{
 				for (int i = 0; i != frageState.Antworten.Count; i++)
 				{
-					var gegebeneAntwort = ((List<object>)frageState.GegebeneAntworten).Cast<string[]>().FirstOrDefault(x => x[0] == (frageState.Antworten[i].Nr.ToString()));
+					var gegebeneAntwort = frageState.GegebeneAntworten.Cast<string[]>().FirstOrDefault(x => x[0] == (frageState.Antworten[i].Nr.ToString()));
 					var antwortIsTrue = gegebeneAntwort != null && gegebeneAntwort.Length >= 2 ? frageState.Antworten[i].Zuordnung.ToString() == gegebeneAntwort[2] : false;
 					if (antwortIsTrue) //user antwort richtig
 					{
@@ -76,7 +76,7 @@ namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp
 
 				for (int i = 0; i != frageState.Antworten.Count; i++)
 				{
-					var userAntwort = ((List<object>)frageState.GegebeneAntworten).Cast<string[]>().FirstOrDefault(x => x[0] == frageState.Antworten[i].Nr.ToString());
+					var userAntwort = frageState.GegebeneAntworten.Cast<string[]>().FirstOrDefault(x => x[0] == frageState.Antworten[i].Nr.ToString());
 					HtmlText += GetAbstandshalter(i) + "<div class='zuordnungAuswahl'>" + await frageState.Antworten[i].Antworttext.GetVorlesenHtml() + "<div class='zuordnungText'>" + frageState.Antworten[i].Antworttext + "</div><div class='dropdown' style='margin-left:auto' frageid='" + frageState.Antworten[i].Nr + "' correct='" + frageState.Antworten[i].Zuordnung + "' onclick='dropboxClick(event)'><div class='dropdown-selected'><div class='dropdown-itemSelected'>" + (userAntwort != null && userAntwort.Length >= 2 ? userAntwort[2] : Context.GetTranslation("AntwortAuswaehlen")) + "</div><div class='dropdown-arrow'></div></div><div class='dropdown-itemContainer'>";
 					for (int ia = 0; ia != correctanswers.Length; ia++)
 					{
@@ -112,17 +112,17 @@ namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp
 				if (userdata[2] != "undefined")
 				{
 					frageState.UserInput = resolveParams;
-					((List<object>)frageState.GegebeneAntworten).Add(userdata);
+					frageState.GegebeneAntworten.Add(userdata);
 				}
 			}
 		}
 
 		public override void CheckAnswer(FrageState frageState)
 		{
-			if (((List<object>)frageState.GegebeneAntworten).Count > 0)
+			if (frageState.GegebeneAntworten.Count > 0)
 			{
-				frageState.IsCorrect = frageState.Antworten.All(a => ((List<object>)frageState.GegebeneAntworten).Exists(y => y is string[] sa && sa[0] == a.Nr.ToString()))
-					&& !((List<object>)frageState.GegebeneAntworten).Exists(x =>
+				frageState.IsCorrect = frageState.Antworten.All(a => frageState.GegebeneAntworten.Exists(y => y is string[] sa && sa[0] == a.Nr.ToString()))
+					&& !frageState.GegebeneAntworten.Exists(x =>
 				{
 					if (x is not string[] st) return false;
 					return !st[1].Split(separatorRichtigeAntworten).Contains(st[2]);
