@@ -43,7 +43,7 @@ namespace Lernplattform.Logic
             // if the lambda points somewhere else.
             var propInfo = type.GetProperty(propertyName) ?? throw new Exception("UserSettings class has no property with name: " + propertyName);
 
-            var info = propInfo.GetCustomAttribute<SettingInfoAttribute>() as SettingInfoAttribute;
+            var info = propInfo.GetCustomAttribute<SettingInfoAttribute>();
             // Properties without the attribute are treated as global.
             var settingType = info?.SettingsType ?? SettingType.Global;
 
@@ -104,7 +104,7 @@ namespace Lernplattform.Logic
             var type = typeof(UserSettings);
             var propInfo = type.GetProperty(propertyName) ?? throw new Exception("UserSettings class has no property with name: " + propertyName);
 
-            var info = propInfo.GetCustomAttribute<SettingInfoAttribute>() as SettingInfoAttribute;
+            var info = propInfo.GetCustomAttribute<SettingInfoAttribute>();
             var settingType = info?.SettingsType ?? SettingType.Global;
 
             switch (settingType)
