@@ -25,7 +25,7 @@ namespace Lernplattform.Logic
                 // Lower bound is a share of the average per day, upper bound divides the total by
                 // a random 1..overDays-1; Random.Next throws if the upper bound ends up below the
                 // lower.
-                int day = Random.Shared.Next(anzahlFragen / overDays/ 2, Convert.ToInt32(anzahlFragen / (Random.Shared.Next(1, overDays))));
+                int day = Random.Shared.Next(anzahlFragen / overDays/ 2, anzahlFragen / Random.Shared.Next(1, overDays));
                 fragenPerDay[i] = day;
                 restquestions -= day;
             }
