@@ -308,7 +308,7 @@ public class Taschenrechner : ITaschenrechner
             }
             if (token == Expression.Number.KommaToken && !numberString.Contains(Expression.Number.KommaToken))
             {
-                numberString += Expression.Number.KommaToken.ToString();
+                numberString += Expression.Number.KommaToken;
             }
             // Only single digit characters are appended. Multi-character tokens and operators
             // other than minus are ignored.
@@ -589,11 +589,11 @@ public partial class Expression : IExpressionItem
                 {
                     number = item.Evaluate();
                 }
-                if (operatorItem.Value == '+')
+                if (operatorItem.Value == Operator.PLUS)
                 {
                     result += number;
                 }
-                if (operatorItem.Value == '-')
+                if (operatorItem.Value == Operator.MINUS)
                 {
                     result -= number;
                 }
@@ -601,13 +601,12 @@ public partial class Expression : IExpressionItem
                 {
                     result *= number;
                 }
-                // Matches this class's '/' GETEILT, which the constructor maps the input division
-                // sign to.
-                if (operatorItem.Value == '/')
+                // GETEILT is what the constructor maps the input division sign to.
+                if (operatorItem.Value == Operator.GETEILT)
                 {
                     result /= number;
                 }
-                if (operatorItem.Value == '^')
+                if (operatorItem.Value == Operator.POW)
                 {
                     result = Math.Pow(result, number);
                 }
