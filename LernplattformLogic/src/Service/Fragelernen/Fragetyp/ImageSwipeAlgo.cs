@@ -47,7 +47,7 @@ namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp
                 frageState.UserInput = resolveParams;
                 // The entry is [Antwort, itemIndex, correctItemIndex], which CheckAnswer compares
                 // at positions 1 and 2.
-                dynamic[] antwortResultInfo = [findAntwortFromIndex(id, frageState), itemIndex, correctItemIndex];
+                dynamic[] antwortResultInfo = [findAntwortFromId(id, frageState), itemIndex, correctItemIndex];
 
                 frageState.GegebeneAntworten.Add(antwortResultInfo);
 
@@ -62,11 +62,10 @@ namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp
             }
         }
 
-        public Antwort findAntwortFromIndex(string id, FrageState frageState)
+        public Antwort findAntwortFromId(string id, FrageState frageState)
         {
             // First throws if no answer has this id.
-            Antwort? ret = frageState.Antworten.First(a => a.obj_id == id);
-            return ret;
+            return frageState.Antworten.First(a => a.obj_id == id);
         }
 
         /// <summary>
