@@ -160,11 +160,11 @@ public class SynchronisationFunc : BasisFunc, ISynchronisationFunc
             var newFrageScoreList = response.Data.Where(x => x.frage_id == frageId);
 
             // calculate new score
-            var followUpDate = await scoresAccess.GetLastFrageScore(frageId, selectedLernalgorithmus, 3);
+            var lastScores = await scoresAccess.GetLastFrageScore(frageId, selectedLernalgorithmus, 3);
 
             var plainLernalgorythmus = lernsystemFunc.GetPlainLernalgorythmus(selectedLernalgorithmus);
 
-            frageScore = plainLernalgorythmus.CalculateNewFrageScore(frageScore, newFrageScoreList, followUpDate);
+            frageScore = plainLernalgorythmus.CalculateNewFrageScore(frageScore, newFrageScoreList, lastScores);
             frageScoreUpdateList.Add(frageScore);
         }
 
