@@ -66,10 +66,7 @@ public class LernenTalvoraAlgo : LernenBaseAlgo
 			B = new Random().NextDouble();
 		} while (A * B == 0);
 
-		// This is π, so the angle is 2πB.
-		double tau = Math.Atan(1) * 4;
-
-		return Math.Sqrt(Math.Log(1 / (A * A))) * Math.Sin(2 * tau * B);
+		return Math.Sqrt(Math.Log(1 / (A * A))) * Math.Sin(2 * Math.PI * B);
 	}
 
 	public override async Task SaveFrageAnswer(Frage frage, bool correct, DateTime? saveTime = null)
