@@ -54,8 +54,7 @@ public class MultipleChoiceAlgo(Lernalgorithmus context, double displayDensity, 
     protected static async Task<string> GetAntwortStatus(FrageState frageState, Antwort antwort)
     {
         // Both images are loaded and encoded on every call, even when the result uses neither.
-        var checkPath = await Context.GetResourceByte(ResourcenType.Bild, "antwort_kreuz_black");
-        var checkedImage = Convert.ToBase64String(checkPath);
+        var checkedImage = Convert.ToBase64String(await Context.GetResourceByte(ResourcenType.Bild, "antwort_kreuz_black"));
         var checkedGreenImage = Convert.ToBase64String(await Context.GetResourceByte(ResourcenType.Bild, "antwort_kreuz_green"));
         if (frageState.IsAnswered)
         {
