@@ -65,8 +65,8 @@ namespace Lernplattform.Logic
             // Dark mode picks other palette entries for the same CSS variables, so the stylesheet
             // only refers to the variables.
             string backgroundColor = darkMode ? Context.GetHexColor(nameof(Styles.DMBackground)) : Context.GetHexColor(nameof(Styles.Background));
-            string buttonTextColor = darkMode ? Context.GetHexColor(nameof(Styles.DMHighlitedBackground)) : Context.GetHexColor(nameof(Styles.Background));
-            string highlitedBackgroundColor = Context.GetHexColor(nameof(Styles.TextColoredBackground));
+            string highlightBackgroundColor = darkMode ? Context.GetHexColor(nameof(Styles.DMHighlitedBackground)) : Context.GetHexColor(nameof(Styles.Background));
+            string textOnColor = Context.GetHexColor(nameof(Styles.TextColoredBackground));
             string textGreyColor = Context.GetHexColor(nameof(Styles.GreyedOut));
             string markedTextColor = Context.GetHexColor(nameof(Styles.Text));
             string dropBoxSpacerColor = darkMode ? Context.GetHexColor(nameof(Styles.DMBackground)) : Context.GetHexColor(nameof(Styles.GreyedOut));
@@ -108,8 +108,8 @@ namespace Lernplattform.Logic
         "<style>" +
         ":root {" +
             $"--pageBackground:{backgroundColor};" +
-            $"--highlightBackground:{buttonTextColor};" +
-            $"--textOnColor:{highlitedBackgroundColor};" +
+            $"--highlightBackground:{highlightBackgroundColor};" +
+            $"--textOnColor:{textOnColor};" +
             $"--textGrey:{textGreyColor};" +
             $"--markedText:{markedTextColor};" +
             $"--dropBoxSpacer:{dropBoxSpacerColor};" +
