@@ -101,8 +101,7 @@ namespace Lernplattform.Maui.Services
                 await Context.ReportException(new NavigationException<TPage, TViewModel>("Application.Current?.Windows[0].Page is not from type MenuLayout is from type:" + Application.Current?.Windows[0]?.Page?.GetType()?.Name));
                 return;
             }
-            var page = menuLayout.Detail as BaseNavigationPage;
-            if (page is not BaseNavigationPage navigationPage)
+            if (menuLayout.Detail is not BaseNavigationPage navigationPage)
             {
                 await Context.ReportException(new NavigationException<TPage, TViewModel>("menuLayout.Detail is not from type BaseNavigationPage is from type:" + menuLayout.Detail?.GetType()?.Name));
                 return;
@@ -146,8 +145,7 @@ namespace Lernplattform.Maui.Services
                 await Context.ReportException(new NavigationException(null, null, "Application.Current?.Windows[0].Page is not from type MenuLayout is from type:" + Application.Current?.Windows[0]?.Page?.GetType()?.Name));
                 return;
             }
-            var page = menuLayout.Detail as BaseNavigationPage;
-            if (page is not BaseNavigationPage navigationPage)
+            if (menuLayout.Detail is not BaseNavigationPage navigationPage)
             {
                 await Context.ReportException(new NavigationException(null, null, "menuLayout.Detail is not from type BaseNavigationPage is from type:" + menuLayout.Detail?.GetType()?.Name));
                 return;
@@ -195,8 +193,7 @@ namespace Lernplattform.Maui.Services
                 await Context.ReportException(new NavigationException(null, null, "Application.Current?.Windows[0].Page is not from type MenuLayout is from type:" + Application.Current?.Windows[0]?.Page?.GetType()?.Name));
                 return;
             }
-            var page = menuLayout.Detail as BaseNavigationPage;
-            if (page is not BaseNavigationPage navigationPage)
+            if (menuLayout.Detail is not BaseNavigationPage navigationPage)
             {
                 await Context.ReportException(new NavigationException(null, null, "menuLayout.Detail is not from type BaseNavigationPage is from type:" + menuLayout.Detail?.GetType()?.Name));
                 return;
@@ -238,8 +235,7 @@ namespace Lernplattform.Maui.Services
                 await Context.ReportException(new NavigationException(null, null, "Application.Current?.Windows[0].Page is not from type MenuLayout is from type:" + Application.Current?.Windows[0]?.Page?.GetType()?.Name));
                 return;
             }
-            var page = menuLayout.Detail as BaseNavigationPage;
-            if (page is not BaseNavigationPage navigationPage)
+            if (menuLayout.Detail is not BaseNavigationPage navigationPage)
             {
                 await Context.ReportException(new NavigationException<TPage, TViewModel>("menuLayout.Detail is not from type BaseNavigationPage is from type:" + menuLayout.Detail?.GetType()?.Name));
                 return;
@@ -278,8 +274,7 @@ namespace Lernplattform.Maui.Services
                 await Context.ReportException(new NavigationException(null, null, "Application.Current?.Windows[0].Page is not from type MenuLayout is from type:" + Application.Current?.Windows[0]?.Page?.GetType()?.Name));
                 return;
             }
-            var page = menuLayout.Detail as BaseNavigationPage;
-            if (page is not BaseNavigationPage navigationPage)
+            if (menuLayout.Detail is not BaseNavigationPage navigationPage)
             {
                 await Context.ReportException(new NavigationException(viewType, viewModelType, "menuLayout.Detail is not from type BaseNavigationPage is from type:" + menuLayout.Detail?.GetType()?.Name));
                 return;
