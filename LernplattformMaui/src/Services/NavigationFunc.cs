@@ -122,8 +122,8 @@ namespace Lernplattform.Maui.Services
                 {
                     // The page is built inside the dispatcher, so construction runs on the UI
                     // thread and failures there are reported rather than thrown.
-                    var ptp = MauiHelper.Context.GetPage<TPage, TViewModel>(parameters);
-                    await navigationPage.PushAsync(ptp, animated);
+                    var page = MauiHelper.Context.GetPage<TPage, TViewModel>(parameters);
+                    await navigationPage.PushAsync(page, animated);
                 }
                 catch (Exception ex)
                 {
@@ -322,16 +322,15 @@ namespace Lernplattform.Maui.Services
             parameters ??= [];
 
             PageHistory.Add($"pv:{typeof(TPopup).Name} pvm:{typeof(TViewModel).Name}");
-            BasePopup ptp = null;
+            BasePopup popup = null;
             await menuLayout.Dispatcher.DispatchAsync(async () =>
             {
                 // Popup creation sits outside the try, so its exceptions leave the dispatched
                 // block instead of being reported.
-                var p = await MauiHelper.Context.GetPopup<TPopup, TViewModel>(parameters);
-                ptp = p;
+                popup = await MauiHelper.Context.GetPopup<TPopup, TViewModel>(parameters);
                 try
                 {
-                    await MopupService.Instance.PushAsync(ptp);
+                    await MopupService.Instance.PushAsync(popup);
                 }
                 catch (Exception ex)
                 {
@@ -340,7 +339,7 @@ namespace Lernplattform.Maui.Services
                     if (ex.Message.Contains("Argument_AddingDuplicateWithKey"))
                     {
                         await MopupService.Instance.PopAllAsync();
-                        await MopupService.Instance.PushAsync(ptp);
+                        await MopupService.Instance.PushAsync(popup);
                     }
                     else
                     {
@@ -349,9 +348,9 @@ namespace Lernplattform.Maui.Services
                 }
             });
             lastCall = new StackTrace();
-            if (ptp?.PopupDismissedTask == null) return null;
+            if (popup?.PopupDismissedTask == null) return null;
             // Waits until the popup is dismissed and returns the result it delivers.
-            return await ptp.PopupDismissedTask;
+            return await popup.PopupDismissedTask;
         }
         public async Task<object> ShowPopupAsync<TPopup>()
            where TPopup : BasePopup
@@ -365,22 +364,22 @@ namespace Lernplattform.Maui.Services
             }
 
             PageHistory.Add($"pv:{typeof(TPopup).Name}");
-            BasePopup ptp = null;
+            BasePopup popup = null;
             await menuLayout.Dispatcher.DispatchAsync(async () =>
             {
 
-                ptp = MauiHelper.Context.GetPopup<TPopup>();
+                popup = MauiHelper.Context.GetPopup<TPopup>();
 
                 try
                 {
-                    await MopupService.Instance.PushAsync(ptp);
+                    await MopupService.Instance.PushAsync(popup);
                 }
                 catch (Exception ex)
                 {
                     if (ex.Message.Contains("Argument_AddingDuplicateWithKey"))
                     {
                         await MopupService.Instance.PopAllAsync();
-                        await MopupService.Instance.PushAsync(ptp);
+                        await MopupService.Instance.PushAsync(popup);
                     }
                     else
                     {
@@ -390,8 +389,8 @@ namespace Lernplattform.Maui.Services
             });
 
 
-            if (ptp?.PopupDismissedTask == null) return null;
-            return await ptp.PopupDismissedTask;
+            if (popup?.PopupDismissedTask == null) return null;
+            return await popup.PopupDismissedTask;
         }
 
         public async Task<bool> ClosePopupOpen()
