@@ -221,7 +221,7 @@ namespace Lernplattform.Maui.Views {
         /// </summary>
         /// <param name="view">The view that is changed</param>
         public void OnBindingContextChanged<TView>(TView view) where TView : Page, IBasePage {
-            View = view as IBasePage;
+            View = view;
             // The parameterless hook runs on the thread pool, so the binding event is not held up
             // by subclass work.
             _ = Task.Run(OnBindingContextChanged);
@@ -241,7 +241,7 @@ namespace Lernplattform.Maui.Views {
             _ = Task.Run(ApplyQueryAttributes);
             // Appeared is only set for BasePage, so for a popup, or during a page's first
             // appearance, OnReappearing is skipped.
-            if ((View as IBasePage)?.Appeared ?? false) {
+            if (View?.Appeared ?? false) {
                 _ = Task.Run(OnReappearing);
             }
         }
