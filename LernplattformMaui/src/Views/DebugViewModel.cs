@@ -325,7 +325,7 @@ namespace Lernplattform.Maui.Views
                 for (int i = 0; i < dbSettings.Count; i++)
                 {
                     var dbSetting = dbSettings[i];
-                    Thema frr = await generalAccess.GetObjectWhere<Thema>(x => x.obj_id == dbSetting.thema_id) ?? thema ?? CurrentThema!;
+                    Thema settingThema = await generalAccess.GetObjectWhere<Thema>(x => x.obj_id == dbSetting.thema_id) ?? thema ?? CurrentThema!;
 
                     switch (dbSetting.Key)
                     {
@@ -333,15 +333,15 @@ namespace Lernplattform.Maui.Views
                             switch (dbSetting.Value)
                             {
                                 case "TalvoraAlgorithmus":
-                                    await settingsFunc.SetSetting<Lernalgorithmus>(x => x.Lernalgorithmus, Lernalgorithmus.Talvoraalgorithmus, frr);
+                                    await settingsFunc.SetSetting<Lernalgorithmus>(x => x.Lernalgorithmus, Lernalgorithmus.Talvoraalgorithmus, settingThema);
                                     foundLernalgo = true;
                                     break;
                                 case "ReihenfolgeLernen":
-                                    await settingsFunc.SetSetting<Lernalgorithmus>(x => x.Lernalgorithmus, Lernalgorithmus.ReihenfolgeLernen, frr);
+                                    await settingsFunc.SetSetting<Lernalgorithmus>(x => x.Lernalgorithmus, Lernalgorithmus.ReihenfolgeLernen, settingThema);
                                     foundLernalgo = true;
                                     break;
                                 case "SchnellesLernen":
-                                    await settingsFunc.SetSetting<Lernalgorithmus>(x => x.Lernalgorithmus, Lernalgorithmus.SchnellesLernen, frr);
+                                    await settingsFunc.SetSetting<Lernalgorithmus>(x => x.Lernalgorithmus, Lernalgorithmus.SchnellesLernen, settingThema);
                                     foundLernalgo = true;
                                     break;
                                 default:
@@ -349,7 +349,7 @@ namespace Lernplattform.Maui.Views
                             }
                             break;
                         case "AntwortReihenfolgeBeibehalten":
-                            await settingsFunc.SetSetting<bool>(x => x.AntwortReihenfolgeBeibehalten, dbSetting.Value.ToLower() == "true", frr);
+                            await settingsFunc.SetSetting<bool>(x => x.AntwortReihenfolgeBeibehalten, dbSetting.Value.ToLower() == "true", settingThema);
                             break;
                         default:
                             break;
