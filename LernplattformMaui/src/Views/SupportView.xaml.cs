@@ -154,12 +154,12 @@ public partial class SupportViewModel : BaseViewModel
         // The import runs in phases: downloaded flags, legacy settings, question scores, then
         // DbSetting rows. A failing phase shows a popup and the later phases still run.
         var settingsFunc = Service<ISettingsFunc>();
-        var lastApp1 = Service<ILegacyApplication>();
+        var legacyApplication = Service<ILegacyApplication>();
         Thema? thema = null;
 
         // A null result means there are no legacy properties, and the whole settings import is
         // skipped.
-        var oldSettings = await lastApp1.GetPropertiesAsync();
+        var oldSettings = await legacyApplication.GetPropertiesAsync();
         if (oldSettings != null)
         {
             try
@@ -363,8 +363,8 @@ public partial class SupportViewModel : BaseViewModel
                 throw new Exception("No DatabasePath is set in ApplicationInfo");
             }
 
-            var recevierPath = Context.GetApplicationInfo(x => x.MandantEmail);
-            if (string.IsNullOrWhiteSpace(recevierPath))
+            var receiverEmail = Context.GetApplicationInfo(x => x.MandantEmail);
+            if (string.IsNullOrWhiteSpace(receiverEmail))
             {
                 throw new Exception("No MandantEmail is set in ApplicationInfo");
             }
@@ -391,7 +391,7 @@ public partial class SupportViewModel : BaseViewModel
                 Subject = "Talvora | Error Reporting Support",
                 Body = "Please analyze my data",
                 BodyFormat = EmailBodyFormat.PlainText,
-                To = new List<string>(1) { recevierPath },
+                To = new List<string>(1) { receiverEmail },
                 Attachments = new List<EmailAttachment>(1) { new EmailAttachment(destinationArchiveFileName) }
             });
         }
