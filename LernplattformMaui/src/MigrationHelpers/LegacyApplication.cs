@@ -33,9 +33,9 @@ public class LegacyApplication : ILegacyApplication
         {
             // Blocks on the load on first read and caches it, so deserialization runs once per
             // instance.
-            propertiesTask ??= GetPropertiesAsync().Result;
+            cachedProperties ??= GetPropertiesAsync().Result;
 
-            return propertiesTask;
+            return cachedProperties;
         }
     }
 
@@ -58,5 +58,5 @@ public class LegacyApplication : ILegacyApplication
         return properties;
     }
 
-    IDictionary<string, object> propertiesTask;
+    IDictionary<string, object> cachedProperties;
 }
