@@ -56,9 +56,9 @@ public partial class ProgressBarView : GraphicsView
         if (bindable is not ProgressBarView control)
             return;
         // A null caption leaves the previous text in place rather than clearing it.
-        if (newValue is not string barProgressValue)
+        if (newValue is not string description)
             return;
-        control.Drawing.Description = barProgressValue;
+        control.Drawing.Description = description;
         control.Invalidate();
     }
 
