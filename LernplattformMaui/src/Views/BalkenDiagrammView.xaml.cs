@@ -145,7 +145,7 @@ public partial class BalkenDiagrammView : GraphicsView
 
                 // Horizontal spacing between day columns. 8 × 43.75 = 350, the plot width, so
                 // seven days sit at 1..7 spacings with margin on both sides.
-                var wordH = 43.75f;
+                var columnSpacing = 43.75f;
 
                 // Left edge that centres the 350-pixel-wide plot in the available width.
                 var mitte = (dirtyRect.Width - 350) / 2;
@@ -201,9 +201,9 @@ public partial class BalkenDiagrammView : GraphicsView
                 canvas.StrokeColor = StandardColor;
                 canvas.FontColor = StandardColor;
                 // Bars are drawn before the score line so the dots and lines stay visible on top.
-                DrawFragenStatistic(canvas, CurrentStats, wordH, maxFragenSize, mitte + 20);
-                DrawLernstand(canvas, CurrentStats, wordH, maxlernstandSize, mitte + 20);
-                DrawWochenTage(canvas, CurrentStats, wordH, maxFragenSize, mitte + 20);
+                DrawFragenStatistic(canvas, CurrentStats, columnSpacing, maxFragenSize, mitte + 20);
+                DrawLernstand(canvas, CurrentStats, columnSpacing, maxlernstandSize, mitte + 20);
+                DrawWochenTage(canvas, CurrentStats, columnSpacing, maxFragenSize, mitte + 20);
 
                 // The optional image is drawn from y 510 downward, over the bottom edge of the
                 // plot.
