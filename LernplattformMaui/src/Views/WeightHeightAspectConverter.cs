@@ -12,10 +12,10 @@ public class WeightHeightAspectConverter : IValueConverter
 
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        if (value is double value_)
-            return value_ * this.Aspect;
-        else if (value is int value__)
-            return value__ * this.Aspect;
+        if (value is double doubleValue)
+            return doubleValue * this.Aspect;
+        else if (value is int intValue)
+            return intValue * this.Aspect;
         else return 0;
     }
 
@@ -24,10 +24,10 @@ public class WeightHeightAspectConverter : IValueConverter
     /// </summary>
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        if (value is double value_)
-            return value_ / Aspect;
-        else if (value is int value__)
-            return value__ / Aspect;
+        if (value is double doubleValue)
+            return doubleValue / Aspect;
+        else if (value is int intValue)
+            return intValue / Aspect;
         else return null;
     }
 }
