@@ -61,9 +61,9 @@ public partial class DropDownView : ContentView
     static void IsUnfoldedPropertyChanged(BindableObject binable, object oldValue, object newValue)
     {
         if (binable is not DropDownView dropDownView) return;
-        if (newValue is not bool content) return;
+        if (newValue is not bool isUnfolded) return;
 
-        dropDownView.HiddenView.IsVisible = content;
+        dropDownView.HiddenView.IsVisible = isUnfolded;
     }
 
     public View HeaderView
@@ -78,9 +78,9 @@ public partial class DropDownView : ContentView
     public static void HeaderViewPropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
         if (bindable is not DropDownView dropDownView) return;
-        if (newValue is not View contentview) return;
+        if (newValue is not View headerView) return;
 
-        dropDownView.HeaderContent.Content = contentview;
+        dropDownView.HeaderContent.Content = headerView;
     }
 
 
