@@ -37,7 +37,7 @@ namespace Lernplattform.Maui
         public int count = 0;
 
         public Func<TSource, Task<TView>>? ConvertFunction;
-        private CancellationTokenSource? CancellationToken;
+        private CancellationTokenSource? cancellationTokenSource;
 
         /// <summary>
         /// Each call cancels the previous run through Clear. A value of -1 turns off delay or max;
@@ -46,8 +46,8 @@ namespace Lernplattform.Maui
         public async void ShowList(int delay = -1, int max = -1, Func<TSource, int>? orderByFunc = null)
         {
             Clear();
-            CancellationToken = new CancellationTokenSource();
-            var token = CancellationToken.Token;
+            cancellationTokenSource = new CancellationTokenSource();
+            var token = cancellationTokenSource.Token;
             int counter = 0;
             IEnumerable<TSource> sourceEnumerable;
             if (orderByFunc != null) sourceEnumerable = SourceList.OrderBy(orderByFunc);
@@ -70,7 +70,7 @@ namespace Lernplattform.Maui
         }
         public void Clear()
         {
-            CancellationToken?.Cancel();
+            cancellationTokenSource?.Cancel();
             ViewList = new();
         }
 
