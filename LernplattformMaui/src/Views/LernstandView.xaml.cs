@@ -53,13 +53,13 @@ public partial class LernstandView : GraphicsView
             return;
         }
 
-        var newProgress = newValue as string;
-        if (newProgress == null)
+        var newText = newValue as string;
+        if (newText == null)
         {
             return;
         }
 
-        view.Drawing.ProgressText = newProgress;
+        view.Drawing.ProgressText = newText;
 
         view.Invalidate();
     }
@@ -108,12 +108,12 @@ public partial class LernstandView : GraphicsView
             return;
         }
 
-        if (newValue is not float newProgress)
+        if (newValue is not float newFontSize)
         {
             return;
         }
 
-        view.Drawing.FontSize = newProgress;
+        view.Drawing.FontSize = newFontSize;
 
         view.Invalidate();
     }
@@ -135,12 +135,12 @@ public partial class LernstandView : GraphicsView
             return;
         }
 
-        if (newValue is not float newProgress)
+        if (newValue is not float newFontSize)
         {
             return;
         }
 
-        view.Drawing.FontSizeDecription = newProgress;
+        view.Drawing.FontSizeDecription = newFontSize;
 
         view.Invalidate();
     }
@@ -166,13 +166,13 @@ public partial class LernstandView : GraphicsView
             return;
         }
 
-        var newProgress = newValue as Color;
-        if (newProgress == null)
+        var newColor = newValue as Color;
+        if (newColor == null)
         {
             return;
         }
 
-        view.Drawing.ProgressStartColor = newProgress;
+        view.Drawing.ProgressStartColor = newColor;
 
         view.Invalidate();
     }
@@ -194,13 +194,13 @@ public partial class LernstandView : GraphicsView
             return;
         }
 
-        var newProgress = newValue as Color;
-        if (newProgress == null)
+        var newColor = newValue as Color;
+        if (newColor == null)
         {
             return;
         }
 
-        view.Drawing.ProgressMiddleColor = newProgress;
+        view.Drawing.ProgressMiddleColor = newColor;
 
         view.Invalidate();
     }
@@ -222,13 +222,13 @@ public partial class LernstandView : GraphicsView
             return;
         }
 
-        var newProgress = newValue as Color;
-        if (newProgress == null)
+        var newColor = newValue as Color;
+        if (newColor == null)
         {
             return;
         }
 
-        view.Drawing.ProgressEndColor = newProgress;
+        view.Drawing.ProgressEndColor = newColor;
 
         view.Invalidate();
     }
@@ -250,13 +250,13 @@ public partial class LernstandView : GraphicsView
             return;
         }
 
-        var newProgress = newValue as Color;
-        if (newProgress == null)
+        var newColor = newValue as Color;
+        if (newColor == null)
         {
             return;
         }
 
-        view.Drawing.ProgressLeftColor = newProgress;
+        view.Drawing.ProgressLeftColor = newColor;
 
         view.Invalidate();
     }
@@ -278,13 +278,13 @@ public partial class LernstandView : GraphicsView
             return;
         }
 
-        var newProgress = newValue as Color;
-        if (newProgress == null)
+        var newColor = newValue as Color;
+        if (newColor == null)
         {
             return;
         }
 
-        view.Drawing.TextColor = newProgress;
+        view.Drawing.TextColor = newColor;
 
         view.Invalidate();
     }
@@ -306,13 +306,13 @@ public partial class LernstandView : GraphicsView
             return;
         }
 
-        var newProgress = newValue as string;
-        if (newProgress == null)
+        var newText = newValue as string;
+        if (newText == null)
         {
             return;
         }
 
-        view.Drawing.DescriptionText = newProgress;
+        view.Drawing.DescriptionText = newText;
 
         view.Invalidate();
     }
