@@ -114,6 +114,16 @@ public class LogicTests
         var zuordnung = new FrageState(new Frage { Fragentyp = FragenTyp.Zuordnung }) { Antworten = [new Antwort { Nr = 1, Zuordnung = 1 }, new Antwort { Nr = 2, Zuordnung = 2 }] };
         TestApp.Service<IFragelernenFunc>().GetFragetypAlgo(FragenTyp.Zuordnung).CheckAnswer(zuordnung, "1♠1♠1♦2♠2♠undefined♦");
         Assert.False(zuordnung.IsCorrect);
+
+        // the right values come from the question, not from what the page sends back with the choice
+        TestApp.Service<IFragelernenFunc>().GetFragetypAlgo(FragenTyp.Zuordnung).CheckAnswer(zuordnung, "1♠2♠2♦2♠1♠1♦");
+        Assert.False(zuordnung.IsCorrect);
+        var luecke = new FrageState(new Frage { Fragentyp = FragenTyp.Select }) { Antworten = [new Antwort { Antworttext = "Der Bremsweg wird [select]1;2[/select]." }] };
+        TestApp.Service<IFragelernenFunc>().GetFragetypAlgo(FragenTyp.Select).CheckAnswer(luecke, "1♠1♠1♦");
+        Assert.False(luecke.IsCorrect);
+        var wischen = new FrageState(new Frage { Fragentyp = FragenTyp.ImageSwipe }) { Antworten = [new Antwort { obj_id = "w-1", IsKorrekt = true, Zuordnung = 1 }] };
+        TestApp.Service<IFragelernenFunc>().GetFragetypAlgo(FragenTyp.ImageSwipe).CheckAnswer(wischen, "w-1#1#1");
+        Assert.False(wischen.IsCorrect);
     }
 
     [Fact]

@@ -45,8 +45,8 @@ namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp
 
                 frageState.HasUserInput = true;
                 frageState.UserInput = resolveParams;
-                // The entry is [Antwort, itemIndex, correctItemIndex], which CheckAnswer compares
-                // at positions 1 and 2.
+                // The entry is [Antwort, itemIndex, correctItemIndex]; CheckAnswer compares
+                // itemIndex with the side the answer's own Zuordnung names.
                 dynamic[] antwortResultInfo = [findAntwortFromId(id, frageState), itemIndex, correctItemIndex];
 
                 frageState.GegebeneAntworten.Add(antwortResultInfo);
@@ -84,7 +84,7 @@ namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp
 
                 for (int i = 0; i < frageState.GegebeneAntworten.Count; i++)
                 {
-                    if (frageState.GegebeneAntworten[i] is object[] infos && !Equals(infos[1], infos[2]))
+                    if (frageState.GegebeneAntworten[i] is object[] infos && !Equals(infos[1], ((Antwort)infos[0]).Zuordnung - 1))
                     {
                         frageState.IsCorrect = false;
                         break;

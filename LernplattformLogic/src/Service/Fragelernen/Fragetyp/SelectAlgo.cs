@@ -131,10 +131,13 @@ public class SelectAlgo(Lernalgorithmus context, double displayDensity, bool dar
     }
     /// <summary>
     /// Correct when at least one gap was answered and every given gap's choice appears in its ♣
-    /// list; gaps that were skipped are not counted.
+    /// list; gaps that were skipped are not counted. The ♣ lists are read from the answer's own
+    /// [select] tags, by position, not from the input.
     /// </summary>
     public override void CheckAnswer(FrageState frageState)
     {
+        var richtigeAntworten = Regex.Matches(frageState.Antworten?.FirstOrDefault()?.Antworttext ?? string.Empty, @"\[\s*select\s*\](?<value>[^\[]*)\[\s*/\s*select\s*\]")
+            .Select(x => x.Groups["value"].Value.Split(';').ElementAtOrDefault(1) ?? string.Empty).ToList();
         if (!frageState.GegebeneAntworten.Cast<string[]>().Any(x => x[2] != "undefined"))
         {
             frageState.IsCorrect = false;
@@ -144,7 +147,7 @@ public class SelectAlgo(Lernalgorithmus context, double displayDensity, bool dar
             frageState.IsCorrect = !frageState.GegebeneAntworten.Any(x =>
             {
                 if (x is string[] antwort)
-                    return antwort[2] != "undefined" && !antwort[1].Split(separatorRichtigeAntworten).Contains(antwort[2]);
+                    return antwort[2] != "undefined" && !(richtigeAntworten.ElementAtOrDefault(frageState.GegebeneAntworten.IndexOf(x)) ?? string.Empty).Split(separatorRichtigeAntworten).Contains(antwort[2]);
 
                 return false;
             });

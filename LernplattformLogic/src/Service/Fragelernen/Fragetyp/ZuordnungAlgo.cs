@@ -125,7 +125,7 @@ namespace Lernplattform.Logic.Service.Fragelernen.Fragetyp
 					&& !frageState.GegebeneAntworten.Exists(x =>
 				{
 					if (x is not string[] st) return false;
-					return !st[1].Split(separatorRichtigeAntworten).Contains(st[2]);
+					return !(frageState.Antworten.FirstOrDefault(a => a.Nr.ToString() == st[0])?.Zuordnung.ToString() ?? string.Empty).Split(separatorRichtigeAntworten).Contains(st[2]);
 				});
 			}
 			else
