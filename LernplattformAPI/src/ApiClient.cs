@@ -158,10 +158,10 @@ public class ApiClient : IApiClient
         if (string.IsNullOrWhiteSpace(version))
             throw new Exception("No Version is set in ApplicationInfo");
         var userToken = await Helper.Context.GetService<ISettingsFunc>().GetSetting<string>(x => x.UserToken);
-        // The token is appended to the caller's list, so the list grows on each call and on each
-        // retry, sending repeated sUT elements.
+        // The token is appended to a copy, so the caller's list stays as it is on each call and on
+        // each retry, and sUT is sent once.
         if (!string.IsNullOrWhiteSpace(userToken))
-            parameter.Add(new KeyValuePair<string, string>("sUT", userToken));
+            parameter = [.. parameter, new KeyValuePair<string, string>("sUT", userToken)];
         httpMethod ??= HttpMethod.Post;
         return new HttpRequestMessage
             {

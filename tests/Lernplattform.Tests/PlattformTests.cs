@@ -39,6 +39,10 @@ public class PlattformTests
         var settings = TestApp.Service<ISettingsFunc>();
         var token = await settings.GetSetting(x => x.UserToken);
         Assert.Equal($"{name}@example.org", (await TestApp.Service<IApiAccess>().GetEmail()).Data);
+        // the token goes into each request, not into the caller's list, so a reused list sends it once
+        var parameter = new List<KeyValuePair<string, string>> { new("sAT", "") };
+        await TestApp.Service<IApiClient>().SendRequest<string>("UT_GetEmail", parameter);
+        Assert.Single(parameter);
 
         await Assert.ThrowsAsync<LernplatformApiException>(() => Account.Register(name, "anders@example.org", "Passwort1", "Passwort1", true, false));
         await Assert.ThrowsAsync<LernplatformApiException>(() => Account.Login(name, "Falsch123"));
