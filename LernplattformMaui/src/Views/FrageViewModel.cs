@@ -211,11 +211,24 @@ public partial class FrageViewModel : BaseViewModel
         int minutes = await Service<IPruefungFunc>().GetPruefungsdauer(CurrentThema);
 
         // This is a one-shot timer: a period of -1 disables repeating. It fires once, after the
-        // exam duration in milliseconds, and offers to end the exam as timed out. It runs on a
-        // thread-pool thread, not the UI thread.
-        PruefungEndTimer = new Timer(async x =>
+        // exam duration in milliseconds, and offers to end the exam as timed out. It fires on a
+        // thread-pool thread and hands the prompt to the UI thread.
+        PruefungEndTimer = new Timer(x =>
         {
-            await PruefungBeenden(true);
+            MainThread.BeginInvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    await PruefungBeenden(true);
+                }
+                catch (Exception e)
+                {
+                    await Navigation.ShowPopupAsync<ExceptionPopup, ExceptionPopupViewModel>(new Dictionary<string, object?>()
+                    {
+                        { "Exception", e }
+                    });
+                }
+            });
         }, null, minutes * 60000, -1);
 
         TimeRefresh = new Timer(x =>
