@@ -336,7 +336,6 @@ namespace Lernplattform.Database
                     for (int i = 0; i < value.Count(); i++)
                     {
                         var item = value.ElementAt(i);
-                        conn.Delete(item, map);
                         
                         //delete frage vom user
                         if(key == typeof(Frage))
@@ -349,7 +348,10 @@ namespace Lernplattform.Database
                             conn.ExecuteWithLog("DELETE FROM Video WHERE Video.frage_id = ?", item);
                         }
                         else
+                        // The owning question is looked up through the row, so it is stamped
+                        // before the row is deleted.
                         SetFrageAktualisiert(conn, key.Name, DateTime.UtcNow.ToUnixTimeSeconds(), item);
+                        conn.Delete(item, map);
                         
                     }
                     // Reported once per type after all of its ids are processed.
@@ -377,7 +379,7 @@ namespace Lernplattform.Database
                     break;
 
                 case "AntwortAuswahl":
-                    con.ExecuteWithLog("UPDATE Frage SET FrageAktualisiertAm = ? WHERE Frage.obj_id = (SELECT a.frage_id FROM Antwort a INNER JOIN AntwortAuswahl aa ON a.obj_id = aa.antwort_id WHERE a.obj_id = ?)", date, (obj as AntwortAuswahl)?.obj_id ?? id ?? string.Empty);
+                    con.ExecuteWithLog("UPDATE Frage SET FrageAktualisiertAm = ? WHERE Frage.obj_id = (SELECT a.frage_id FROM Antwort a INNER JOIN AntwortAuswahl aa ON a.obj_id = aa.antwort_id WHERE aa.obj_id = ?)", date, (obj as AntwortAuswahl)?.obj_id ?? id ?? string.Empty);
                     break;
 
                 case "Bild":

@@ -38,6 +38,22 @@ public class DatabaseTests
     }
 
     [Fact]
+    public async Task UpdateFromWebserver_StampsTheQuestionOfAChangedChoiceAndOfADeletedAnswer()
+    {
+        var access = TestApp.Service<IGeneralAccess>();
+        await access.UpdateFromWebserver([new Frage { obj_id = "upd-f", Thema_id = "upd-t" }, new Antwort { obj_id = "upd-a", frage_id = "upd-f" }]);
+        async Task<bool> Gestempelt(List<object?> aenderungen, Dictionary<Type, IEnumerable<string>>? loeschungen = null)
+        {
+            await access.ExecuteAsync("UPDATE Frage SET FrageAktualisiertAm = 0 WHERE obj_id = ?", "upd-f");
+            await access.UpdateFromWebserver(aenderungen, loeschungen);
+            return (await TestApp.Service<IFrageAccess>().GetAktualisierteFragen(new Thema { obj_id = "upd-t" })).Any(x => x.obj_id == "upd-f");
+        }
+
+        Assert.True(await Gestempelt([new AntwortAuswahl { obj_id = "upd-w", Antwort_id = "upd-a" }]));
+        Assert.True(await Gestempelt([], new() { [typeof(Antwort)] = ["upd-a"] }));
+    }
+
+    [Fact]
     public async Task Setting_IsSavedAndRead_PerTopicAndGlobally()
     {
         var access = TestApp.Service<ISettingAccess>();
