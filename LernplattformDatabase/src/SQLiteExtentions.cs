@@ -132,8 +132,8 @@ public static class SQLiteExtentions
         if (runInTransaction)
         {
             // Inside the transaction, any exception is reported through Context.ReportException
-            // and swallowed, so the caller still receives true and the transaction callback
-            // completes normally.
+            // and swallowed, so the transaction callback completes normally and the caller
+            // receives false.
             Exception error = null;
             await connection.RunInTransactionAsync((conn) =>
             {
@@ -204,7 +204,11 @@ public static class SQLiteExtentions
                     error = ex;
                 }
             });
-            if (error != null) await Context.ReportException(error);
+            if (error != null)
+            {
+                await Context.ReportException(error);
+                return false;
+            }
         }
         else
         {
